@@ -1,0 +1,62 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Reads the user's daily temperature records from the web service.
+    /// </summary>
+    public class AcsTemperatureDayService
+    {
+        /// <summary>
+        /// The query is built from User.employeeNumber, not from the employeeNumber argument. Items
+        /// keep the order the server sends, and an empty "data" array returns an empty list.
+        /// </summary>
+        public async Task<List<AcsTemperatureDay>> GetAcsMaxMinTemperature(string employeeNumber)
+        {
+            HttpClient httpClient = new HttpClient();
+            JObject jresult = null;
+            List<AcsTemperatureDay> listAcsTemperatureDay = new List<AcsTemperatureDay>();
+
+            String request = "https://ws.example:8443/api/AcsTemperatureDay/GetAcsMaxMinTemperature?employeeNum={employeeNum}"
+            .Replace("{employeeNum}", User.employeeNumber);
+
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                jresult = JObject.Parse(await httpClient.GetStringAsync(request));
+
+                // Any "result" other than "OK" throws the generic access message. Partially filled
+                // lists are never returned.
+                if (jresult.GetValue("result").ToString() == "OK")
+                {
+                    foreach (var item in jresult["data"].Children().ToList())
+                        listAcsTemperatureDay.Add(item.ToObject<AcsTemperatureDay>());
+                }
+                else
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+
+
+            }
+            catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+
+                throw ex;
+            }
+
+
+            return listAcsTemperatureDay;
+        }
+    }
+}

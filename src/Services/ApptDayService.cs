@@ -1,0 +1,109 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Loads appointment days and submits service requests with the user's token.
+    /// </summary>
+    class ApptDayService
+    {
+        /// <summary>
+        /// The request carries no employee number, so the day list comes only from the token. An
+        /// empty "data" array gives an empty list.
+        /// </summary>
+        public async Task<List<AppointmentDay>> GetDays()
+        {
+            HttpClient httpClient = new HttpClient();
+            JObject jresult = null;
+            List<AppointmentDay> listAppt = new List<AppointmentDay>();
+            String request = "https://ws.example:8443/api/AppointmentDay/Day";
+            
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                jresult = JObject.Parse(await httpClient.GetStringAsync(request));
+
+                if (jresult.GetValue("result").ToString() == "OK")
+                {
+                    foreach(var item in jresult["data"].Children().ToList())
+                        listAppt.Add(item.ToObject<AppointmentDay>());
+                }
+                else
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+
+
+            }
+            catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+
+                throw ex;
+            }
+
+            
+
+            return listAppt;
+        }
+
+
+        /// <summary>
+        /// Returns the "data" value as text only when the HTTP status is exactly 200 and "result"
+        /// is "OK". Other success codes such as 201 are treated as failures.
+        /// </summary>
+        public async Task<string> PostRequestSerview(RequestService requestService)
+        {
+            HttpClient httpClient = new HttpClient();
+            JObject jresult = null;
+            // The request is serialized with default Json.NET settings, so property names go out
+            // exactly as declared on RequestService.
+            string requestJson = JsonConvert.SerializeObject(requestService);
+            HttpContent httpContentJson = new StringContent(requestJson, Encoding.UTF8, "application/json");
+            HttpResponseMessage response;
+
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                response = await httpClient.PostAsync("https://ws.example:8443/api/RequestService/RequestService", httpContentJson);
+                // The body is parsed before the status check, so an error reply whose body is not
+                // JSON throws a parse exception instead of the "No se pudo conectar" error.
+                jresult = JObject.Parse(await response.Content.ReadAsStringAsync());
+
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    if (jresult["result"].ToString() == "OK")
+                        return jresult["data"].ToString();
+                    else
+                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+                else
+                    throw new HttpRequestException("No se pudo conectar");
+
+
+            } catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+
+                throw ex;
+            }
+            
+        }
+    }
+}

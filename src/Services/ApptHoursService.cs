@@ -1,0 +1,63 @@
+namespace WellaTor.Services
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Net.Http;
+    using System.Net.Http.Headers;
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// Wraps the appointment-hour lookup; each call builds its own client and reads the bearer
+    /// token from the user model at call time.
+    /// </summary>
+    class ApptHoursService
+    {
+        public async Task<List<Models.AppointmentHours>> GetHours(Models.AppointmentDay appointmentDay)
+        {
+            HttpClient HttpClient = new HttpClient();
+            List<Models.AppointmentHours> result = new List<Models.AppointmentHours>();
+
+            string _url = "https://ws.employee-portal.example:8443/api/AppointmentHour/Hours?year={year}" +
+                                        "&week={week}" +
+                                        "&numDay={numDay}";
+
+            try
+            {
+                // The placeholders are swapped with plain ToString, so year, week and numDay must
+                // already be in the form the API expects; nothing is URL-encoded.
+                _url = _url.Replace("{year}", appointmentDay.year.ToString());
+                _url = _url.Replace("{week}", appointmentDay.week.ToString());
+                _url = _url.Replace("{numDay}", appointmentDay.numDay.ToString());
+
+                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                string _result = await HttpClient.GetStringAsync(_url);
+
+                var o = JObject.Parse(_result);
+
+                // The envelope's "result" field must be exactly "OK"; if the field is absent,
+                // GetValue returns null and the ToString call throws instead.
+                if ((o.GetValue("result")).ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                // Each element of "data" becomes one hours entry; an empty array yields an empty
+                // list, not an error.
+                foreach (var item in o["data"].Children().ToList())
+                    result.Add(item.ToObject<Models.AppointmentHours>());
+            }
+            catch (System.Net.WebException wex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+namespace WellaTor.Services
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Net.Http;
+    using System.Net.Http.Headers;
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// Fetches service categories and converts their icon names into glyph codes for display.
+    /// </summary>
+    public class ClasificationService
+    {
+        public async Task<List<Models.Clasification>> GetClasification()
+        {
+            HttpClient HttpClient = new HttpClient();
+            List<Models.Clasification> result = new List<Models.Clasification>();
+
+            try
+            {
+                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                string _result = await HttpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Clasification/GetClasifications/");
+
+                var o = JObject.Parse(_result);
+
+                // A response whose "result" is anything but "OK" is turned into a generic access
+                // error, so callers never see partial data.
+                if ((o.GetValue("result")).ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                foreach (var item in o["data"].Children().ToList())
+                {
+                    var _clasification = item.ToObject<Models.Clasification>();
+                    // Only non-empty icon names are mapped; a null or empty icon is kept as is, so
+                    // the lookup never receives one.
+                    if (!string.IsNullOrEmpty(_clasification.icon))
+                        _clasification.icon = Models.Constants.FontAwesome.ReturnCodeIcon(_clasification.icon);
+                    result.Add(_clasification);
+                }
+            }
+            catch (System.Net.WebException wex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+namespace WellaTor.Services
+{
+    using System;
+    using System.Text;
+    using System.Net.Http;
+    using System.Net;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using System.Net.Http.Headers;
+    using System.Threading.Tasks;
+
+    class DinnerOrderService
+    {
+        /// <summary>
+        /// Posts the order as JSON and returns the server's "data" field as text.
+        /// </summary>
+        public async Task<string> SetOrder(Models.DinnerOrder dinnerOrder)
+        {
+            HttpClient HttpClient = new HttpClient();
+            JObject o = null;
+            string result = "";
+
+            try
+            {
+                var content = new StringContent(JsonConvert.SerializeObject(dinnerOrder), Encoding.UTF8, "application/json");
+                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                HttpResponseMessage response = await HttpClient.PostAsync("https://ws.employee-portal.example:8443/api/DinnerOrder/SetDinner", content);
+                // The body is parsed before the status is checked, so a non-JSON error page fails
+                // with a parse error rather than the connection message.
+                o = JObject.Parse(await response.Content.ReadAsStringAsync());
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    // On HTTP 200, the server's own "result" text becomes the exception message,
+                    // so the user sees the server's reason.
+                    if (o["result"].ToString() != "OK")
+                    {
+                        throw new Exception(o["result"].ToString());
+                    }
+                    result = o["data"].ToString();
+                }
+                else
+                {
+                    // Any status other than 200 is reported as a connection failure, whatever the
+                    // body says.
+                    throw new HttpRequestException("No se pudo conectar");
+                }
+            }
+            catch (System.Net.WebException wex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Asks whether the employee has a meal registered; the answer comes back as an integer.
+        /// </summary>
+        public async Task<int> GetUserChecked(int employeeId)
+        {
+            HttpClient HttpClient = new HttpClient();
+            int result = 0;
+
+            string _url = "https://ws.employee-portal.example:8443/api/DinnerOrder/GetUserCheck?employeeId={employeeId}";
+            _url = _url.Replace("{employeeId}", employeeId.ToString());
+
+            try
+            {
+                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                var o = JObject.Parse(await HttpClient.GetStringAsync(_url));
+
+                if ((o.GetValue("result")).ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                // "data" must hold an integer; int.Parse throws on null, on non-numeric text, or
+                // on a value outside the int range.
+                result = int.Parse(o["data"].ToString());
+            }
+            catch (System.Net.WebException wex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using WellaTor.Models;
+using System.Threading.Tasks;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
+using WellaTor.Views;
+using Newtonsoft.Json;
+using System.Net.Http.Headers;
+using System.Net.Http;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Each method builds its own HttpClient and sets the bearer header from User.securityToken at
+    /// call time, so a token changed between calls is picked up on the next request.
+    /// </summary>
+    class DinnerService
+    {
+        public async Task<List<Dinner>> GetDinner()
+        {
+            HttpClient client = new HttpClient();
+            List<Dinner> listDinner = new List<Dinner>();
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                JObject objectGlobal = JObject.Parse(await client.GetStringAsync("https://employee-api.example:8443/api/Dinner/GetDinner/"));
+
+                // The API wraps every payload as { result, data }; any result other than "OK"
+                // becomes a generic error even when HTTP succeeded. A missing "result" key makes
+                // GetValue return null and this line throw.
+                if (objectGlobal.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                // Each element of "data" is deserialized into a Dinner; an empty array yields an
+                // empty list rather than an error.
+                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                {
+                    listDinner.Add(token.ToObject<Dinner>());
+                }
+
+            }
+            catch (WebException)
+            {
+                // HttpClient reports failures as HttpRequestException, not WebException, so this
+                // message is only shown when a WebException actually reaches here.
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                // Rethrowing with "throw ex" resets the stack trace to this method.
+                throw ex;
+            }
+            return listDinner;
+        }
+
+        public async Task<List<string>> GetHoraries(string dinner)
+        {
+            HttpClient client = new HttpClient();
+            List<string> listStr = new List<string>();
+            // The dinner value is substituted into the query string without URL encoding, so
+            // characters such as '&' or spaces reach the server as typed.
+            string url = "https://employee-api.example:8443/api/Dinner/GetHorary?dinner={dinner}".Replace("{dinner}", dinner);
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                JObject objectGlobal = JObject.Parse(await client.GetStringAsync(url));
+
+                if (objectGlobal.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                {
+                    // Each "data" element must be a string value; objects or arrays here cause
+                    // ToObject<string> to throw.
+                    listStr.Add(token.ToObject<string>());
+                }
+
+            }
+            catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return listStr;
+        }
+
+        public async Task<List<Dinner>> GetDinnerByDate(string employeeNum, string date)
+        {
+            HttpClient client = new HttpClient();
+            List<Dinner> listDinner = new List<Dinner>();
+            string url = "https://employee-api.example:8443/api/Dinner/GetMenuByDate?employeeNum={employeeNum}&date={date}";
+            try
+            {
+
+                // Both values are inserted verbatim, so date must already be in the format the
+                // server expects for the query.
+                url = url.Replace("{date}", date).Replace("{employeeNum}", employeeNum);
+
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                JObject objectGlobal = JObject.Parse(await client.GetStringAsync(url));
+
+                if (objectGlobal.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                {
+                    listDinner.Add(token.ToObject<Dinner>());
+                }
+
+            }
+            catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return listDinner;
+        }
+
+        public async Task<List<Dinner>> GetDishType()
+        {
+            HttpClient client = new HttpClient();
+            List<Dinner> listStr = new List<Dinner>();
+
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                JObject objectGlobal = JObject.Parse(await client.GetStringAsync("https://employee-api.example:8443/api/Dinner/GetDishType/"));
+
+                if (objectGlobal.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+                
+                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                {
+                    // Dish types arrive as plain strings; each is wrapped in a Dinner carrying
+                    // only dishType so callers can bind it like the other Dinner lists.
+                    listStr.Add(new Dinner { dishType = token.ToString() });
+                }
+
+            }
+            catch (WebException)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return listStr;
+        }
+
+    }
+}

@@ -1,0 +1,58 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    class MenuAppService
+    {
+        /// <summary>
+        /// Retorna la configuración de los menús a mostrar
+        /// IN: string menuGrp
+        /// OUT: List<MenuApp>
+        /// </summary>
+        public async Task<List<MenuApp>> GetMenuToShow(string menuGrp)
+        {
+
+            HttpClient client = new HttpClient();
+            JObject o = null;
+            var menuAppList = new List<MenuApp>();
+            string requestUri = "https://api.employee-portal.example:8443/api/MenuApp/GetMenuConf?menuGrp={menuGrp}";
+
+            try
+            {
+
+                requestUri = requestUri.Replace("{menuGrp}", menuGrp);
+                //Asignar cabecera de autorización
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                o = JObject.Parse(await client.GetStringAsync(requestUri));
+                if (o.GetValue("result").ToString() == "OK")
+                {
+                    foreach (var item in o["data"].Children().ToList())
+                    {
+                        menuAppList.Add(item.ToObject<MenuApp>());
+                    }
+                }
+                else
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+            }
+            catch (System.Net.WebException ex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return menuAppList;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using Plugin.Media.Abstractions;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    class MenuWeeklyService
+    {
+        /// <summary>
+        /// Retorna el menú semanal
+        /// OUT : List<MenuWeekly>
+        /// </summary>
+        public async Task<List<MenuWeekly>> GetWeeklyMenu()
+        {
+            HttpClient client = new HttpClient();
+            JObject o = null;
+            List<MenuWeekly> lista = new List<MenuWeekly>();
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var response = await client.GetStringAsync("https://api.employee-portal.example:8443/api/MenuWeekly/GetWeekMenu/");
+                o = JObject.Parse(response);
+                if (o.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                lista = o["data"].ToObject<List<MenuWeekly>>();
+            }
+            catch (WebException ex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return lista;
+        }
+    }
+}

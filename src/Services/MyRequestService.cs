@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace WellaTor.Services
+{
+    class MyRequestService
+    {
+        /// <summary>
+        /// Retorna los servicios solicitados por el usuario
+        /// OUT : List<MyRequestServ>
+        /// </summary>
+        public async Task<List<MyRequestServ>> GetMyServices()
+        {
+
+            HttpClient client = new HttpClient();
+            JObject o = null;
+            List<MyRequestServ> myServices = new List<MyRequestServ>();
+            string requestUri = "https://api.employee-portal.example:8443/api/MyRequest/GetUserServicesRequest?user={user}";
+
+            try
+            {
+                requestUri = requestUri.Replace("{user}", User.employeeNumber);
+                //Asignar cabecera de autorización
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                o = JObject.Parse(await client.GetStringAsync(requestUri));
+                if (o.GetValue("result").ToString() == "OK")
+                {
+                    foreach (var item in o["data"].Children().ToList())
+                    {
+                        myServices.Add(item.ToObject<MyRequestServ>());
+                    }
+                }
+                else
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+            }
+            catch (System.Net.WebException ex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return myServices;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    class NavigationAppService
+    {
+        /// <summary>
+        /// Registra la navegación del empleado en un módulo
+        /// IN: string employee, string module
+        /// OUT: string
+        /// </summary>
+        public async Task<string> SetNavigation(string employee, string module)
+        {
+            string navigationResponse = "";
+            HttpClient client = new HttpClient();
+            JObject o = null;
+            string requestUri = "https://api.employee-portal.example:8443/api/HistNav/HistNavUser?employeeNum={employee}&module={module}";
+
+            try
+            {
+
+                requestUri = requestUri.Replace("{employee}", employee).Replace("{module}", module);
+                //Asignar cabecera de autorización
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                o = JObject.Parse(await client.GetStringAsync(requestUri));
+                if (o.GetValue("result").ToString() == "OK")
+                {
+                    navigationResponse = "OK";
+                }
+                else
+                {
+                    throw new Exception("Error al registrar navigacion");
+                }
+            }
+            catch (System.Net.WebException ex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return navigationResponse;
+        }
+    }
+}

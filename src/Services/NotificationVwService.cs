@@ -1,0 +1,137 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Client calls for staff notifications. Every call reads the employee number and bearer token
+    /// from User at call time, so they must be set before use.
+    /// </summary>
+    public class NotificationVwService
+    {
+        public async Task<List<NotificationVw>> GetUserNotifications()
+        {
+            HttpClient httpClient = new HttpClient();
+            List<NotificationVw> notificationVws = new List<NotificationVw>();
+            string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetNotification?employeeNum={employeeNum}";
+            apiUrl = apiUrl.Replace("{employeeNum}", User.employeeNumber);
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                
+                var result = await httpClient.GetStringAsync(apiUrl);
+                JObject jsonResult = JObject.Parse(result);
+
+                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+
+                foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                {
+                    NotificationVw notificationVw = emp.ToObject<NotificationVw>();
+                    // isReaded of 1 means read; any other value, including 0, shows the unread
+                    // marker and the highlight colour below.
+                    notificationVw.showBall = notificationVw.isReaded == 1 ? false : true;
+                    if (notificationVw.showBall) notificationVw.colorNot = "#f0f8ff";
+                    else notificationVw.colorNot = "#FFFFFF";
+
+                    // Only the exact string "PUSH" gets the bell icon; every other type, including
+                    // null, gets the newspaper icon.
+                    if (notificationVw.typeOfNot == "PUSH") notificationVw.showBell = true;
+                    else notificationVw.showNewsPaper = true;
+
+                    // Cut to 97 characters plus "..." so the shown text is exactly 100 characters;
+                    // a 150-character description becomes 97 + 3. A null description throws here.
+                    if (notificationVw.notificationDesc.Length > 100) notificationVw.textToShow = notificationVw.notificationDesc.Substring(0, 97) + "...";
+                    else notificationVw.textToShow = notificationVw.notificationDesc;
+
+                    notificationVws.Add(notificationVw);
+                    // The list is re-sorted after every add, newest notificationTrnId first, so
+                    // the final order does not depend on the order the server sends.
+                    notificationVws = notificationVws.OrderByDescending(x => x.notificationTrnId).ToList();
+                }
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+            return notificationVws;
+        }
+
+        /// <summary>
+        /// Sends the whole notification as JSON and returns the server's "data" field as a string.
+        /// A non-200 status throws, even when the body parses.
+        /// </summary>
+        public async Task<string> PostNotificationRead(NotificationVw notificationVw)
+        {
+            HttpClient httpClient = new HttpClient();
+            JObject jsonResult = null;
+            string data = "";
+            string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/PostNotificationRead";
+            HttpResponseMessage response;
+            try
+            {
+                string strJSON = JsonConvert.SerializeObject(notificationVw);
+                var content = new StringContent(strJSON, Encoding.UTF8, "application/json");
+
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                
+                response = await httpClient.PostAsync(apiUrl, content);
+                // The body is parsed before the status is checked, so a non-JSON error body throws
+                // a parse error rather than the HTTP error below.
+                jsonResult = JObject.Parse(await response.Content.ReadAsStringAsync());
+
+                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                {
+                    if (jsonResult["result"].ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    else
+                        data = jsonResult["data"].ToString();
+                }
+                else
+                    throw new HttpRequestException("No se pudo conectar");
+
+
+
+
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+
+            return data;
+        }
+
+
+        public async Task<int> GetCountUnread()
+        {
+            int data = 0;
+            HttpClient httpClient = new HttpClient();
+            List<NotificationVw> notificationVws = new List<NotificationVw>();
+            // The employee number is appended with no parameter name after "?", unlike the other
+            // endpoints, so the server receives it as a bare query string.
+            string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetCountUnRead?{employeeNum}";
+            apiUrl = apiUrl.Replace("{employeeNum}", User.employeeNumber);
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                
+                var result = await httpClient.GetStringAsync(apiUrl);
+                JObject jsonResult = JObject.Parse(result);
+
+                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                else
+                    data = int.Parse(jsonResult["data"].ToString());
+
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+            return data;
+        }
+
+
+    }
+}

@@ -1,0 +1,45 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Reads the plant list with the current user's token.
+    /// </summary>
+    class PlantService
+    {
+        public async Task<List<Plant>> GetPlants()
+        {
+            HttpClient httpClient = new HttpClient();
+            List<Plant> plants = new List<Plant>();
+            string apiUrl = "https://ws.employee-portal.example:8443/api/Plant/GetPlants/";
+
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                
+                var result = await httpClient.GetStringAsync(apiUrl);
+                JObject jsonResult = JObject.Parse(result);
+
+                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+
+                // Throws if "data" is missing or is not a JSON array; an empty array gives an
+                // empty list.
+                foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                {
+                    plants.Add(emp.ToObject<Plant>());
+                }
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+            return plants;
+        }
+    }
+}

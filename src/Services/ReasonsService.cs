@@ -1,0 +1,48 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Reads the complaint reasons for one complaint type.
+    /// </summary>
+    class ReasonsService
+    {
+        public async Task<List<Reasons>> GetReasons(string complaintType)
+        {
+            System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+            JObject jsonResult = null;
+            List<Reasons> reasons = new List<Reasons>();
+            
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                // complaintType is concatenated without encoding; a null value sends an empty
+                // parameter.
+                var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Reasons/GetReasons?complaintType=" + complaintType);
+                jsonResult = JObject.Parse(result);
+                if (jsonResult.GetValue("result").ToString() == "OK")
+                {
+                    // The response's "data" must be a JSON array. Any other result value throws
+                    // with the generic access message.
+                    foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                    {
+                        reasons.Add(emp.ToObject<Reasons>());
+                    }
+                }
+                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+            }
+            catch (System.Net.WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+
+            return reasons;
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Client for HR requests: request types, the user's requests, submitting a request and
+    /// per-type instructions.
+    /// </summary>
+    class RhRequestService
+    {
+        /// <summary>
+        /// Returns the request type names as plain strings taken straight from "data".
+        /// </summary>
+        public async Task<List<string>> GetRhRequestType()
+        {
+            HttpClient httpClient = new HttpClient();
+            JObject jsonResult = null;
+            List<string> options = new List<string>();
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/RhRequest/GetRhRequestType");
+                jsonResult = JObject.Parse(result);
+
+                if (jsonResult.GetValue("result").ToString() == "OK")
+                    options = jsonResult["data"].ToObject<List<string>>();
+                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+
+            return options;
+        }
+
+        /// <summary>
+        /// The employee number is passed in by the caller, not read from User, so it can differ
+        /// from the signed-in user.
+        /// </summary>
+        public async Task<List<RhRequests>> GetUserRhRequest(string employeeNum)
+        {
+            HttpClient httpClient = new HttpClient();
+            List<RhRequests> rhRequests = new List<RhRequests>();
+            try
+            {
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/RhRequest/GetUserRhRequest?employeeNum=" + employeeNum);
+                JObject jsonResult = JObject.Parse(result);
+                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                else
+                    rhRequests = jsonResult["data"].ToObject<List<RhRequests>>();
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+            return rhRequests;
+        }
+
+        /// <summary>
+        /// Returns nothing on success. A non-200 status or a result other than "OK" throws, so
+        /// completing without an exception is the only confirmation.
+        /// </summary>
+        public async Task PostRhRequest(RhRequests rhRequest)
+        {
+            HttpClient httpClient = new HttpClient();
+            try
+            {
+                string strJSON = JsonConvert.SerializeObject(rhRequest);
+                StringContent content = new StringContent(strJSON, Encoding.UTF8, "application/json");
+
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var response = await httpClient.PostAsync("https://ws.employee-portal.example:8443/api/RhRequest/PostRhRequest/", content);
+                // Here the status is checked before parsing, so a non-JSON error body gives the
+                // status error, not a parse error.
+                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                {
+                    var data = await response.Content.ReadAsStringAsync();
+                    JObject jsonResult = JObject.Parse(data);
+                    if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+                else throw new Exception("Error http status code");
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+        }
+
+        public async Task<string> GetInstructions(string inType)
+        {
+            string data = "";
+            HttpClient httpClient = new HttpClient();
+            List<RhRequests> rhRequests = new List<RhRequests>();
+            string apiUrl = "https://ws.employee-portal.example:8443/api/RhRequest/GetInstructions?inType={inType}";
+            try
+            {
+                // data first holds the raw response and is then overwritten with the "data" field,
+                // so the caller never sees the envelope.
+                apiUrl = apiUrl.Replace("{inType}", inType);
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                data = await httpClient.GetStringAsync(apiUrl);
+                JObject jsonResult = JObject.Parse(data);
+                // A JSON null "data" becomes an empty string, not null.
+                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                else
+                    data = jsonResult["data"].ToString();
+            }
+            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) { throw ex; }
+            return data;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Fetches the stop points of one route for a shift; the list is built only when the response
+    /// body reports result "OK", so callers never receive a partial list.
+    /// </summary>
+    public class RoutePointService
+    {
+        public async Task<List<RoutePoint>> GetRoutePoints(long routeId, string shift)
+        {
+            HttpClient client = new HttpClient();
+            JObject jObject = null;
+            List<RoutePoint> lstRoutePoints = new List<RoutePoint>();
+
+            try
+            {
+                // Values are spliced into the query unescaped, so a shift containing '&', '#' or
+                // spaces changes the request rather than being sent as one value.
+                string myKey = "https://api.example:8443/api/RoutePoint/GetRoutePoints?id={id}&shift={shift}".Replace("{id}", routeId.ToString()).Replace("{shift}", shift);
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                var response = await client.GetStringAsync(myKey);
+
+                jObject = JObject.Parse(response);
+                if (jObject.GetValue("result").ToString() == "OK")
+                    foreach (var jp in jObject["data"].Children().ToList())
+                        lstRoutePoints.Add(jp.ToObject<RoutePoint>());
+                else
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+            }
+            catch (WebException wex)
+            {
+                // GetStringAsync reports transport failures as HttpRequestException, so this
+                // branch applies only when a WebException surfaces; other failures fall to the
+                // general catch.
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                // Rethrowing as a new Exception keeps the message but drops the original type and
+                // stack trace.
+                throw new Exception(ex.Message);
+            }
+
+            return lstRoutePoints;
+        }
+    }
+}

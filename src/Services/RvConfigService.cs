@@ -1,0 +1,54 @@
+using WellaTor.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Reads the route-vehicle assignments for one day and shift.
+    /// </summary>
+    class RvConfigService
+    {
+        public async Task<List<RouteVehicleConfig>> GetRoutesOfDay(string date, string shift)
+        {
+            HttpClient client = new HttpClient();
+            JObject jObject = null;
+            List<RouteVehicleConfig> lstRouteVehicleConfig = new List<RouteVehicleConfig>();
+            // The date is inserted verbatim, so its format must be the one the API expects;
+            // nothing here converts it.
+            string myKey = "https://api.example:8443/api/RvConfig/GetRoutesOfDay?date={date}&shift={shift}".Replace("{date}", date).Replace("{shift}", shift);
+
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+                var response = await client.GetStringAsync(myKey);
+
+                jObject = JObject.Parse(response);
+                // Each child of "data" becomes one RouteVehicleConfig in response order; a missing
+                // "data" with result "OK" throws a null reference.
+                if (jObject.GetValue("result").ToString() == "OK")
+                    foreach (var jp in jObject["data"].Children().ToList())
+                        lstRouteVehicleConfig.Add(jp.ToObject<RouteVehicleConfig>());
+                else
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+            }
+            catch (WebException wex)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return lstRouteVehicleConfig;
+        }
+    } 
+}

@@ -1,0 +1,109 @@
+using System;
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    public class TckService
+    {
+        /// <summary>
+        /// Returns the route points of one trip in the order the server sends them; no sorting
+        /// happens here.
+        /// </summary>
+        public async Task<List<RoutePoint>> GetRouteTck(int tckId)
+        {
+            HttpClient client = new HttpClient();
+
+            JObject content = null;
+            List<RoutePoint> routes = new List<RoutePoint>();
+            // An int id needs no encoding, so direct substitution keeps the query well formed,
+            // e.g. 17 gives "?tckId=17".
+            string URL = "https://ws.example:8443/api/Tck/GetRouteTck?tckId={tckId}".Replace("{tckId}", tckId.ToString());
+
+            try
+            {
+
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var response = await client.GetStringAsync(URL);
+
+                content = JObject.Parse(response);
+
+                if (content.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                // Each element is mapped to a RoutePoint independently; fields absent from JSON
+                // keep their defaults.
+                foreach (var data in content["data"].Children().ToList())
+                {
+                    routes.Add(data.ToObject<RoutePoint>());
+                }
+            }
+
+            catch (WebException e)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+
+            return routes;
+        }
+
+        /// <summary>
+        /// Same envelope handling as GetRouteTck, but each element deserializes to Tck and carries
+        /// coordinates instead.
+        /// </summary>
+        public async Task<List<Tck>> GetCoordsTck(int tckId)
+        {
+            HttpClient client = new HttpClient();
+
+            JObject content = null;
+            List<Tck> routes = new List<Tck>();
+            string URL = "https://ws.example:8443/api/Tck/GetCoordsTck?tckId={tckId}".Replace("{tckId}", tckId.ToString());
+
+            try
+            {
+
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var response = await client.GetStringAsync(URL);
+
+                content = JObject.Parse(response);
+
+                if (content.GetValue("result").ToString() != "OK")
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+
+                foreach (var data in content["data"].Children().ToList())
+                {
+                    routes.Add(data.ToObject<Tck>());
+                }
+            }
+
+            catch (WebException e)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+
+            return routes;
+        }
+    }
+
+}

@@ -1,0 +1,71 @@
+using WellaTor.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace WellaTor.Services
+{
+    public class UserPreferencesService
+    {
+        /// <summary>
+        /// Posts the user's preferences as JSON and returns the server's "data" value as a string.
+        /// </summary>
+        public async Task<string> PostPreference(UserPreferences userPref)
+        {
+            HttpClient client = new HttpClient();
+
+            JObject content = null;
+
+            string RegId = "";
+
+            try
+            {
+                var jsonString = JsonConvert.SerializeObject(userPref);
+
+                var httpContent = new StringContent(jsonString, Encoding.UTF8,
+                                                    "application/json");
+
+                // The token is read at call time, so a login must set User.securityToken before
+                // this runs.
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
+
+                var response = await client.PostAsync("https://ws.example:8443/api/Preference/Preference/", httpContent);
+                // The body is read and parsed before the status check; a non-JSON reply on failure
+                // throws a parse error instead of the connection message.
+                content = JObject.Parse(await response.Content.ReadAsStringAsync());
+
+                // Only exactly 200 counts as success; other 2xx codes such as 201 fall into the
+                // "No se pudo conectar" branch.
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    if (content["result"].ToString() != "OK")
+                    {
+                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    }
+
+                    RegId = content["data"].ToString();
+                }
+                else
+                {
+                    throw new HttpRequestException("No se pudo conectar");
+                }
+
+            }
+            catch (WebException e)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+
+            return RegId;
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using WellaTor.ApiModels;
+using WellaTor.Models;
+using WellaTor.MarkupExtensions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Net;
+using System.Net.Http;
+
+namespace WellaTor.Services
+{
+    /// <summary>
+    /// Wraps the vehicle endpoints. Every call reads User.securityToken at call time, so it must be
+    /// set before any method runs or the request goes out with an empty bearer value.
+    /// </summary>
+    class VehicleService
+    {
+        //Obtengo el listado de vehiculos por ruta
+        public async Task<List<Vehicle>> GetVehicules(long routeId)
+        {
+            // The route id is appended as a path segment with no encoding; a long has no
+            // characters that need escaping.
+            string url = "https://api.example:8443/api/Vehicle/GetVehiclesInRoute/" + routeId;
+
+            // A new HttpClient is built per call, so headers set here never leak into other
+            // requests.
+            HttpClient client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
+            
+            JObject jsonObj = null;
+
+            List<Vehicle> vehicles = new List<Vehicle>();
+
+            try
+            {
+                string resultService = await client.GetStringAsync(url);
+
+                jsonObj = JObject.Parse(resultService);
+
+                // The body must be an object with a "result" member; if it is missing, GetValue
+                // returns null and the ToString call throws, which the general catch rethrows.
+                if (jsonObj.GetValue("result").ToString() == "OK")
+                {
+                    // Each element of "data" becomes one Vehicle; an empty array yields an empty
+                    // list, not an error.
+                    foreach (var item in jsonObj["data"].Children().ToList())
+                    {
+                        vehicles.Add(item.ToObject<Vehicle>());
+                    }
+                }
+                else
+                {
+                    // Any result other than "OK" becomes a generic message, and the server's own
+                    // error text is dropped.
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+            }
+            catch (WebException e)
+            {
+                // Only a WebException gets the connectivity message. A failure from GetStringAsync
+                // surfaces as HttpRequestException, so it goes to the general catch instead.
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                // "throw ex" resets the stack trace to this line.
+                throw ex;
+            }
+
+            // This is reached only on "OK", so the caller never sees a partial list.
+            return vehicles;
+        }
+
+        //Obtengo el listado de vehiculos
+        public async Task<List<Vehicle>> GetVehicules()
+        {
+            HttpClient client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
+            JObject jsonObj = null;
+
+            List<Vehicle> vehicles = new List<Vehicle>();
+
+            try
+            {
+                // The trailing slash is part of the request path the server receives.
+                string resultService = await client.GetStringAsync("https://api.example:8443/api/Vehicle/GetVehicles/");
+
+                jsonObj = JObject.Parse(resultService);
+
+                // This follows the same envelope rule as the route overload: a missing "result"
+                // throws, and any value other than "OK" becomes the generic message.
+                if (jsonObj.GetValue("result").ToString() == "OK")
+                {
+                    foreach (var item in jsonObj["data"].Children().ToList())
+                    {
+                        vehicles.Add(item.ToObject<Vehicle>());
+                    }
+                }
+                else
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+            }
+            catch (WebException e)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return vehicles;
+        }
+
+        //Obtengo el vehiculo por código
+        public async Task<Vehicle> GetVehicleByCode(string vehicleCode)
+        {
+            HttpClient client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
+            JObject jsonObj = null;
+
+            Vehicle vehicle = new Vehicle();
+
+            // vehicleCode is inserted without URL encoding, so characters such as '&', '#' or
+            // spaces change the query. A null code leaves the parameter empty.
+            string url = "https://api.example:8443/api/Vehicle/GetVehicleByCode?vehicleCode={vehicleCode}".Replace("{vehicleCode}", vehicleCode);
+
+            try
+            {
+                string resultService = await client.GetStringAsync(url);
+
+                jsonObj = JObject.Parse(resultService);
+
+                if (jsonObj.GetValue("result").ToString() == "OK")
+                {
+                    var resultado = jsonObj["data"].Children().ToList();
+                    // Here "data" is read as a single object, not an array. The list built on the
+                    // line above is never used.
+                    vehicle = jsonObj["data"].ToObject<Vehicle>();
+                }
+                else
+                {
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                }
+            }
+            catch (WebException e)
+            {
+                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            // If "data" is JSON null, ToObject returns null, so callers must handle a null
+            // vehicle.
+            return vehicle;
+        }
+    }
+}

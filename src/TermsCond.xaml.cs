@@ -1,0 +1,64 @@
+namespace WellaTor {
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class TermsCond : global::Xamarin.Forms.ContentPage {
+        public static readonly global::Xamarin.Forms.BindableProperty IsNotBusyProperty = global::Xamarin.Forms.BindableProperty.Create("IsNotBusy", typeof(bool), typeof(global::Xamarin.Forms.BindableProperty), null, global::Xamarin.Forms.BindingMode.TwoWay);
+        public bool IsNotBusy {
+            get {
+                return (bool)GetValue(IsNotBusyProperty);
+            }
+            set {
+                SetValue(IsNotBusyProperty, value);
+            }
+        }
+        public TermsCond() {
+            this.InitializeComponent();
+            // The XAML binds the accept button's IsEnabled to IsNotBusy, so the page must be its
+            // own binding context.
+            BindingContext = this;
+        }
+        /// <summary>
+        /// This runs on every appearance, so the terms are fetched again each time. It is async
+        /// void, so every exception must be caught here.
+        /// </summary>
+        protected override async void OnAppearing() {
+            WellaTor.Services.LoginService loginServ = new WellaTor.Services.LoginService();
+            try {
+                // While the request is pending, the accept button stays disabled.
+                TurnOnOff(true);
+                lblTermsConditions.Text = await loginServ.TermsConditions();
+                TurnOnOff(false);
+            }
+            catch (System.Net.Http.HttpRequestException) {
+                // Clear the busy state before the alert so the button is usable again after a
+                // failed load.
+                TurnOnOff(false);
+                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+            }
+            catch (System.Exception exc) {
+                TurnOnOff(false);
+                await DisplayAlert("Error", exc.Message, "OK");
+            }
+        }
+        private async void BtnAccept_Clicked(object sender, System.EventArgs e) {
+            try {
+                await Navigation.PushAsync(new WellaTor.Instructions());
+            }
+            catch (System.Net.Http.HttpRequestException) {
+                TurnOnOff(false);
+                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+            }
+            catch (System.Exception exc) {
+                TurnOnOff(false);
+                await DisplayAlert("Error", exc.Message, "OK");
+            }
+        }
+        /// <summary>
+        /// true means loading: spinner shown and running, accept button disabled.
+        /// </summary>
+        public void TurnOnOff(bool onOff) {
+            aiLoading.IsRunning = onOff;
+            aiLoading.IsVisible = onOff;
+            IsNotBusy = !onOff;
+        }
+    }
+}
