@@ -1,4 +1,3 @@
-using WellaTor.Components;
 using WellaTor.Models;
 using WellaTor.Services;
 using System;

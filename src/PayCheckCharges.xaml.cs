@@ -1,4 +1,3 @@
-using WellaTor.Controllers;
 using WellaTor.Models;
 using WellaTor.Services;
 using System;

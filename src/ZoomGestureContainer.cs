@@ -57,3 +57,14 @@ namespace WellaTor
         }
     }
 }
+
+namespace WellaTor
+{
+    public static class DoubleExtensions
+    {
+        public static double Clamp(this double self, double min, double max)
+        {
+            return System.Math.Min(max, System.Math.Max(self, min));
+        }
+    }
+}

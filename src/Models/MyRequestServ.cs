@@ -12,9 +12,14 @@ namespace WellaTor.Models
         public string requestType { get; set; }
         public string requestStatus { get; set; }
         public string areaName { get; set; }
-        public DateTime assignedDate { get; set; }
+        public string assignedDate { get; set; }
         public string reportVoltage { get; set; }
         public string reverseVoltage { get; set; }
         public string comments { get; set; }
+        /// <summary>
+        /// The display colour is supplied per request.
+        /// </summary>
+        public string colorToShow { get; set; }
+        public string description { get; set; }
     }
 }

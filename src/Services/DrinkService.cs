@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using WellaTor.Views;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using System.Net.Http;

@@ -1,4 +1,3 @@
-using WellaTor.ApiModels;
 using WellaTor.Models;
 using WellaTor.MarkupExtensions;
 using Newtonsoft.Json;

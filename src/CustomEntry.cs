@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace WellaTor
+{
+    public class CustomEntry : Entry
+    {
+    }
+}
