@@ -413,7 +413,8 @@ namespace WellaTor
         /// <returns></returns>
         public bool AllowedTime()
         {
-            return false;
+            var now = DateTime.Now.TimeOfDay;
+            return now >= new TimeSpan(8, 0, 0) && now < new TimeSpan(11, 0, 0);
         }
         /// <summary>
         /// Obtiene el dia de la semana del dia actual, como entero.

@@ -14,9 +14,9 @@ namespace WellaTor
         public InfoModal(string typeOfMessage)
         {
             InitializeComponent();
-            // Any value other than "CARD_DRALELIO", including null or a different casing, maps to
+            // Any value other than "CARD_CALIMAX", including null or a different casing, maps to
             // "CARD_SANTANDER", so the service only ever receives one of these two keys.
-            this.typeOfMessage = typeOfMessage == "CARD_DRALELIO" ? "CARD_DRALELIO" : "CARD_SANTANDER";
+            this.typeOfMessage = typeOfMessage == "CARD_CALIMAX" ? "CARD_CALIMAX" : "CARD_SANTANDER";
         }
         /// <summary>
         /// This is async void, so every exception has to be caught here. HttpRequestException must

@@ -115,9 +115,8 @@ namespace WellaTor
                     await DisplayAlert(initialMessage.Attribute1, initialMessage.Attribute2, "OK");
                 }
 
-                // pendingRatingOrder is a fresh DinnerOrder and nothing here assigns it, so this
-                // branch opens the rating page only if that type's default dinnerHdrID is above
-                // zero.
+                // The order awaiting a rating, if any, opens the rating page.
+                pendingRatingOrder = await rateService.GetPendingRate();
                 if (pendingRatingOrder.dinnerHdrID > 0)
                 {
                     await Navigation.PushModalAsync(new FxEatsRate(pendingRatingOrder));
