@@ -99,6 +99,9 @@ public sealed class StubServerApp : IAsyncDisposable
         }
     }
 
+    /// <summary>Completes when the host is asked to stop (Ctrl+C, SIGTERM).</summary>
+    public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
+
     public async ValueTask DisposeAsync()
     {
         stop.Cancel();
@@ -117,9 +120,6 @@ public static class Program
         config.Bind(settings);
         await using var server = await StubServerApp.StartAsync(settings);
         Console.WriteLine($"Stub server: https://{settings.Address}:{settings.HttpsPort}, proxy {settings.Address}:{settings.ProxyPort}");
-        var done = new TaskCompletionSource();
-        Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.TrySetResult(); };
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => done.TrySetResult();
-        await done.Task;
+        await server.WaitForShutdownAsync();
     }
 }
