@@ -39,13 +39,32 @@ namespace StubDevice
         public Color GetNamedColor(string name) => Color.Default;
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
             => await new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the stand-in device.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
         public void OpenUriAction(Uri uri) => log($"OPEN {uri}");
         public void QuitApplication() => log("QUIT requested by the app");
 
         // Nothing is drawn: every native view measures the same.
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
             => new SizeRequest(new Size(Math.Min(100, widthConstraint), Math.Min(20, heightConstraint)));
+    }
+
+    /// <summary>The app's private storage (Xamarin.Forms keeps its image cache there): a folder under the temp folder.</summary>
+    sealed class AppStorage : IIsolatedStorageFile
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "wellator-device-storage");
+
+        static string Full(string path) => Path.Combine(Root, path);
+
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Full(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
     }
 
     /// <summary>Animation frames on the UI thread, about 60 a second.</summary>
