@@ -73,7 +73,8 @@ namespace StubDevice
                 Device.Info = new PhoneInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-                    MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
+                DependencyService.Register<IFire, FireStandIn>();
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
                 app = new App();
                 Application.Current = app;
                 app.SendStart();
