@@ -32,11 +32,12 @@ namespace WellaTor
             if (!hasLoaded)
             {
                 InitializeComponent();
-                // The XAML bindings to clickCommand and IsNotBusy resolve against the page itself.
-                BindingContext = this;
 
                 IsNotBusy = true;
                 clickCommand = new Command(onClicked);
+                // The XAML bindings to clickCommand and IsNotBusy resolve against the page itself, set
+                // after both: the page's own PropertyChanged event hides the one SetValue raises.
+                BindingContext = this;
                 this.dinnerOrder = dinnerOrder;
                 step = 1;
                 LblCalif.Text = "¿Como estuvo tu platillo?";
