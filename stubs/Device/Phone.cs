@@ -253,8 +253,15 @@ namespace StubDevice
         static void SetTimeZone(string id)
         {
             System.Environment.SetEnvironmentVariable("TZ", id);
+            // Native code (OpenSSL's certificate time check) reads the C library's environment, not .NET's copy.
+            if (id == null) unsetenv("TZ"); else setenv("TZ", id, 1);
+            tzset();
             TimeZoneInfo.ClearCachedData();
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+        [System.Runtime.InteropServices.DllImport("libc")] static extern int unsetenv(string name);
+        [System.Runtime.InteropServices.DllImport("libc")] static extern void tzset();
 
         public void Dispose()
         {
