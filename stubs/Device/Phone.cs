@@ -59,8 +59,8 @@ namespace StubDevice
             active = this;
             Environment(settings);
             Xamarin.Essentials.StandIn.PreferencesPath = settings.PreferencesPath;
-            Xamarin.Essentials.StandIn.Manufacturer = settings.Manufacturer ?? "Generic";
-            Xamarin.Essentials.StandIn.Model = settings.Model ?? System.Environment.MachineName;
+            Xamarin.Essentials.StandIn.Manufacturer = settings.Manufacturer ?? "Stub";
+            Xamarin.Essentials.StandIn.Model = settings.Model ?? "Phone";
             Xamarin.Essentials.StandIn.Latitude = settings.Latitude;
             Xamarin.Essentials.StandIn.Longitude = settings.Longitude;
             Xamarin.Essentials.StandIn.Reset();

@@ -10,7 +10,7 @@
 //   --Locale NAME            culture (default en-US)
 //   --TimeZone ID            IANA time zone, e.g. Etc/GMT-3 (default: the machine's)
 //   --Latitude X --Longitude Y   where the phone is
-//   --Manufacturer NAME --Model NAME   the phone's names (default Generic / this machine's name)
+//   --Manufacturer NAME --Model NAME   the phone's names (default Stub / Phone)
 //   --IdleTimeoutSeconds N   how long to wait for the app to become idle after a command (default 30)
 //
 // Commands: show | type NAME TEXT | tap NAME|TEXT (NAME#ROW inside list row ROW) | select NAME INDEX|TEXT

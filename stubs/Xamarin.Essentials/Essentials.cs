@@ -15,7 +15,7 @@ namespace Xamarin.Essentials
     {
         /// <summary>The JSON file holding the preferences; null keeps them in memory only.</summary>
         public static string PreferencesPath;
-        public static string Manufacturer = "Generic";
+        public static string Manufacturer = "Stub";
         public static string Model = "Phone";
         public static double Latitude, Longitude;
 
