@@ -126,7 +126,7 @@ namespace StubDevice
 
         static string NotFound(string key, string what) => $"no {what} named or reading \"{key}\"";
 
-        /// <summary>NAME, or NAME#ROW for an element inside list row ROW.</summary>
+        /// <summary>NAME, or NAME#ROW for an element inside list row ROW (NAME: its own or its list's).</summary>
         static (string name, int row) Key(string key)
         {
             var m = Regex.Match(key, @"^(.+)#(\d+)$");
@@ -149,6 +149,9 @@ namespace StubDevice
             {
                 var named = nodes.FirstOrDefault(n => n.Name == name) ?? nodes.FirstOrDefault(n => string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase));
                 if (named != null) return named.Element;
+                // LIST#ROW: an unnamed element (e.g. a row's check box) inside row ROW of the list named LIST.
+                var inList = row < 0 ? null : nodes.FirstOrDefault(n => { for (var p = n.Element.Parent; p != null; p = p.Parent) if (p.StyleId == name) return true; return false; });
+                if (inList != null) return inList.Element;
             }
             return Match(nodes, n => n.Text, name)?.Element;
         }
