@@ -14,7 +14,8 @@ public static class HrEndpoints
 {
     const string Sent = "PETICIÓN REALIZADA", InProgress = "PASAR A RH", NoRequest = "DISPONIBLE";
     const string Fonacot = "FONACOT", Booked = "SOLICITADA", Refused = "No Procede";
-    const string SlotTaken = "El horario seleccionado ya no esta disponible.";
+    // A refusal ConfirmationFon recognizes ("reservada": cancellation image, no document list).
+    const string SlotTaken = "La cita en el horario seleccionado ya está reservada, seleccione otro horario.";
     const string FreeColor = "#00a651", TakenColor = "#d32f2f";
     static readonly CultureInfo Device = CultureInfo.GetCultureInfo("en-US");
     static readonly CultureInfo Es = CultureInfo.GetCultureInfo("es-MX");
