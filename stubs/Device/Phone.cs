@@ -22,7 +22,7 @@ namespace StubDevice
         /// <summary>IANA id such as "Etc/GMT-3" or "America/Tijuana"; null = the machine's.</summary>
         public string TimeZone;
         public double Latitude = 32.5149, Longitude = -117.0382;
-        /// <summary>null = this machine's name.</summary>
+        /// <summary>null = "Stub" / "Phone", the names the seeded device ids carry.</summary>
         public string Manufacturer, Model;
         /// <summary>How long a command may keep the app busy before the screen is printed anyway.</summary>
         public double IdleTimeoutSeconds = 30;

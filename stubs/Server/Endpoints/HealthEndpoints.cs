@@ -70,14 +70,13 @@ public static class HealthEndpoints
             var body = await Api.Body(ctx);
             return Save(store, user, body is JArray list ? list.Children<JObject>().ToList() : new List<JObject> { (JObject)body });
         });
-        foreach (var path in new[] { "/api/AcsQuestionary/PostQuestionaryByType", "/api/AcsQuestionary/PostQuestionaryByTypeTwo" })
-            Post(app, path, async ctx =>
-            {
-                string user = Api.User(ctx, store);
-                if (user == null) return Api.Unauthorized();
-                var body = await Api.Body(ctx);
-                return body is JArray list ? Save(store, user, list.Children<JObject>().ToList()) : Api.Fail("Cuestionario no válido");
-            });
+        Post(app, "/api/AcsQuestionary/PostQuestionaryByTypeTwo", async ctx =>
+        {
+            string user = Api.User(ctx, store);
+            if (user == null) return Api.Unauthorized();
+            var body = await Api.Body(ctx);
+            return body is JArray list ? Save(store, user, list.Children<JObject>().ToList()) : Api.Fail("Cuestionario no válido");
+        });
 
         // ---- Parameters ----
         Get(app, "/api/Common/GetParametersConf", ctx =>

@@ -32,9 +32,6 @@ public static class HrEndpoints
             return row == null ? Api.Fail("No existe información para " + Api.Query(ctx, "inType")) : Api.Ok((string)row["text"]);
         });
 
-        Get(app, "/api/RhRequest/GetRhRequestType", ctx =>
-            Api.User(ctx, store) == null ? Api.Unauthorized() : Api.Ok(store.Rows("rhItems").Select(r => (string)r["requestType"]).ToList()));
-
         Get(app, "/api/RhRequest/GetUserRhRequest", ctx =>
         {
             string user = Api.User(ctx, store);

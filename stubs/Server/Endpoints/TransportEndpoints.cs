@@ -1,7 +1,7 @@
 // Part of the backend stand-in: transport. Shifts (Shift/*), the route-vehicle assignments of a day
 // and shift (RvConfig/*), routes, their start points, trucks and paths (Route/*, RoutePoint/*),
 // vehicles (Vehicle/*), the employee's preferred route (Preference/Preference), tracking records
-// (Tck/*), the GPS provider's token (Common/GetPlatformTk) and the GPS provider itself
+// (Tck/*) and the GPS provider itself
 // (/v2/tracker/get_last_gps_point, answered in the provider's own JSON). Seed: Seed/transport.json.
 // An assignment (rvConfigs row) runs every day, or only on its "days" (0 = Sunday .. 6 = Saturday).
 // Paths run from the neighbourhood to the plant; the *_OUT shifts run them backwards.
@@ -105,14 +105,6 @@ public static class TransportEndpoints
             }
         });
 
-        app.MapGet("/api/Vehicle/GetVehicles", (HttpContext ctx) =>
-        {
-            var denied = Guard(ctx, store);
-            if (denied != null) return denied;
-            lock (store.Sync)
-                return Api.Ok(new JArray(store.Rows("vehicles").Select(VehicleRow)));
-        });
-
         // Stores a preference (TranspSchedule posts the chosen route: group TRANSPORT, class ROUTE,
         // value1 the route label, value2 the shift); a new primary one demotes the employee's
         // earlier primary of the same group and class. Answers the new preference id.
@@ -175,16 +167,6 @@ public static class TransportEndpoints
                     ["lat"] = p["lat"], ["lng"] = p["lng"], ["address"] = p["address"], ["msg"] = tck["msg"]
                 })));
             }
-        });
-
-        // The GPS provider's hash for the signed-in employee (a new one, valid at the provider).
-        app.MapGet("/api/Common/GetPlatformTk", (HttpContext ctx) =>
-        {
-            if (Api.User(ctx, store) == null) return Api.Unauthorized();
-            string hash = Guid.NewGuid().ToString("N");
-            lock (store.Sync)
-                store.GpsTokens.Add(hash);
-            return Api.Ok(hash);
         });
 
         // The GPS provider: the tracker's last point, in the provider's JSON ({"success":true,"value":{...}},
