@@ -28,6 +28,10 @@ public static class Api
     /// <summary>401 for a request without a valid bearer token.</summary>
     public static IResult Unauthorized() => Results.Text("{\"result\":\"ERROR\",\"data\":\"Sesión no válida\"}", "application/json", statusCode: 401);
 
+    /// <summary>401 when a bearer token is sent and is not valid; null otherwise (the employee then comes from the request).</summary>
+    public static IResult Guard(HttpContext ctx, Store store) =>
+        ctx.Request.Headers.Authorization.Count > 0 && User(ctx, store) == null ? Unauthorized() : null;
+
     public static string Query(HttpContext ctx, string name) => ctx.Request.Query[name].ToString();
 
     public static async Task<JToken> Body(HttpContext ctx)

@@ -20,13 +20,13 @@ public static class CanteenEndpoints
         ResolveSeedDates(store);
 
         // ---- Dinner ----
-        Get(app, "/api/Dinner/GetDinner", ctx => Guard(ctx, store) ?? Api.Ok(new JArray(store.Rows("dinners").Select(Canteen))));
+        Get(app, "/api/Dinner/GetDinner", ctx => Api.Guard(ctx, store) ?? Api.Ok(new JArray(store.Rows("dinners").Select(Canteen))));
 
-        Get(app, "/api/Dinner/GetDishType", ctx => Guard(ctx, store) ?? Api.Ok(store.Rows("dishTypes").Select(r => (string)r["dishType"]).ToList()));
+        Get(app, "/api/Dinner/GetDishType", ctx => Api.Guard(ctx, store) ?? Api.Ok(store.Rows("dishTypes").Select(r => (string)r["dishType"]).ToList()));
 
         Get(app, "/api/Dinner/GetHorary", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string name = Api.Query(ctx, "dinner").Trim();
             var canteen = store.Rows("dinners").FirstOrDefault(d => string.Equals((string)d["dinnerDescription"], name, StringComparison.OrdinalIgnoreCase));
@@ -36,7 +36,7 @@ public static class CanteenEndpoints
 
         Get(app, "/api/Dinner/GetMenuByDate", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             if (!DateTime.TryParseExact(Api.Query(ctx, "date"), "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 return Api.Fail("Fecha no válida");
@@ -54,7 +54,7 @@ public static class CanteenEndpoints
         // ---- DalberoEats week menu: the rows hold a day of the week, so they make up any current week ----
         Get(app, "/api/WeeklyMenu/get", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             int week = ISOWeek.GetWeekOfYear(DateTime.Today);
             return Api.Ok(new JArray(store.Rows("weeklyMenu").OrderBy(w => (int)w["dayNo"]).ThenBy(w => (int)w["weeklyMenuId"]).Select(w =>
@@ -73,7 +73,7 @@ public static class CanteenEndpoints
         // ---- Orders and the meal check ----
         Get(app, "/api/DinnerOrder/GetUserCheck", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
                 return Api.Ok(CheckConsumed(store, Api.Query(ctx, "employeeId").Trim()) ? 1 : 0);
@@ -81,7 +81,7 @@ public static class CanteenEndpoints
 
         app.MapPost("/api/DinnerOrder/SetDinner", async (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             var body = await Api.Body(ctx);
             string employee = ((string)body["employeeID"] ?? "").Trim();
@@ -130,7 +130,7 @@ public static class CanteenEndpoints
         // ---- Payroll deductions ----
         Get(app, "/api/PayRoll/GetPayRollDeductions", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string employee = Api.Query(ctx, "employee").Trim();
             lock (store.Sync)
@@ -152,7 +152,7 @@ public static class CanteenEndpoints
 
         Get(app, "/api/PayRoll/GetDiscountFood", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string employee = Api.Query(ctx, "employee").Trim();
             int.TryParse(Api.Query(ctx, "hdrid"), out int id);
@@ -172,7 +172,7 @@ public static class CanteenEndpoints
         // ---- Ratings ----
         Get(app, "/api/Rating/GetServiceOptions", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string type = Api.Query(ctx, "serviceType").Trim();
             return Api.Ok(new JArray(store.Rows("ratingOptions").Where(o => string.Equals((string)o["serviceType"], type, StringComparison.OrdinalIgnoreCase))
@@ -181,7 +181,7 @@ public static class CanteenEndpoints
 
         Get(app, "/api/Rating/GetPendingRate", ctx =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string employee = Api.Query(ctx, "employeeId").Trim();
             lock (store.Sync)
@@ -203,7 +203,7 @@ public static class CanteenEndpoints
 
         app.MapPost("/api/Rating/PostRating", async (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             var body = await Api.Body(ctx);
             int orderId = (int?)body["reqHdrId"] ?? 0, stars = (int?)body["rating"] ?? 0;
@@ -245,9 +245,6 @@ public static class CanteenEndpoints
     static void Get(WebApplication app, string path, Func<HttpContext, IResult> handler) => app.MapGet(path, handler);
 
     /// <summary>401 when the request carries an authorization header whose token was not issued; else null.</summary>
-    static IResult Guard(HttpContext ctx, Store store) =>
-        ctx.Request.Headers.Authorization.Count > 0 && Api.User(ctx, store) == null ? Api.Unauthorized() : null;
-
     static JObject Canteen(JObject d) => new()
     {
         ["dinnerId"] = d["dinnerId"], ["dinnerDescription"] = d["dinnerDescription"], ["dishType"] = null, ["plantId"] = d["plantId"], ["status"] = d["status"]

@@ -16,7 +16,7 @@ public static class ComplaintEndpoints
     {
         app.MapGet("/api/Reasons/GetReasons", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string type = Api.Query(ctx, "complaintType").Trim();
             lock (store.Sync)
@@ -34,7 +34,7 @@ public static class ComplaintEndpoints
         // page dinnerId, plantId and typeDinner; the reason decides the complaint type.
         app.MapPost("/api/ServiceComplaint/PostComplaint", async (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             var body = await Api.Body(ctx);
             string employee = Str(body, "createdBy");
@@ -61,7 +61,7 @@ public static class ComplaintEndpoints
         // The employee's complaints, newest first; the service itself prefixes the id to the reason.
         app.MapGet("/api/ServiceComplaint/GetAnswerComplaint", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string user = Api.Query(ctx, "user").Trim();
             lock (store.Sync)
@@ -81,7 +81,7 @@ public static class ComplaintEndpoints
         // status); an unanswered complaint gives an empty list.
         app.MapGet("/api/ServiceComplaint/GetAnswerDetails", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             if (!int.TryParse(Api.Query(ctx, "complaintId"), out int id)) return Api.Fail("Comentario no válido");
             lock (store.Sync)
@@ -100,8 +100,5 @@ public static class ComplaintEndpoints
             .OrderByDescending(a => (DateTime)a["answeredOn"]).ThenByDescending(a => (int)a["answerId"]);
 
     /// <summary>401 when the request carries an authorization header whose token was not issued; else null.</summary>
-    static IResult Guard(HttpContext ctx, Store store) =>
-        ctx.Request.Headers.Authorization.Count > 0 && Api.User(ctx, store) == null ? Api.Unauthorized() : null;
-
     static string Str(JToken body, string field) => ((string)body[field] ?? "").Trim();
 }

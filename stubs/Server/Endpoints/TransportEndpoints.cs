@@ -20,7 +20,7 @@ public static class TransportEndpoints
     {
         app.MapGet("/api/Shift/GetListShift", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
                 return Api.Ok(new JArray(store.Rows("shifts").Select(s => new JObject { ["shiftId"] = s["shiftId"], ["shiftDescription"] = s["shiftDescription"] })));
@@ -29,7 +29,7 @@ public static class TransportEndpoints
         // The assignments of that date (dd-MM-yyyy) and shift, one per truck, by route.
         app.MapGet("/api/RvConfig/GetRoutesOfDay", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             if (!DateTime.TryParseExact(Api.Query(ctx, "date"), "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 return Api.Fail("Fecha no válida");
@@ -49,7 +49,7 @@ public static class TransportEndpoints
         // Each route of the shift today: its start point and time, with its first truck and driver.
         app.MapGet("/api/Route/GetRoutePointBegin", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
                 return Api.Ok(new JArray(Configs(store, Api.Query(ctx, "shift"), DateTime.Now.DayOfWeek)
@@ -63,7 +63,7 @@ public static class TransportEndpoints
         // The routes that run in the shift (on any day).
         app.MapGet("/api/Route/GetRouteByShift", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
                 return Api.Ok(new JArray(Configs(store, Api.Query(ctx, "shift"), null)
@@ -73,7 +73,7 @@ public static class TransportEndpoints
         // The trucks serving the route in the shift today.
         app.MapGet("/api/Route/GetRouteData", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             long.TryParse(Api.Query(ctx, "routeId"), out long routeId);
             lock (store.Sync)
@@ -83,7 +83,7 @@ public static class TransportEndpoints
 
         app.MapGet("/api/RoutePoint/GetRoutePoints", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             long.TryParse(Api.Query(ctx, "id"), out long routeId);
             lock (store.Sync)
@@ -95,7 +95,7 @@ public static class TransportEndpoints
 
         app.MapGet("/api/Vehicle/GetVehicleByCode", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             string code = Api.Query(ctx, "vehicleCode").Trim();
             lock (store.Sync)
@@ -110,7 +110,7 @@ public static class TransportEndpoints
         // earlier primary of the same group and class. Answers the new preference id.
         app.MapPost("/api/Preference/Preference", async (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             var body = await Api.Body(ctx);
             string employee = Str(body, "empId");
@@ -136,7 +136,7 @@ public static class TransportEndpoints
         // A tracking record: the path of its route, and its stored positions in order.
         app.MapGet("/api/Tck/GetRouteTck", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
             {
@@ -151,7 +151,7 @@ public static class TransportEndpoints
 
         app.MapGet("/api/Tck/GetCoordsTck", (HttpContext ctx) =>
         {
-            var denied = Guard(ctx, store);
+            var denied = Api.Guard(ctx, store);
             if (denied != null) return denied;
             lock (store.Sync)
             {
@@ -264,8 +264,5 @@ public static class TransportEndpoints
     static JObject VehicleRow(JObject v) => new() { ["vehicleId"] = v["vehicleId"], ["plates"] = v["plates"], ["trackerId"] = v["trackerId"], ["truckCode"] = v["truckCode"] };
 
     /// <summary>401 when the request carries an authorization header whose token was not issued; else null.</summary>
-    static IResult Guard(HttpContext ctx, Store store) =>
-        ctx.Request.Headers.Authorization.Count > 0 && Api.User(ctx, store) == null ? Api.Unauthorized() : null;
-
     static string Str(JToken body, string field) => ((string)body[field] ?? "").Trim();
 }
