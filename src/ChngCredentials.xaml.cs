@@ -137,19 +137,12 @@ namespace WellaTor
                 User.password = txtPassword.Text;
                 User.securityToken = dataResponse.token;
                 User.gpsToken = dataResponse.gpsToken;
+                User.isPlayer = dataResponse.isPlayer;
 
                 TurnOnOff(false);
                 await DisplayAlert("Confirmación", "La contraseña ha sido actualizada", "OK");
 
-                await Navigation.PushAsync(new MenuOptions());
-
-                // Removes the login page beneath this one so that going back from the menu cannot
-                // return to login. Indexing is only safe because PushAsync has just added a page.
-                if (Navigation.NavigationStack[0].GetType() == typeof(MainPage))
-                {
-                    Navigation.RemovePage(Navigation.NavigationStack[0]);
-                }
-                Navigation.RemovePage(this);
+                Application.Current.MainPage = new ShellMenu();
             }
             catch (System.Net.Http.HttpRequestException)
             {

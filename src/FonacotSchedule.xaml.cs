@@ -205,7 +205,10 @@ namespace WellaTor
             AppointmentDay day = lstDays.SelectedItem as AppointmentDay;
             // With no day selected, the previous hours list stays as it is.
             if(day != null)
+            {
                 lstHours.ItemsSource = await apptHours.GetHours(day);
+                lstHours.SelectedItem = null;
+            }
         }
     }
 }

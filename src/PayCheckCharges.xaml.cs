@@ -31,6 +31,7 @@ namespace WellaTor
                 // GroupBy keeps weeks in the order each week first appears in the service result,
                 // so headers follow that order, not a date sort.
                 var query = (await data.GetPayRollDeductions()).GroupBy(x => x.week);
+                payRollDeductionGroup = new List<PayRollDeductionGroup>();
 
                 foreach (var item in query)
                 {

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -106,6 +107,9 @@ public class CanteenTests : JobTest
         Assert.Contains((string)dish["dishName"], screen);
         Assert.Contains(price, screen);
         Assert.Contains(DateTime.Today.ToString("yyyy-MM-dd"), screen);
+
+        screen = Run("back");
+        Assert.Single(Regex.Matches(screen, $@"\[Del {monday:yyyy-MM-dd} "));
     }
 
     [Fact]

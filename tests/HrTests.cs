@@ -91,6 +91,10 @@ public class HrTests : JobTest
         OpenHr("btnFon");
         Run("tap btnAppointment");
         Assert.Equal("ALERT Aviso: Seleccionar horario. [OK]", LastAlert);
+        RunAll("select lstHours 10:30", "select lstDays 1", "tap btnAppointment"); // the new day has no hour chosen
+        Assert.Equal("ALERT Aviso: Seleccionar horario. [OK]", LastAlert);
+        Assert.DoesNotContain(Requests("1001"), r => (string)r["status"] == "SOLICITADA");
+        Run("select lstDays 0");
         Run("select lstHours 09:00"); // seeded: taken by 1002 on the first day
         Run("tap btnAppointment");
         Assert.Equal("ALERT Aviso: El horario seleccionado ya no esta disponible. [OK]", LastAlert);

@@ -153,7 +153,7 @@ public class StartTests : JobTest
         Run("type txtPassword OtraClave22");
         Assert.Contains("PAGE MenuOptions", Run("tap btnGuardarCambios"));
         Assert.Contains("ALERT Confirmación: La contraseña ha sido actualizada [OK]", Phone.Alerts);
-        Assert.Equal(new[] { "MenuOptions" }, Stack());
+        Assert.Contains("PAGE Tribu", Run("tap btnLife")); // the Shell menu, with the session's isPlayer
         Assert.Equal(LoginEndpoints.Md5("OtraClave22"), (string)Emp("1001")["password"]);
         Assert.NotEmpty((string)Emp("1001")["selfie"]);
         Assert.Equal("1001", Assert.Single(Server.Store.Tokens).Value);
