@@ -177,7 +177,7 @@ namespace WellaTor
         public const string GET_USR_HAS_QUESTIONARY_BYRH = HOST + "/api/AcsQuestionaryVw/GetUsrHasQuestionaryByRhConf?employeeNum={employeeNum}";
         public const string GET_NOTIFICATION = HOST + "/api/NotificationVw/GetNotification?employeeNum={employeeNum}";
         public const string POST_NOTIFICATION_READ = HOST + "/api/NotificationVw/PostNotificationRead";
-        public const string GET_COUNT_UNREAD = HOST + "/api/NotificationVw/GetCountUnRead?{employeeNum}";
+        public const string GET_COUNT_UNREAD = HOST + "/api/NotificationVw/GetCountUnRead?employeeNum={employeeNum}";
         public const string GET_NEWS = HOST + "/api/News/GetNews?user={user}";
         public const string SET_VIEW_COUNTER = HOST + "/api/News/SetViewCounter/";
         public const string GET_NEWS_INFO_EMP = HOST + "/api/News/GetNewsInfoEmp?newsId={newsId}&userId={userId}";

@@ -20,9 +20,8 @@ namespace WellaTor
         {
             InitializeComponent();
             TurnOnOff(true);
-            GetDinner();
-            GetDishType();
-            TurnOnOff(false);
+            Task.WhenAll(GetDinner(), GetDishType())
+                .ContinueWith(t => TurnOnOff(false), TaskScheduler.FromCurrentSynchronizationContext());
 
         }
 

@@ -37,6 +37,7 @@ namespace WellaTor
 
         public void GetWeek()
         {
+            daysOfTheWeek.Clear();
             DateTime today = DateTime.Today;
             // Steps back to this week's Monday: (DayOfWeek + 6) % 7 is the number of days since
             // Monday. For example, Wednesday (3) gives 2 and Sunday (0) gives 6, so Sunday counts

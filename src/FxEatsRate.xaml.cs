@@ -128,8 +128,8 @@ namespace WellaTor
         {
             try
             {
-                // Comments are cleared each time the comments page opens, so the rating carries
-                // whatever commentaries holds when it is saved.
+                // Comments are cleared each time the comments page opens and after the food rating
+                // is saved, so each rating carries only the comment written for it.
                 commentaries = "";
                 await Navigation.PushModalAsync(new FxComentaries(this,
                     "https://images.example:8443/api/ImageServe/GetImageDinner?fileName=" +
@@ -182,6 +182,8 @@ namespace WellaTor
                     LblCalif.Text = "¿Como estuvo el servicio?";
                     RattingCustomBar.SelectedStarValue = 5;
                     CvOptions.IsVisible = false;
+                    commentaries = "";
+                    OratingOptions.Clear();
 
                     // GetOptions shows its own errors and does not rethrow, so execution continues
                     // here after a failed fetch.

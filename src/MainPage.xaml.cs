@@ -73,18 +73,18 @@ namespace WellaTor
                 return;
             }
 
-            if (Device.RuntimePlatform == "Android")
-            {
-                login.ipAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault().ToString();
-
-            }
-            else
-            {
-                login.ipAddress = "Iphone";
-            }
-
             try
             {
+                if (Device.RuntimePlatform == "Android")
+                {
+                    login.ipAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault()?.ToString();
+
+                }
+                else
+                {
+                    login.ipAddress = "Iphone";
+                }
+
                 var response = await service.Authenticate(login);
                 TurnOnOff(false);
 

@@ -112,7 +112,7 @@ namespace WellaTor
         public void TurnOnOff(bool onOff)
         {
             this.aiLoading.IsRunning = onOff;
-            this.aiLoading.IsRunning = onOff;
+            this.aiLoading.IsVisible = onOff;
             this.IsNotBusy = !onOff;
         }
 
@@ -123,7 +123,7 @@ namespace WellaTor
                 Clasification selectedClasification =
                            e.CurrentSelection.FirstOrDefault() as Clasification;
 
-                if (selectedClasification.clasificationDesc != "TODOS")
+                if (selectedClasification != null && selectedClasification.clasificationDesc != "TODOS")
                 {
                     // Filters the cached collection in memory, so picking a category makes no new
                     // service call.

@@ -153,6 +153,7 @@ namespace WellaTor
                 else
                 {
                     Preferences.Set("deviceID", deviceId);
+                    TurnOnOff(false);
                     await Navigation.PushAsync(new MainPage());
                 }
                 TextNotBusy = true;

@@ -19,7 +19,7 @@ namespace WellaTor.Services
     {
         public async Task<string> PostQuestionary(AcsQuestionary acsQuestionary)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jsonData = null;
 
             string response = "";
@@ -46,11 +46,11 @@ namespace WellaTor.Services
                 else
                     throw new Exception(jsonData.GetValue("data").ToString());
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                // Only WebException is translated into the connectivity message. Other exceptions,
-                // including JSON parse errors on a non-JSON body, pass through the general handler
-                // below.
+                // Only a lost connection (a WebException or a socket failure) is translated into the
+                // connectivity message. Other exceptions, including JSON parse errors on a non-JSON
+                // body, pass through the general handler below.
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
             catch (Exception ex)
@@ -67,7 +67,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostQuestionaryBytype(List<AcsQuestionary> acsQuestionary)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jsonData = null;
 
             string response = "";
@@ -87,7 +87,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception(jsonData.GetValue("data").ToString());
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -104,7 +104,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostQuestionaryBytypeTwo(List<AcsQuestionary> acsQuestionary)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jsonData = null;
 
             string response = "";
@@ -124,7 +124,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception(jsonData.GetValue("data").ToString());
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -27,7 +27,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AcsQuestionaryVw>> GetStandardQuestionary(string date)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             List<AcsQuestionaryVw> listQuestionaries = new List<AcsQuestionaryVw>();
 
@@ -55,9 +55,9 @@ namespace WellaTor.Services
 
                 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                // Connection failures reported as WebException reach the caller as this readable
+                // Connection failures (a WebException or a socket failure) reach the caller as this readable
                 // message instead of the low-level exception.
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -81,7 +81,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AcsQuestionaryVw>> GetQuestionaryVacation()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             List<AcsQuestionaryVw> listQuestionaries = new List<AcsQuestionaryVw>();
 
@@ -103,7 +103,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -126,7 +126,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<int> GetUsrHasQuestionary()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             int response = 0;
 
@@ -147,7 +147,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -166,7 +166,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<Parameter> GetInitialMessage()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             Models.Parameter response = new Parameter();
 
@@ -186,7 +186,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -206,7 +206,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<int> CheckIfQuestionaryHasBeenAprobed()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             int response = 0;
 
@@ -227,7 +227,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -21,7 +21,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AcsTemperature>> GetAcsTemperature()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             List<AcsTemperature> listAcsTemperature = new List<AcsTemperature>();
 
@@ -45,7 +45,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -24,7 +24,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AppointmentDay>> GetDays()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             List<AppointmentDay> listAppt = new List<AppointmentDay>();
             String request = "https://ws.example:8443/api/AppointmentDay/Day";
@@ -44,7 +44,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -66,12 +66,12 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostRequestSerview(RequestService requestService)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
             // The request is serialized with default Json.NET settings, so property names go out
             // exactly as declared on RequestService.
             string requestJson = JsonConvert.SerializeObject(requestService);
-            HttpContent httpContentJson = new StringContent(requestJson, Encoding.UTF8, "application/json");
+            using HttpContent httpContentJson = new StringContent(requestJson, Encoding.UTF8, "application/json");
             HttpResponseMessage response;
 
             try
@@ -94,7 +94,7 @@ namespace WellaTor.Services
                     throw new HttpRequestException("No se pudo conectar");
 
 
-            } catch (WebException)
+            } catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

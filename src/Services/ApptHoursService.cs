@@ -17,7 +17,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Models.AppointmentHours>> GetHours(Models.AppointmentDay appointmentDay)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             List<Models.AppointmentHours> result = new List<Models.AppointmentHours>();
 
             string _url = "https://ws.employee-portal.example:8443/api/AppointmentHour/Hours?year={year}" +
@@ -49,7 +49,7 @@ namespace WellaTor.Services
                 foreach (var item in o["data"].Children().ToList())
                     result.Add(item.ToObject<Models.AppointmentHours>());
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -16,7 +16,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Models.Clasification>> GetClasification()
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             List<Models.Clasification> result = new List<Models.Clasification>();
 
             try
@@ -43,7 +43,7 @@ namespace WellaTor.Services
                     result.Add(_clasification);
                 }
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -17,7 +17,7 @@ namespace WellaTor.Services
         public async Task<string> GetTransportationToken()
         {
             string result = "";
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject o = null;
             try
             {
@@ -35,7 +35,7 @@ namespace WellaTor.Services
                 // token can be used directly.
                 result = o["data"].ToString();
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -51,7 +51,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Models.Parameter>> GetParamsModule(string module)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             JObject o = null;
             List<Models.Parameter> result = new List<Models.Parameter>();
 
@@ -77,7 +77,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -93,7 +93,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<Models.Parameter> GetParamsRhsys()
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             JObject o = null;
 
             string _url = "https://ws.employee-portal.example:8443/api/Common/GetStringFlagRhsys";
@@ -115,7 +115,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -16,7 +16,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> SetOrder(Models.DinnerOrder dinnerOrder)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             JObject o = null;
             string result = "";
 
@@ -24,12 +24,10 @@ namespace WellaTor.Services
             {
                 var content = new StringContent(JsonConvert.SerializeObject(dinnerOrder), Encoding.UTF8, "application/json");
                 HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                HttpResponseMessage response = await HttpClient.PostAsync("https://ws.employee-portal.example:8443/api/DinnerOrder/SetDinner", content);
-                // The body is parsed before the status is checked, so a non-JSON error page fails
-                // with a parse error rather than the connection message.
-                o = JObject.Parse(await response.Content.ReadAsStringAsync());
+                using HttpResponseMessage response = await HttpClient.PostAsync("https://ws.employee-portal.example:8443/api/DinnerOrder/SetDinner", content);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
+                    o = JObject.Parse(await response.Content.ReadAsStringAsync());
                     // On HTTP 200, the server's own "result" text becomes the exception message,
                     // so the user sees the server's reason.
                     if (o["result"].ToString() != "OK")
@@ -45,7 +43,7 @@ namespace WellaTor.Services
                     throw new HttpRequestException("No se pudo conectar");
                 }
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -61,7 +59,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<int> GetUserChecked(int employeeId)
         {
-            HttpClient HttpClient = new HttpClient();
+            using HttpClient HttpClient = new HttpClient();
             int result = 0;
 
             string _url = "https://ws.employee-portal.example:8443/api/DinnerOrder/GetUserCheck?employeeId={employeeId}";
@@ -81,7 +79,7 @@ namespace WellaTor.Services
                 // on a value outside the int range.
                 result = int.Parse(o["data"].ToString());
             }
-            catch (System.Net.WebException wex)
+            catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

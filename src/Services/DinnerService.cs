@@ -21,7 +21,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Dinner>> GetDinner()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             List<Dinner> listDinner = new List<Dinner>();
             try
             {
@@ -44,10 +44,10 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                // HttpClient reports failures as HttpRequestException, not WebException, so this
-                // message is only shown when a WebException actually reaches here.
+                // HttpClient reports a lost connection as HttpRequestException over a socket failure;
+                // both that and a WebException get this message.
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
             catch (Exception ex)
@@ -60,11 +60,9 @@ namespace WellaTor.Services
 
         public async Task<List<string>> GetHoraries(string dinner)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             List<string> listStr = new List<string>();
-            // The dinner value is substituted into the query string without URL encoding, so
-            // characters such as '&' or spaces reach the server as typed.
-            string url = "https://employee-api.example:8443/api/Dinner/GetHorary?dinner={dinner}".Replace("{dinner}", dinner);
+            string url = "https://employee-api.example:8443/api/Dinner/GetHorary?dinner={dinner}".Replace("{dinner}", Uri.EscapeDataString(dinner));
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
@@ -83,7 +81,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -96,7 +94,7 @@ namespace WellaTor.Services
 
         public async Task<List<Dinner>> GetDinnerByDate(string employeeNum, string date)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             List<Dinner> listDinner = new List<Dinner>();
             string url = "https://employee-api.example:8443/api/Dinner/GetMenuByDate?employeeNum={employeeNum}&date={date}";
             try
@@ -120,7 +118,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -133,7 +131,7 @@ namespace WellaTor.Services
 
         public async Task<List<Dinner>> GetDishType()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             List<Dinner> listStr = new List<Dinner>();
 
             try
@@ -154,7 +152,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

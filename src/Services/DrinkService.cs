@@ -21,7 +21,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Drink>> GetDrinks()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject objectGlobal = null;
             List<Drink> listDrinks = new List<Drink>();
             string url = "https://employee-api.example:8443/api/Drinks/GetDrinks";
@@ -47,7 +47,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -18,7 +18,7 @@ namespace WellaTor.Services
             string url = "https://employee-api.example:8443/api/Employee/GetEmployeeInformation?employeeNum=" + employeeNum;
             JObject objectGlobal = null;
             Employee employee = new Employee();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
@@ -38,7 +38,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -14,7 +14,7 @@ namespace WellaTor.Services
     {
         public async Task<string> PostComplaint(ServiceComplaint serviceComplaint)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject objectGlobal = null;
             string response = "";
 
@@ -50,7 +50,7 @@ namespace WellaTor.Services
                     throw new HttpRequestException("No se pudo conectar");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -70,7 +70,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> SetTokenFireBase(Fire fireUser)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject objectGlobal = null;
             string response = "";
 
@@ -101,7 +101,7 @@ namespace WellaTor.Services
                     throw new HttpRequestException("No se pudo conectar");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -16,7 +16,7 @@ namespace WellaTor.Services
         {
 
             string response = "";
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             // imageName is appended unencoded, so names with spaces or '&' alter the query.
             string url = "https://employee-api.example:8443/api/ImageServe/GetImageDinner?fileName=" + imageName;
             try
@@ -25,7 +25,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -19,7 +19,7 @@ namespace WellaTor.Services
         public async Task<LoginRequest> Authenticate(LoginRequest loginRequest)
         {
             var usuario = new LoginRequest();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
 
             try
@@ -37,7 +37,7 @@ namespace WellaTor.Services
 
                 usuario = o.GetValue("data").ToObject<LoginRequest>();
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -55,7 +55,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> ChangePasswordFirstTime(LoginRequest loginRequest)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             string response = "";
             try
             {
@@ -74,7 +74,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -93,7 +93,7 @@ namespace WellaTor.Services
         public async Task<LoginRequest> ChangePassword(LoginRequest loginRequest)
         {
             var usuario = new LoginRequest();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
 
             try
@@ -115,7 +115,7 @@ namespace WellaTor.Services
 
               
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -133,7 +133,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> ValidateEmployeeData(LoginRequest loginRequest)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             string response = "";
 
@@ -153,7 +153,7 @@ namespace WellaTor.Services
                     throw new Exception(o.GetValue("data").ToString());
                 }    
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -172,7 +172,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> SetUserFirstTime(LoginRequest loginRequest)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             string response = "";
 
@@ -192,7 +192,7 @@ namespace WellaTor.Services
                     throw new Exception(o.GetValue("data").ToString());
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -211,7 +211,7 @@ namespace WellaTor.Services
         public async Task<string> TermsConditions()
         {
             string jsonResponse = "";
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             string requestUri = "https://api.employee-portal.example:8443/api/Login/TermAndConditions?type={type}";
 
             requestUri = requestUri.Replace("{type}", "TERMS_CONDITIONS");
@@ -226,7 +226,7 @@ namespace WellaTor.Services
                 jsonResponse = jsonDeserialized.GetValue("data").ToString();
 
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -245,7 +245,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> GetDeviceActivation(LoginRequest loginRequest)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             string response = "";
 
@@ -265,7 +265,7 @@ namespace WellaTor.Services
                     throw new Exception(o.GetValue("data").ToString());
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

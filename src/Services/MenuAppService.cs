@@ -19,7 +19,7 @@ namespace WellaTor.Services
         public async Task<List<MenuApp>> GetMenuToShow(string menuGrp)
         {
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             var menuAppList = new List<MenuApp>();
             string requestUri = "https://api.employee-portal.example:8443/api/MenuApp/GetMenuConf?menuGrp={menuGrp}";
@@ -43,7 +43,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (System.Net.WebException ex)
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

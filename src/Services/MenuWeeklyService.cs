@@ -18,7 +18,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<MenuWeekly>> GetWeeklyMenu()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             List<MenuWeekly> lista = new List<MenuWeekly>();
             try
@@ -34,7 +34,7 @@ namespace WellaTor.Services
 
                 lista = o["data"].ToObject<List<MenuWeekly>>();
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -21,7 +21,7 @@ namespace WellaTor.Services
         public async Task<List<MyRequestServ>> GetMyServices()
         {
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             List<MyRequestServ> myServices = new List<MyRequestServ>();
             string requestUri = "https://api.employee-portal.example:8443/api/MyRequest/GetUserServicesRequest?user={user}";
@@ -44,7 +44,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (System.Net.WebException ex)
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

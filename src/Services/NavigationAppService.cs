@@ -17,7 +17,7 @@ namespace WellaTor.Services
         public async Task<string> SetNavigation(string employee, string module)
         {
             string navigationResponse = "";
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             string requestUri = "https://api.employee-portal.example:8443/api/HistNav/HistNavUser?employeeNum={employee}&module={module}";
 
@@ -37,7 +37,7 @@ namespace WellaTor.Services
                     throw new Exception("Error al registrar navigacion");
                 }
             }
-            catch (System.Net.WebException ex)
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -20,7 +20,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<News>> GetNews()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             List<News> newsWithImages = new List<News>();
             string requestUri = "https://api.employee-portal.example:8443/api/News/GetNews?user={user}".Replace("{user}", User.employeeNumber);
@@ -46,7 +46,7 @@ namespace WellaTor.Services
                 
 
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -65,7 +65,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> SetViewCounter(NewsAction newsAction)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             string response = "";
             string requestURi = "https://api.employee-portal.example:8443/api/News/SetViewCounter/";
@@ -74,12 +74,12 @@ namespace WellaTor.Services
                
                 var json = JsonConvert.SerializeObject(newsAction);
 
-                var content = new StringContent(json, Encoding.UTF8, "application/json");
+                using var content = new StringContent(json, Encoding.UTF8, "application/json");
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var responsePost = await client.PostAsync(requestURi, content);
-                o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
+                using var responsePost = await client.PostAsync(requestURi, content);
                 if (responsePost.StatusCode == HttpStatusCode.OK)
                 {
+                    o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
                     if (o["result"].ToString() != "OK")
                     {
                         throw new Exception("Hubo un incoveniente en el acceso a la información.");
@@ -91,7 +91,7 @@ namespace WellaTor.Services
                     throw new HttpRequestException("No se pudo conectar");
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -108,11 +108,11 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<NewsAction> GetNewsInfoEmp(string user, int newsId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject o = null;
             NewsAction newsAction = new NewsAction();
             string requestUri = "https://api.employee-portal.example:8443/api/News/GetNewsInfoEmp?newsId={newsId}&userId={userId}"
-                .Replace("{userId}", User.employeeNumber)
+                .Replace("{userId}", user)
                 .Replace("{newsId}", newsId.ToString());
             try
             {
@@ -126,7 +126,7 @@ namespace WellaTor.Services
 
                 newsAction = o.GetValue("data").ToObject<NewsAction>();
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -20,7 +20,7 @@ namespace WellaTor.Services
     {
         public async Task<List<NotificationVw>> GetUserNotifications()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<NotificationVw> notificationVws = new List<NotificationVw>();
             string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetNotification?employeeNum={employeeNum}";
             apiUrl = apiUrl.Replace("{employeeNum}", User.employeeNumber);
@@ -58,7 +58,7 @@ namespace WellaTor.Services
                     notificationVws = notificationVws.OrderByDescending(x => x.notificationTrnId).ToList();
                 }
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return notificationVws;
         }
@@ -69,7 +69,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostNotificationRead(NotificationVw notificationVw)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             string data = "";
             string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/PostNotificationRead";
@@ -99,7 +99,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return data;
@@ -109,11 +109,9 @@ namespace WellaTor.Services
         public async Task<int> GetCountUnread()
         {
             int data = 0;
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<NotificationVw> notificationVws = new List<NotificationVw>();
-            // The employee number is appended with no parameter name after "?", unlike the other
-            // endpoints, so the server receives it as a bare query string.
-            string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetCountUnRead?{employeeNum}";
+            string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetCountUnRead?employeeNum={employeeNum}";
             apiUrl = apiUrl.Replace("{employeeNum}", User.employeeNumber);
             try
             {
@@ -127,7 +125,7 @@ namespace WellaTor.Services
                     data = int.Parse(jsonResult["data"].ToString());
 
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return data;
         }

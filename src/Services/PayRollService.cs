@@ -13,7 +13,7 @@ namespace WellaTor.Services
     {
         public async Task<List<PayRollDeduction>> GetPayRollDeductions()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jsonData = null;
             List<PayRollDeduction> deductions = new List<PayRollDeduction>();
             // The employee number is substituted into the query string as-is, with no URL
@@ -45,7 +45,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.".ToString());
             }
-            catch (System.Net.WebException)
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 // Maps a lost connection to a user-facing Spanish message. Other failures leave
                 // through the general handler below.
@@ -61,7 +61,7 @@ namespace WellaTor.Services
 
         public async Task<List<PayRollFoodDeduction>> GetPayRollFoodDeductions(int week)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jsonData = null;
             List<PayRollFoodDeduction> deductions = new List<PayRollFoodDeduction>();
             // The week argument is sent as the hdrid parameter. It is written in its invariant
@@ -86,7 +86,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.".ToString());
             }
-            catch (System.Net.WebException)
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -17,7 +17,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Plant>> GetPlants()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<Plant> plants = new List<Plant>();
             string apiUrl = "https://ws.employee-portal.example:8443/api/Plant/GetPlants/";
 
@@ -37,7 +37,7 @@ namespace WellaTor.Services
                     plants.Add(emp.ToObject<Plant>());
                 }
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return plants;
         }

@@ -17,7 +17,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<RoutePoint> GetLastPoint(long trackerId)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             RoutePoint routePoint = new RoutePoint();
 
@@ -41,7 +41,7 @@ namespace WellaTor.Services
                     routePoint.lng = double.Parse(lastPoint["lng"].ToString());
                 }
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return routePoint;
         }

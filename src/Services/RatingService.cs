@@ -20,7 +20,7 @@ namespace WellaTor.Services
     {
         public async Task<List<RatingOptions>> GetServiceOptions(string serviceType)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             List<RatingOptions> options = new List<RatingOptions>();
             string apiUrl = @"https://ws.employee-portal.example:8443/api/Rating/GetServiceOptions?serviceType={serviceType}";
@@ -42,7 +42,7 @@ namespace WellaTor.Services
                 }
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return options;
@@ -54,7 +54,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostRating(RatingView ratingView)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             string data = "";
             string apiUrl = "https://ws.employee-portal.example:8443/api/Rating/PostRating";
@@ -83,7 +83,7 @@ namespace WellaTor.Services
                
 
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return data;
@@ -95,7 +95,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<DinnerOrder> GetPendingRate()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             DinnerOrder dinnerOrder = null;
             string apiUrl = "https://ws.employee-portal.example:8443/api/Rating/GetPendingRate?employeeId={employeeId}";
@@ -109,7 +109,7 @@ namespace WellaTor.Services
                 if (jsonResult.GetValue("result").ToString() == "OK") dinnerOrder = JsonConvert.DeserializeObject<DinnerOrder>(jsonResult["data"].ToString());
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return dinnerOrder;

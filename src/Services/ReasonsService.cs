@@ -16,7 +16,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Reasons>> GetReasons(string complaintType)
         {
-            System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
             JObject jsonResult = null;
             List<Reasons> reasons = new List<Reasons>();
             
@@ -39,7 +39,7 @@ namespace WellaTor.Services
                 }
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (System.Net.WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return reasons;

@@ -22,7 +22,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<string>> GetRhRequestType()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject jsonResult = null;
             List<string> options = new List<string>();
             try
@@ -36,7 +36,7 @@ namespace WellaTor.Services
                     options = jsonResult["data"].ToObject<List<string>>();
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
 
             return options;
@@ -48,7 +48,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<RhRequests>> GetUserRhRequest(string employeeNum)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<RhRequests> rhRequests = new List<RhRequests>();
             try
             {
@@ -60,7 +60,7 @@ namespace WellaTor.Services
                 else
                     rhRequests = jsonResult["data"].ToObject<List<RhRequests>>();
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return rhRequests;
         }
@@ -71,7 +71,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task PostRhRequest(RhRequests rhRequest)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             try
             {
                 string strJSON = JsonConvert.SerializeObject(rhRequest);
@@ -79,7 +79,7 @@ namespace WellaTor.Services
 
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
 
-                var response = await httpClient.PostAsync("https://ws.employee-portal.example:8443/api/RhRequest/PostRhRequest/", content);
+                using var response = await httpClient.PostAsync("https://ws.employee-portal.example:8443/api/RhRequest/PostRhRequest/", content);
                 // Here the status is checked before parsing, so a non-JSON error body gives the
                 // status error, not a parse error.
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -90,14 +90,14 @@ namespace WellaTor.Services
                 }
                 else throw new Exception("Error http status code");
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
         }
 
         public async Task<string> GetInstructions(string inType)
         {
             string data = "";
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<RhRequests> rhRequests = new List<RhRequests>();
             string apiUrl = "https://ws.employee-portal.example:8443/api/RhRequest/GetInstructions?inType={inType}";
             try
@@ -114,7 +114,7 @@ namespace WellaTor.Services
                 else
                     data = jsonResult["data"].ToString();
             }
-            catch (WebException ex) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
             catch (Exception ex) { throw ex; }
             return data;
         }

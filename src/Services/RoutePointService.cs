@@ -20,7 +20,7 @@ namespace WellaTor.Services
     {
         public async Task<List<RoutePoint>> GetRoutePoints(long routeId, string shift)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<RoutePoint> lstRoutePoints = new List<RoutePoint>();
 
@@ -39,10 +39,10 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                // GetStringAsync reports transport failures as HttpRequestException, so this
-                // branch applies only when a WebException surfaces; other failures fall to the
+                // GetStringAsync reports transport failures as HttpRequestException over a socket
+                // failure; those and a WebException take this branch, other failures fall to the
                 // general catch.
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -25,7 +25,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<RouteSchedule>> GetRoutePointBegin(string shift)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<RouteSchedule> lstRouteScheduleBegin = new List<RouteSchedule>();
             // The URL is built before the try block, so a null shift throws from Replace without
@@ -46,7 +46,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -66,7 +66,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Route>> GetRoutesByShift(string shift)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<Route> lstRoute = new List<Route>();
             string myKey = "https://api.example:8443/api/Route/GetRouteByShift?shift={shift}".Replace("{shift}", shift);
@@ -83,7 +83,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -101,7 +101,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Route>> GetRouteData(string shift, long routeId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<Route> lstRoute = new List<Route>();
             string myKey = "https://api.example:8443/api/Route/GetRouteData?shift={shift}&routeId={routeId}".Replace("{shift}", shift).Replace("{routeId}", routeId.ToString());
@@ -118,7 +118,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -135,7 +135,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> SaveRoutePref(TPrefrence tPreference)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             string result = "";
 
@@ -160,7 +160,7 @@ namespace WellaTor.Services
                 else
                     throw new HttpRequestException("No se pudo conectar");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -18,7 +18,7 @@ namespace WellaTor.Services
     {
         public async Task<List<RouteVehicleConfig>> GetRoutesOfDay(string date, string shift)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<RouteVehicleConfig> lstRouteVehicleConfig = new List<RouteVehicleConfig>();
             // The date is inserted verbatim, so its format must be the one the API expects;
@@ -39,7 +39,7 @@ namespace WellaTor.Services
                 else
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
-            catch (WebException wex)
+            catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

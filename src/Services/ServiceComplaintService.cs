@@ -20,7 +20,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostComplaint(ServiceComplaint serviceComplaint)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
 
@@ -57,7 +57,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -75,7 +75,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AnswerComplaint>> GetAnswerComplaint(string user)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
 
@@ -113,7 +113,7 @@ namespace WellaTor.Services
 
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -130,7 +130,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<AnswerComplaint>> GetAnswerDetails(int complaintId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
 
@@ -158,7 +158,7 @@ namespace WellaTor.Services
                     complaintDetails.Add(answer.ToObject<AnswerComplaint>());
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -19,7 +19,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Shift>> GetListOfShift()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             List<Shift> shifts = new List<Shift>();
             string URL = "https://ws.example:8443/api/Shift/GetListShift/";
@@ -46,7 +46,7 @@ namespace WellaTor.Services
                 }
             }
 
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -19,7 +19,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<RoutePoint>> GetRouteTck(int tckId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
             List<RoutePoint> routes = new List<RoutePoint>();
@@ -49,7 +49,7 @@ namespace WellaTor.Services
                 }
             }
 
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -67,7 +67,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Tck>> GetCoordsTck(int tckId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
             List<Tck> routes = new List<Tck>();
@@ -93,7 +93,7 @@ namespace WellaTor.Services
                 }
             }
 
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

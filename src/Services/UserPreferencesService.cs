@@ -17,7 +17,7 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<string> PostPreference(UserPreferences userPref)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             JObject content = null;
 
@@ -34,15 +34,12 @@ namespace WellaTor.Services
                 // this runs.
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
 
-                var response = await client.PostAsync("https://ws.example:8443/api/Preference/Preference/", httpContent);
-                // The body is read and parsed before the status check; a non-JSON reply on failure
-                // throws a parse error instead of the connection message.
-                content = JObject.Parse(await response.Content.ReadAsStringAsync());
-
+                using var response = await client.PostAsync("https://ws.example:8443/api/Preference/Preference/", httpContent);
                 // Only exactly 200 counts as success; other 2xx codes such as 201 fall into the
                 // "No se pudo conectar" branch.
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
+                    content = JObject.Parse(await response.Content.ReadAsStringAsync());
                     if (content["result"].ToString() != "OK")
                     {
                         throw new Exception("Hubo un incoveniente en el acceso a la información.");
@@ -56,7 +53,7 @@ namespace WellaTor.Services
                 }
 
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }

@@ -26,7 +26,7 @@ namespace WellaTor.Services
 
             // A new HttpClient is built per call, so headers set here never leak into other
             // requests.
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
             
             JObject jsonObj = null;
@@ -57,10 +57,10 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                // Only a WebException gets the connectivity message. A failure from GetStringAsync
-                // surfaces as HttpRequestException, so it goes to the general catch instead.
+                // Only a lost connection (a WebException or a socket failure) gets the connectivity
+                // message; an error status from GetStringAsync goes to the general catch instead.
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
             catch (Exception ex)
@@ -76,7 +76,7 @@ namespace WellaTor.Services
         //Obtengo el listado de vehiculos
         public async Task<List<Vehicle>> GetVehicules()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
             JObject jsonObj = null;
 
@@ -103,7 +103,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
@@ -118,15 +118,14 @@ namespace WellaTor.Services
         //Obtengo el vehiculo por código
         public async Task<Vehicle> GetVehicleByCode(string vehicleCode)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", User.securityToken);
             JObject jsonObj = null;
 
             Vehicle vehicle = new Vehicle();
 
-            // vehicleCode is inserted without URL encoding, so characters such as '&', '#' or
-            // spaces change the query. A null code leaves the parameter empty.
-            string url = "https://api.example:8443/api/Vehicle/GetVehicleByCode?vehicleCode={vehicleCode}".Replace("{vehicleCode}", vehicleCode);
+            // A null code leaves the parameter empty.
+            string url = "https://api.example:8443/api/Vehicle/GetVehicleByCode?vehicleCode={vehicleCode}".Replace("{vehicleCode}", Uri.EscapeDataString(vehicleCode ?? ""));
 
             try
             {
@@ -146,7 +145,7 @@ namespace WellaTor.Services
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
             }
