@@ -50,7 +50,7 @@ namespace WellaTor
         /// Bandera de que si hay un platillo seleccionado.
         /// </summary>
         public static readonly BindableProperty DishSelectedProperty =
-            BindableProperty.Create("DishSelected", typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+            BindableProperty.Create("DishSelected", typeof(bool), typeof(BelretorEats), null, BindingMode.OneWay);
 
         /// <summary>
         /// Bound to BtnBuyCar.IsEnabled in XAML, so setting it enables or disables the cart button.
@@ -62,7 +62,7 @@ namespace WellaTor
         }
 
         public static readonly BindableProperty IsNotBusyProperty =
-            BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+            BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BelretorEats), null, BindingMode.OneWay);
 
         public bool IsNotBusy
         {

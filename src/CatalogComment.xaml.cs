@@ -12,7 +12,7 @@ namespace WellaTor
 
     public partial class CatalogComment : ContentPage
     {
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty),null,BindingMode.OneWay);
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(CatalogComment),null,BindingMode.OneWay);
         public string suggestionType { get; set; }
         public RouteVehicleConfig rvConfig { get; set; }
         public Dinner dinner { get; set; }

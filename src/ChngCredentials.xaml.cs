@@ -18,7 +18,7 @@ namespace WellaTor
         /// Bound to the save button's IsEnabled to block a second submission while a request is
         /// running.
         /// </summary>
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(ChngCredentials), null, BindingMode.OneWay);
 
         public bool IsNotBusy
         {

@@ -13,7 +13,7 @@ namespace WellaTor
     public partial class FonacotSchedule
     {
         public static readonly BindableProperty isNotBusyProperty =
-            BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(FonacotSchedule), null, BindingMode.TwoWay);
 
         public bool isNotBusy
         {

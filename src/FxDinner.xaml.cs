@@ -18,7 +18,7 @@ namespace WellaTor
         public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create(
             propertyName: "isNotBusy",
             returnType: typeof(bool),
-            declaringType: typeof(BindableProperty),
+            declaringType: typeof(FxDinner),
             defaultValue: null);
 
         public bool isNotBusy

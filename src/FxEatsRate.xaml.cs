@@ -15,7 +15,7 @@ namespace WellaTor
     public partial class FxEatsRate : ContentPage, INotifyPropertyChanged
     {
         public static readonly BindableProperty IsNotBusyProperty =
-            BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), null,
+            BindableProperty.Create("IsNotBusy", typeof(bool), typeof(FxEatsRate), null,
                 BindingMode.OneWay);
 
         private string _selectedStar;

@@ -10,7 +10,7 @@ namespace WellaTor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginFsTime : ContentPage
     {
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), true, BindingMode.OneWay);
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(LoginFsTime), true, BindingMode.OneWay);
         /// <summary>
         /// Acceso al control display busy
         /// </summary>

@@ -13,7 +13,7 @@ namespace WellaTor
         public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create(
            propertyName: "IsNotBusy",
            returnType: typeof(bool),
-           declaringType: typeof(BindableProperty));
+           declaringType: typeof(MainPage));
 
         public bool IsNotBusy
         {

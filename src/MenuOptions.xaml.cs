@@ -20,8 +20,8 @@ namespace WellaTor
         /// Both properties pass null as the default for a bool, and the constructor sets each
         /// explicitly before anything reads them.
         /// </summary>
-        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
-        public static readonly BindableProperty isQuestionaryVisibleProperty = BindableProperty.Create(nameof(isQuestionaryVisible), typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
+        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(MenuOptions), null, BindingMode.TwoWay);
+        public static readonly BindableProperty isQuestionaryVisibleProperty = BindableProperty.Create(nameof(isQuestionaryVisible), typeof(bool), typeof(MenuOptions), null, BindingMode.TwoWay);
         /// <summary>
         /// The tiles bind IsEnabled to this, so a true value is what lets them respond to taps;
         /// TurnOnOff is the usual way it changes.

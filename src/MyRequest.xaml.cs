@@ -12,7 +12,7 @@ namespace WellaTor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyRequest : ContentPage
     {
-        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create(nameof(isNotBusy), typeof(bool), typeof(MyRequest), null, BindingMode.OneWay);
         public bool isNotBusy
         {
             get { return (bool)GetValue(isNotBusyProperty); }

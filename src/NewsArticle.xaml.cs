@@ -17,7 +17,7 @@ namespace WellaTor
         /// TurnOnOff setting a value first.
         /// </summary>
         public static readonly BindableProperty IsNotBusyProperty =
-            BindableProperty.Create(nameof(IsNotBusy), typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay, null, null);
+            BindableProperty.Create(nameof(IsNotBusy), typeof(bool), typeof(NewsArticle), null, BindingMode.OneWay, null, null);
         public bool IsNotBusy
         {
             get => (bool)GetValue(IsNotBusyProperty);

@@ -17,7 +17,7 @@ namespace WellaTor
         /// Setting it always goes through TurnOnOff, which keeps it the inverse of the spinner
         /// state.
         /// </summary>
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create(nameof(IsNotBusy), typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create(nameof(IsNotBusy), typeof(bool), typeof(NewsHdr), null, BindingMode.OneWay);
         public int scrollToId = 0;
         public bool hasLoaded { get; set; }
 

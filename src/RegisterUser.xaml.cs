@@ -14,8 +14,8 @@ namespace WellaTor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RegisterUser : ContentPage
     {
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
-        public static readonly BindableProperty TextNotBusyProperty = BindableProperty.Create("TextNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(RegisterUser), null, BindingMode.TwoWay);
+        public static readonly BindableProperty TextNotBusyProperty = BindableProperty.Create("TextNotBusy", typeof(bool), typeof(RegisterUser), null, BindingMode.TwoWay);
         public bool TextNotBusy { get => (bool)GetValue(TextNotBusyProperty); set => SetValue(TextNotBusyProperty, value); }
         public bool IsNotBusy { get => (bool)GetValue(IsNotBusyProperty); set => SetValue(IsNotBusyProperty, value); }
 

@@ -15,7 +15,7 @@ namespace WellaTor
         /// Default value is null, so the getter's cast to bool would fail if read before the first
         /// TurnOnOff call sets it.
         /// </summary>
-        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.OneWay);
+        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(RhMenu), null, BindingMode.OneWay);
         public bool isNotBusy
         {
             set { base.SetValue(isNotBusyProperty, value); }

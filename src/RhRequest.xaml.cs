@@ -14,7 +14,7 @@ namespace WellaTor
     {
         ObservableCollection<RhRequests> oRhRequests;
         public static readonly BindableProperty isNotBusyProperty = 
-            BindableProperty.Create("isNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
+            BindableProperty.Create("isNotBusy", typeof(bool), typeof(RhRequest), null, BindingMode.TwoWay);
         public bool isNotBusy
         {
             get { return (bool)GetValue(isNotBusyProperty); }

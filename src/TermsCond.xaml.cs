@@ -1,7 +1,7 @@
 namespace WellaTor {
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class TermsCond : global::Xamarin.Forms.ContentPage {
-        public static readonly global::Xamarin.Forms.BindableProperty IsNotBusyProperty = global::Xamarin.Forms.BindableProperty.Create("IsNotBusy", typeof(bool), typeof(global::Xamarin.Forms.BindableProperty), null, global::Xamarin.Forms.BindingMode.TwoWay);
+        public static readonly global::Xamarin.Forms.BindableProperty IsNotBusyProperty = global::Xamarin.Forms.BindableProperty.Create("IsNotBusy", typeof(bool), typeof(global::WellaTor.TermsCond), null, global::Xamarin.Forms.BindingMode.TwoWay);
         public bool IsNotBusy {
             get {
                 return (bool)GetValue(IsNotBusyProperty);

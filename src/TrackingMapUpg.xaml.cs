@@ -19,7 +19,7 @@ namespace WellaTor
 
 
         public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create(
-            nameof(IsNotBusy), typeof(bool), typeof(BindableProperty),
+            nameof(IsNotBusy), typeof(bool), typeof(TrackingMapUpg),
             defaultBindingMode: BindingMode.TwoWay
         );
 

@@ -15,7 +15,7 @@ namespace WellaTor
     {
         #region Atributtes
 
-        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty));
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(TrackingTruck));
 
         public int tckId;
 

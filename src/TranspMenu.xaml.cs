@@ -18,7 +18,7 @@ namespace WellaTor
         /// </summary>
         bool hasAppered;
 
-        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(BindableProperty), null, BindingMode.TwoWay);
+        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(TranspMenu), null, BindingMode.TwoWay);
         public bool isNotBusy
         {
             get { return (bool)GetValue(isNotBusyProperty); }
