@@ -116,7 +116,7 @@ namespace WellaTor
                 // result, so deleting text widens the list again. The search text is upper-cased
                 // and Contains is case-sensitive, so a label matches only where its own characters
                 // are upper-case.
-                this.lstRutas.ItemsSource = oRvConfig.Where(o => o.routeLabel.Contains(this.sbRuta.Text.ToUpper()));
+                this.lstRutas.ItemsSource = oRvConfig.Where(o => o.routeLabel.Contains((this.sbRuta.Text ?? "").ToUpper()));
             }
         }
         async void DpDate_DateSelected(object sender, DateChangedEventArgs e)

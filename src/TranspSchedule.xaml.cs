@@ -92,11 +92,13 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 this.TurnOnOff(false);
+                this.lstSchedule.IsRefreshing = false;
                 await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
             }
             catch (Exception ex)
             {
                 this.TurnOnOff(false);
+                this.lstSchedule.IsRefreshing = false;
                 await DisplayAlert("Error", ex.Message, "OK");
             }
         }
@@ -129,7 +131,7 @@ namespace WellaTor
             {
                 if (oRouteSchedule != null && oRouteSchedule.Count > 0)
                 {
-                    this.lstSchedule.ItemsSource = oRouteSchedule.Where(o => o.routeLabel.Contains(this.sbRuta.Text.ToUpper()));
+                    this.lstSchedule.ItemsSource = oRouteSchedule.Where(o => o.routeLabel.Contains((this.sbRuta.Text ?? "").ToUpper()));
                 }
             }
             catch (Exception ex)
@@ -161,10 +163,12 @@ namespace WellaTor
             }
             catch (System.Net.Http.HttpRequestException)
             {
+                this.TurnOnOff(false);
                 await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
             }
             catch (Exception ex)
             {
+                this.TurnOnOff(false);
                 await DisplayAlert("Error", ex.Message, "OK");
             }
         }
@@ -200,8 +204,7 @@ namespace WellaTor
                 preference.preferenceClass = "ROUTE";
                 preference.preferenceIsPrimary = "1";
                 preference.value1 = selectedRow.routeLabel;
-                // If no shift is selected, this throws and the error is shown. The spinner then
-                // stays on, because TurnOnOff(false) is skipped.
+                // If no shift is selected, this throws and the error is shown.
                 preference.value2 = selectedShift.shiftId;
                 preference.status = "1";
                 await preferenceService.PostPreference(preference);
@@ -209,6 +212,7 @@ namespace WellaTor
             }
             catch (Exception ex)
             {
+                this.TurnOnOff(false);
                 await DisplayAlert("Error", ex.Message, "OK");
             }
         }

@@ -100,9 +100,8 @@ namespace WellaTor
 				if (routesList != null && routesList.Count > 0)
 				{
 					// The search text is upper-cased and routeLabel is matched case-sensitively,
-					// so this match only works if route labels are stored in upper case. The catch
-					// below shows an alert if the search text is null.
-					lstRoutes.ItemsSource = routesList.Where(o => o.routeLabel.Contains(sbSearch.Text.ToUpper()));
+					// so this match only works if route labels are stored in upper case.
+					lstRoutes.ItemsSource = routesList.Where(o => o.routeLabel.Contains((sbSearch.Text ?? "").ToUpper()));
 				}
 			}
 			catch (HttpRequestException)
@@ -170,11 +169,12 @@ namespace WellaTor
 				{
 					return;
 				}
-				// This branch only shows an alert and then keeps going. SetPreferences then reads
-				// a null shift, and the resulting exception is shown as an error.
+				// With no shift chosen (the picker's items are replaced each time the page appears)
+				// nothing is saved; the user picks a shift first.
 				if (pckShift.SelectedItem == null)
 				{
 					await DisplayAlert("Aviso", "Seleccionar turno", "OK");
+					return;
 				}
 				Route route = lstRoutes.SelectedItem as Route;
 				SetPreferences();

@@ -48,6 +48,8 @@ public class SuggestionTests : JobTest
 
         screen = Run("type sbRuta mesa");
         Assert.DoesNotContain("Label: OTAY", screen);
+        Phone.OnUi(() => ((Xamarin.Forms.SearchBar)Phone.CurrentPage.FindByName("sbRuta")).Text = null); // its cancel button
+        Assert.Contains("Label: OTAY", Run("show"));
         Run("select lstRutas 1");
         // The second LA MESA row is the weekday-only truck.
         var config = Server.Store.Rows("rvConfigs").Last(c => (long)c["routeId"] == 1 && (string)c["shiftId"] == "MAT_IN");

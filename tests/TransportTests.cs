@@ -15,6 +15,9 @@ public class TransportTests : JobTest
 
     string Pref(string key) => Phone.OnUi(() => Preferences.Get(key, ""));
 
+    /// <summary>The search bar's cancel button: its text becomes null.</summary>
+    void CancelSearch(string name) => Phone.OnUi(() => Phone.CurrentPage.FindByName<SearchBar>(name).Text = null);
+
     string Text(string name) => Phone.OnUi(() => Phone.CurrentPage.FindByName<Label>(name).Text);
 
     CustomMapUpg Map => Phone.CurrentPage.FindByName<CustomMapUpg>("myMap");
@@ -91,6 +94,24 @@ public class TransportTests : JobTest
     }
 
     [Fact]
+    public void J21_CancelledSearchWidensAndFailedRequestsLeaveNoSpinner()
+    {
+        Login();
+        Run("tap btnTransp");
+        Run("tap btnTrapRep");
+        Run("select pckShift VESPERTINO ENTRADA");
+        Run("type sbRuta ota");
+        CancelSearch("sbRuta");
+        Assert.Contains("Label: LA MESA", Run("show"));
+
+        lock (Server.Store.Sync) Server.Store.Tokens.Clear(); // the session ends: every request fails
+        Assert.DoesNotContain("aiLoading: running", Run("select pckShift MATUTINO ENTRADA"));
+        Assert.DoesNotContain("aiLoading: running", Run("select lstSchedule OTAY"));
+        Assert.DoesNotContain("lstSchedule: refreshing", Run("refresh lstSchedule"));
+        Assert.Contains("Hubo un incoveniente", LastAlert);
+    }
+
+    [Fact]
     public void J22_SettingsSaveRouteOpenMapAndGearPopsBack()
     {
         Login(timeZone: ZoneAtHour(10));
@@ -111,6 +132,24 @@ public class TransportTests : JobTest
         Assert.Equal(("1", "LA MESA", "MAT_IN"), (Pref("routeID"), Pref("routeDesc"), Pref("shiftID")));
         Assert.Equal(PathOf(1), Polyline().Select(p => (p.Latitude, p.Longitude)));
         Assert.Contains("PAGE TranspMenu", Run("back"));
+    }
+
+    [Fact]
+    public void J22_RouteTappedWithNoShiftSavesNothing()
+    {
+        Login();
+        Run("tap btnTransp");
+        Run("tap btnFon");
+        Run("select pckShift VESPERTINO ENTRADA");
+        Run("type sbSearch ota");
+        CancelSearch("sbSearch");
+        Assert.Contains("Label: LA MESA", Run("show"));
+
+        Run("flyout Notificaciones");
+        Run("flyout Inicio"); // the page appears again and reloads the shifts: none is chosen
+        Assert.Contains("PAGE TransportSettings", Run("select lstRoutes OTAY"));
+        Assert.EndsWith("Aviso: Seleccionar turno [OK]", LastAlert);
+        Assert.Equal(("", "", ""), (Pref("routeID"), Pref("routeDesc"), Pref("shiftID")));
     }
 
     [Fact]
