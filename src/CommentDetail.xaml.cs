@@ -23,8 +23,8 @@ namespace WellaTor
         }
 
         /// <summary>
-        /// Runs each time the page appears, and nothing clears stkAnswer first, so returning to the
-        /// page appends the answers a second time.
+        /// Runs each time the page appears; GetCommentDetails clears stkAnswer first, so returning to
+        /// the page shows the answers once.
         /// </summary>
         protected override async void OnAppearing()
         {
@@ -58,6 +58,7 @@ namespace WellaTor
             {
                 // Index 0 is treated as the newest answer, so the list must arrive newest first;
                 // an empty list adds nothing and shows no message.
+                stkAnswer.Children.Clear();
                 for (int i = 0; i < lstAnswers.Count; i++)
                 {
                     Label lblStatus = new Label();

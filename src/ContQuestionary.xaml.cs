@@ -232,14 +232,19 @@ namespace WellaTor
                 var tAcsQuestService = new AcsQuestionaryVwService();
                 var tResultSet = new List<AcsQuestionaryVw>();
 
+                // A reload starts with no shutdown/travel section, so one that is not loaded again
+                // below is neither shown nor posted with stale rows.
+                acsQuestionVwLstVacation.Clear();
+                SlVacationQ.IsVisible = false;
+
                 var haveAnswered = await tAcsQuestService.CheckIfQuestionaryHasBeenAprobed();
 
                 tResultSet = await tAcsQuestService.GetQuestionaryVacation();
 
                 if (vacationQuestAvai == "0" || haveAnswered == 1)
                 {
-                    // IsVisible is still false from the XAML at this point. HeightRequest 0 also
-                    // keeps the header from taking any space.
+                    // IsVisible is already false at this point. HeightRequest 0 also keeps the
+                    // header from taking any space.
                     SlVacationQ.HeightRequest = 0;
                     return;
                 }
@@ -374,7 +379,7 @@ namespace WellaTor
             {
                 var tService = new AcsTemperatureService();
                 var tAcsQuestService = new AcsQuestionaryVwService();
-                var date = DpDate.Date.ToString("dd-MMM-yy").Replace(".", string.Empty);
+                var date = DpDate.Date.ToString("dd-MMM-yy", CultureInfo.InvariantCulture).Replace(".", string.Empty);
 
                 var tResultSet = new List<AcsQuestionaryVw>();
 
@@ -398,6 +403,10 @@ namespace WellaTor
                             TxtTemperature.Text = System.Convert.ToString(item.temperature);
 
                         }
+                    }
+                    else
+                    {
+                        TxtTemperature.Text = 0.ToString();
                     }
 
                 }
@@ -776,7 +785,7 @@ namespace WellaTor
 
         /// <summary>
         /// Answering Yes clears all three return options, so the user has to choose one again.
-        /// Answering No hides those options.
+        /// Answering No hides those options and resets their answers.
         /// </summary>
         private void ChkRes3_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
@@ -794,6 +803,9 @@ namespace WellaTor
             {
                 LblRes3.Text = "No";
                 Slreturningdays.IsVisible = false;
+                SetValueQ("ST04", false);
+                SetValueQ("ST05", false);
+                SetValueQ("ST06", false);
             }
             SetValueQ("ST03", tChk.IsChecked);
         }

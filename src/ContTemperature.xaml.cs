@@ -100,6 +100,9 @@ namespace WellaTor
         {
             try
             {
+                // With no day list (its load failed and was already alerted) there is nothing to chart.
+                if (AcsTemperatureDayLst == null) return;
+
                 AcsTemperatureService service = new AcsTemperatureService();
 
                 PlotModel model = new PlotModel();
@@ -138,6 +141,7 @@ namespace WellaTor
                     AbsoluteMinimum = 0
                 };
                 var listaCategories = new List<string>();
+                var dayLetters = new Dictionary<DateTime, string>();
 
                 model.Title = "";
 
@@ -145,25 +149,22 @@ namespace WellaTor
 
                 foreach (var item in AcsTemperatureLst)
                 {
-                    // Adds each day letter only once, in the order it first appears, so two days
-                    // with the same letter share one label.
-                    if (listaCategories.Contains(item.firstLetterDay) == false)
-                    {
-                        listaCategories.Add(item.firstLetterDay);
-                    }
+                    // Keeps each day's letter under its date, so two days with the same letter
+                    // still get a label each.
+                    dayLetters[DateTime.ParseExact(item.creationDate, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture).Date] = item.firstLetterDay;
                 }
 
                 // Keeps days from six days before today through today, so up to seven days. It
                 // parses the date with the invariant culture and a fixed "M/d/yyyy hh:mm:ss tt"
                 // pattern, so a differently shaped date string throws here. Days are ordered
-                // oldest first, so each column pair lines up with a category label by position
-                // only.
+                // oldest first.
                 foreach (var x in AcsTemperatureDayLst.Where(x => DateTime.ParseExact(x.date, "M/d/yyyy hh:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture).Date >= DateTime.Now.AddDays(-6).Date).ToList().Select(n => new { fDate = DateTime.ParseExact(n.date, "M/d/yyyy hh:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture), ft = n.firstTemperature, lt = n.lastTemperature }).ToList().OrderBy(x => x.fDate))
                 {
-                    // The first and last series get one item per day, so column i of each series
-                    // is the same day.
+                    // The first and last series get one item per day and the axis that day's letter
+                    // (blank if no reading of that day came), so column i and label i are one day.
                     seriesFirst.Items.Add(new ColumnItem { Value = x.ft });
                     seriesLast.Items.Add(new ColumnItem { Value = x.lt });
+                    listaCategories.Add(dayLetters.TryGetValue(x.fDate.Date, out var letter) ? letter : "");
                 }
 
 

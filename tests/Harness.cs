@@ -34,7 +34,7 @@ public abstract class JobTest : IAsyncLifetime
     }
 
     /// <summary>Starts the app; a registered device already holds its "deviceID" preference.</summary>
-    protected string Start(string deviceOf = null, string timeZone = null)
+    protected string Start(string deviceOf = null, string timeZone = null, string locale = "en-US")
     {
         if (deviceOf != null)
             File.WriteAllText(Path.Combine(folder, "preferences.json"), $"{{\"deviceID\":\"Stub-Phone-{deviceOf}\"}}");
@@ -46,14 +46,15 @@ public abstract class JobTest : IAsyncLifetime
             Manufacturer = "Stub",
             Model = "Phone",
             TimeZone = timeZone,
+            Locale = locale,
         });
         return Phone.Start();
     }
 
     /// <summary>Starts a registered device and logs in: the screen of the Shell menu.</summary>
-    protected string Login(string user = "1001", string password = "Secreto123", string timeZone = null)
+    protected string Login(string user = "1001", string password = "Secreto123", string timeZone = null, string locale = "en-US")
     {
-        Start(user, timeZone);
+        Start(user, timeZone, locale);
         Run($"type txtUsuario {user}");
         Run($"type txtPassword {password}");
         return Run("tap btnLogin");

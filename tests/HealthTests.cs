@@ -97,6 +97,31 @@ public class HealthTests : JobTest
         Assert.DoesNotContain("CheckBox: on", screen);
     }
 
+    [Fact]
+    public void J29_EarlierDateShowsItsAnswersOnARussianPhone()
+    {
+        Login(locale: "ru-RU");
+        Run("tap BtnCuestionario");
+        Run("tap BtnSave");
+        Run("answer Si");
+        Assert.Contains("Entry TxtComentario: Tos leve y dolor de cabeza", Run($"date DpDate {DateTime.Today.AddDays(-3):yyyy-MM-dd}"));
+    }
+
+    [Fact]
+    public void J29_TravelPartApprovedWhileAway_IsNotSentAgain()
+    {
+        OpenQuestionary();
+        lock (Server.Store.Sync)
+            Server.Store.Table("acsQuestionHdrs").Add(new JObject { ["hdrId"] = Server.Store.NextId("acsQuestionHdrs", "hdrId"), ["empNumber"] = "1001",
+                ["typeQuestionary"] = "SHUTDOWN_TRAVEL", ["status"] = "APROBADO", ["created"] = DateTime.Today.AddDays(-8) });
+        Run("tap Historial");
+        Run("tap Cuestionario principal");
+        FillAndSave("36.5");
+        Run("answer Si");
+        Assert.Single(TodaysHeaders());
+        Assert.Empty(TodaysHeaders("SHUTDOWN_TRAVEL"));
+    }
+
     [Theory]
     [InlineData("type TxtTemperature 43", "ALERT Valor de  invalido: El valor de  no esta dentro del rango válido.")]
     [InlineData("type TxtTemperature abc", "ALERT Aviso: El valor proporcionado en la  no es valido")]
@@ -155,6 +180,15 @@ public class HealthTests : JobTest
         Assert.Matches(@"#0(\s+Label: .*){5}\s+Label: 37.2 C\s+Label: 37.9 C", Run("refresh LstvTemperatures"));
         Assert.Equal(37.9, Chart().last.Last());
         Assert.False(Phone.OnUi(() => Phone.CurrentPage.FindByName<ListView>("LstvTemperatures").IsRefreshing));
+
+        // A reading the server stamped on its next day (its clock ahead of the phone's): each column keeps its own day letter.
+        lock (Server.Store.Sync)
+            Server.Store.Table("acsTemperatures").Add(new JObject
+            {
+                ["acsCtlId"] = Server.Store.NextId("acsTemperatures", "acsCtlId"), ["employeeNumber"] = "1001", ["temperature"] = 36.9, ["created"] = DateTime.Now.AddDays(1),
+            });
+        Run("refresh LstvTemperatures");
+        Assert.Equal(Enumerable.Range(0, 8).Select(i => "DLMXJVS"[(int)DateTime.Today.AddDays(i - 6).DayOfWeek].ToString()), Chart().letters);
     }
 
     (List<string> letters, List<double> first, List<double> last) Chart() => Phone.OnUi(() =>
