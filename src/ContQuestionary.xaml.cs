@@ -16,13 +16,13 @@ namespace WellaTor
     {
         #region PROPERTIES
         public static readonly BindableProperty IsNotBusyProperty =
-            BindableProperty.Create(nameof(IsNotBusy), typeof(Boolean), typeof(BindableProperty), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(IsNotBusy), typeof(Boolean), typeof(ContQuestionary), null, BindingMode.OneWay);
 
         public static readonly BindableProperty IsControlEnabledProperty =
-            BindableProperty.Create(nameof(IsControlEnabled), typeof(Boolean), typeof(BindableProperty), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(IsControlEnabled), typeof(Boolean), typeof(ContQuestionary), null, BindingMode.OneWay);
 
         public static readonly BindableProperty DateEnProperty =
-            BindableProperty.Create(nameof(DateEn), typeof(Boolean), typeof(BindableProperty), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(DateEn), typeof(Boolean), typeof(ContQuestionary), null, BindingMode.OneWay);
 
         private bool HasAppeared;
 

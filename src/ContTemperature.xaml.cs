@@ -22,7 +22,7 @@ namespace WellaTor
         /// Bindable so XAML bindings to IsNotBusy update when loading starts or stops.
         /// </summary>
         public static readonly BindableProperty IsNotBusyProperty =
-           BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty));
+           BindableProperty.Create("IsNotBusy", typeof(bool), typeof(ContTemperature));
         public bool IsNotBusy
         {
             get { return (bool)GetValue(IsNotBusyProperty); }

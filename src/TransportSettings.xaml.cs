@@ -32,7 +32,7 @@ namespace WellaTor
 			get => pckShift;
 		}
 
-		public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(BindableProperty), null);
+		public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(TransportSettings), null);
 
 		public bool IsNotBusy
 		{
@@ -46,7 +46,7 @@ namespace WellaTor
 			}
 		}
 
-		public static readonly BindableProperty SearchAvProperty = BindableProperty.Create("SearchAv", typeof(bool), typeof(BindableProperty), null);
+		public static readonly BindableProperty SearchAvProperty = BindableProperty.Create("SearchAv", typeof(bool), typeof(TransportSettings), null);
 
 		public bool SearchAv
 		{
