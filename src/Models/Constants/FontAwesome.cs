@@ -29,15 +29,15 @@ namespace WellaTor.Models.Constants
         public static string ReturnCodeIcon(string name)
         {
             if (name == "HEALTH")
-                return "\uF0F8";
+                return Hospital;
             else if (name == "JOB")
-                return "\uF2BB";
+                return AddressCard;
             else if (name == "SOCIAL")
-                return "\uF2B5";
+                return Handshake;
             else if (name == "EDU")
-                return "\uF044";
+                return Edit;
             else if (name == "TODOS")
-                return "\uF022";
+                return ListAlt;
             else
                 return "";
         }
