@@ -38,7 +38,7 @@ namespace StubDevice
             bool modal = app.NavigationProxy.ModalStack.Count > 0 || (app.MainPage is Shell s && s.Navigation.ModalStack.Count > 0);
             screen.Line(0, $"PAGE {page.GetType().Name}" + (string.IsNullOrEmpty(page.Title) ? "" : $" \"{page.Title}\"") + (modal ? " (modal)" : ""));
             if (app.MainPage is Shell shell && !modal) screen.ShellLines(shell);
-            var toolbar = page.ToolbarItems.Where(t => t.IsEnabled || true).ToList();
+            var toolbar = page.ToolbarItems.ToList();
             if (toolbar.Count > 0)
             {
                 screen.Line(0, "TOOLBAR " + string.Join(" | ", toolbar.Select(t => t.Text)));
@@ -292,7 +292,7 @@ namespace StubDevice
         public static View ItemView(ItemsView items, object item)
         {
             var cache = ItemViews.GetOrCreateValue(items);
-            if (cache.Count == 0 || !cache.TryGetValue(item, out var view))
+            if (!cache.TryGetValue(item, out var view))
             {
                 var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
                 view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
