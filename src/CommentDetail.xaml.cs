@@ -62,12 +62,12 @@ namespace WellaTor
                 for (int i = 0; i < lstAnswers.Count; i++)
                 {
                     Label lblStatus = new Label();
-                    Label lblReaonDescription = new Label();
+                    Label lblReasonDescription = new Label();
                     FormattedString fstatus = new FormattedString();
                     FormattedString fdescription = new FormattedString();
 
                     // Without word wrap, long reasons would be cut off at the width of the screen.
-                    lblReaonDescription.LineBreakMode = LineBreakMode.WordWrap;
+                    lblReasonDescription.LineBreakMode = LineBreakMode.WordWrap;
 
                     // Only the first entry gets the "current status" prefix, for example "ESTATUS
                     // ACTUAL: Abierto"; the older entries show the bare status.
@@ -101,12 +101,12 @@ namespace WellaTor
                         Text = lstAnswers[i].reasonDescription
                     });
 
-                    lblReaonDescription.FormattedText = fdescription;
+                    lblReasonDescription.FormattedText = fdescription;
 
                     // Each answer adds its status label and then its reason label, so the two stay
                     // paired in that order.
                     stkAnswer.Children.Add(lblStatus);
-                    stkAnswer.Children.Add(lblReaonDescription);
+                    stkAnswer.Children.Add(lblReasonDescription);
                 }
             }
             catch (HttpRequestException)

@@ -473,7 +473,7 @@ namespace WellaTor
                 }
 
                 var tService = new AcsQuestionaryService();
-                AcsQuestionHdr tAcsQuestHdr = new AcsQuestionHdr();
+                AcsQuestionHdr tAcsQuestHdrST = new AcsQuestionHdr();
                 AcsQuestionHdr tAcsQuestionHdr = new AcsQuestionHdr();
                 AcsQuestionary tAcsQuestionary = new AcsQuestionary();
                 AcsQuestionary tAcsQuestionaryST = new AcsQuestionary();
@@ -484,11 +484,11 @@ namespace WellaTor
                 string resultMessage = "";
 
                 // Two headers are built from the same inputs. tAcsQuestionHdr goes with the
-                // standard questionnaire and tAcsQuestHdr with the shutdown/travel one, so each
+                // standard questionnaire and tAcsQuestHdrST with the shutdown/travel one, so each
                 // can carry its own points total and hdrId.
-                tAcsQuestHdr.empNumber = int.Parse(User.employeeNumber);
-                tAcsQuestHdr.comments = TxtComentario.Text;
-                tAcsQuestHdr.temperature = float.Parse(TxtTemperature.Text);
+                tAcsQuestHdrST.empNumber = int.Parse(User.employeeNumber);
+                tAcsQuestHdrST.comments = TxtComentario.Text;
+                tAcsQuestHdrST.temperature = float.Parse(TxtTemperature.Text);
 
 
                 tAcsQuestionHdr.empNumber = int.Parse(User.employeeNumber);
@@ -586,7 +586,7 @@ namespace WellaTor
 
 
 
-                    tAcsQuestionaryST.questionHdr = tAcsQuestHdr;
+                    tAcsQuestionaryST.questionHdr = tAcsQuestHdrST;
                     // The vacation header reuses the headerId that came with the loaded vacation
                     // questions.
                     tAcsQuestionaryST.questionHdr.hdrId = acsQuestionVwLstVacation[0].headerId;

@@ -56,13 +56,13 @@ namespace WellaTor
 
         public async Task GetAnswerComplaints()
         {
-            var serviceComplaii = new ServiceComplaintService();
+            var serviceComplaint = new ServiceComplaintService();
 
             try
             {
                 TurnOnOff(true);
 
-                List<AnswerComplaint> lstAns = await serviceComplaii.GetAnswerComplaint(User.employeeNumber);
+                List<AnswerComplaint> lstAns = await serviceComplaint.GetAnswerComplaint(User.employeeNumber);
 
                 // Keeps the full list so later filtering starts from all items, not from the
                 // current filtered view.

@@ -32,9 +32,9 @@ namespace WellaTor.Services
 
                 // Throws if "data" is missing or is not a JSON array; an empty array gives an
                 // empty list.
-                foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                foreach (var plant in ((JArray)jsonResult["data"]).Children().ToList())
                 {
-                    plants.Add(emp.ToObject<Plant>());
+                    plants.Add(plant.ToObject<Plant>());
                 }
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }

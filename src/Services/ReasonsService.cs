@@ -32,9 +32,9 @@ namespace WellaTor.Services
                 {
                     // The response's "data" must be a JSON array. Any other result value throws
                     // with the generic access message.
-                    foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                    foreach (var reason in ((JArray)jsonResult["data"]).Children().ToList())
                     {
-                        reasons.Add(emp.ToObject<Reasons>());
+                        reasons.Add(reason.ToObject<Reasons>());
                     }
                 }
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
