@@ -49,8 +49,6 @@ namespace WellaTor
             var tDay = int.Parse(DateTime.Now.ToString("dd"), CultureInfo.InvariantCulture);
             var tMonth = int.Parse(DateTime.Now.ToString("MM"), CultureInfo.InvariantCulture);
             var tYear = int.Parse(DateTime.Now.ToString("yyyy"));
-            var tMaxDay = tDay;
-            var tMaxYear = tYear;
 
             var tMinDay = int.Parse(DateTime.Now.AddDays(-7).ToString("dd"), CultureInfo.InvariantCulture);
             var tMinMonth = int.Parse(DateTime.Now.AddDays(-7).ToString("MM"), CultureInfo.InvariantCulture);
@@ -59,7 +57,7 @@ namespace WellaTor
 
             // MaximumDate and MinimumDate are set before the first load, so the date
             // GetQuestionary reads is already inside this range.
-            DpDate.MaximumDate = new DateTime(tMaxYear, tMonth, tMaxDay);
+            DpDate.MaximumDate = new DateTime(tYear, tMonth, tDay);
             DpDate.MinimumDate = new DateTime(tMinYear, tMinMonth, tMinDay);
         }
         #endregion
@@ -394,11 +392,11 @@ namespace WellaTor
                 {
                     TxtComentario.Text = tResultSet[0].comment;
 
-                    var tempoFilter = tAcsTemperatura.Where(x => DateTime.ParseExact(System.Convert.ToString(x.creationDate), "M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture).Date == DpDate.Date).ToList();
+                    var tempoFilter = tAcsTemperatura.Where(x => DateTime.ParseExact(x.creationDate, "M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture).Date == DpDate.Date).ToList();
 
                     if (tempoFilter.Count() > 0)
                     {
-                        foreach (var item in tempoFilter.OrderByDescending(x => DateTime.ParseExact(System.Convert.ToString(x.creationDate), "M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture)).Take(1))
+                        foreach (var item in tempoFilter.OrderByDescending(x => DateTime.ParseExact(x.creationDate, "M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture)).Take(1))
                         {
                             TxtTemperature.Text = System.Convert.ToString(item.temperature);
 

@@ -15,7 +15,7 @@ namespace WellaTor
     public partial class HistComments : ContentPage
     {
         public ObservableCollection<AnswerComplaint> oAnswerComplaint { get; set; }
-        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(HistComments), null, BindingMode.OneWay, null, null, null, null, null);
+        public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(HistComments), null, BindingMode.OneWay);
         public bool isNotBusy
         {
             get { return (bool)GetValue(isNotBusyProperty); }
