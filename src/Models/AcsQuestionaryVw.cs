@@ -77,11 +77,11 @@ namespace WellaTor.Models
 
             if (questionResp != 0)
             {
-                legend = "Si";
+                legend = AppConstants.SI;
             }
             else
             {
-                legend = "No";
+                legend = AppConstants.NO;
             }
         }
 

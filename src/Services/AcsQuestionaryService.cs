@@ -39,19 +39,19 @@ namespace WellaTor.Services
                 // On success the method returns the "data" field as text, not the raw body. On
                 // failure that same field becomes the exception message, so the server's wording
                 // is shown to the user as-is.
-                if (jsonData.GetValue("result").ToString() == "OK")
+                if (jsonData.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = jsonData.GetValue("data").ToString();
+                    response = jsonData.GetValue(AppConstants.DATA).ToString();
                 }
                 else
-                    throw new Exception(jsonData.GetValue("data").ToString());
+                    throw new Exception(jsonData.GetValue(AppConstants.DATA).ToString());
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 // Only a lost connection (a WebException or a socket failure) is translated into the
                 // connectivity message. Other exceptions, including JSON parse errors on a non-JSON
                 // body, pass through the general handler below.
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -80,16 +80,16 @@ namespace WellaTor.Services
                 response = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
                 jsonData = JObject.Parse(response);
 
-                if (jsonData.GetValue("result").ToString() == "OK")
+                if (jsonData.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = jsonData.GetValue("data").ToString();
+                    response = jsonData.GetValue(AppConstants.DATA).ToString();
                 }
                 else
-                    throw new Exception(jsonData.GetValue("data").ToString());
+                    throw new Exception(jsonData.GetValue(AppConstants.DATA).ToString());
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -117,16 +117,16 @@ namespace WellaTor.Services
                 response = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
                 jsonData = JObject.Parse(response);
 
-                if (jsonData.GetValue("result").ToString() == "OK")
+                if (jsonData.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = jsonData.GetValue("data").ToString();
+                    response = jsonData.GetValue(AppConstants.DATA).ToString();
                 }
                 else
-                    throw new Exception(jsonData.GetValue("data").ToString());
+                    throw new Exception(jsonData.GetValue(AppConstants.DATA).ToString());
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

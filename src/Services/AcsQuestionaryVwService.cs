@@ -45,13 +45,13 @@ namespace WellaTor.Services
                 // The comparison is case-sensitive, so "ok" counts as a failure. A reply without a
                 // "result" field makes GetValue return null, and the ToString call then throws,
                 // which the general catch passes on.
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach(var item in jresult["data"].Children().ToList())
+                    foreach(var item in jresult[AppConstants.DATA].Children().ToList())
                         listQuestionaries.Add(item.ToObject<AcsQuestionaryVw>());
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
                 
             }
@@ -59,7 +59,7 @@ namespace WellaTor.Services
             {
                 // Connection failures (a WebException or a socket failure) reach the caller as this readable
                 // message instead of the low-level exception.
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -93,19 +93,19 @@ namespace WellaTor.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await httpClient.GetStringAsync(request));
 
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in jresult["data"].Children().ToList())
+                    foreach (var item in jresult[AppConstants.DATA].Children().ToList())
                         listQuestionaries.Add(item.ToObject<AcsQuestionaryVw>());
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -138,18 +138,18 @@ namespace WellaTor.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await httpClient.GetStringAsync(request));
 
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = int.Parse(jresult["data"].ToString());
+                    response = int.Parse(jresult[AppConstants.DATA].ToString());
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -177,18 +177,18 @@ namespace WellaTor.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await httpClient.GetStringAsync(request));
 
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = jresult["data"].ToObject<Parameter>();
+                    response = jresult[AppConstants.DATA].ToObject<Parameter>();
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -218,18 +218,18 @@ namespace WellaTor.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await httpClient.GetStringAsync(request));
 
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = jresult["data"].ToObject<int>();
+                    response = jresult[AppConstants.DATA].ToObject<int>();
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -35,19 +35,19 @@ namespace WellaTor.Services
 
                 // Any "result" other than "OK" throws the generic access message. No partially
                 // filled list is returned.
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in jresult["data"].Children().ToList())
+                    foreach (var item in jresult[AppConstants.DATA].Children().ToList())
                         listAcsTemperature.Add(item.ToObject<AcsTemperature>());
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -28,16 +28,16 @@ namespace WellaTor.Services
                 var result = await httpClient.GetStringAsync(apiUrl);
                 JObject jsonResult = JObject.Parse(result);
 
-                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
 
                 // Throws if "data" is missing or is not a JSON array; an empty array gives an
                 // empty list.
-                foreach (var plant in ((JArray)jsonResult["data"]).Children().ToList())
+                foreach (var plant in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
                 {
                     plants.Add(plant.ToObject<Plant>());
                 }
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return plants;
         }

@@ -28,18 +28,18 @@ namespace WellaTor.Services
                 // parameter.
                 var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Reasons/GetReasons?complaintType=" + complaintType);
                 jsonResult = JObject.Parse(result);
-                if (jsonResult.GetValue("result").ToString() == "OK")
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
                     // The response's "data" must be a JSON array. Any other result value throws
                     // with the generic access message.
-                    foreach (var reason in ((JArray)jsonResult["data"]).Children().ToList())
+                    foreach (var reason in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
                     {
                         reasons.Add(reason.ToObject<Reasons>());
                     }
                 }
-                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                else throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
-            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return reasons;

@@ -44,12 +44,12 @@ namespace WellaTor.Services
                 {
                     // A 200 reply is not enough: the envelope's "result" must be exactly "OK",
                     // compared case-sensitively as a string.
-                    if (content["result"].ToString() != "OK")
+                    if (content[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
-                    RegId = content["data"].ToString();
+                    RegId = content[AppConstants.DATA].ToString();
                 }
                 else
                 {
@@ -59,7 +59,7 @@ namespace WellaTor.Services
             }
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {
@@ -97,12 +97,12 @@ namespace WellaTor.Services
 
                 content = JObject.Parse(response);
 
-                if (content.GetValue("result").ToString() != "OK")
+                if (content.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (var data in content["data"].Children().ToList())
+                foreach (var data in content[AppConstants.DATA].Children().ToList())
                 {
                     AnswerComplaint am = data.ToObject<AnswerComplaint>();
                     // Prefixes the description with the complaint id for display, e.g. id 42 and
@@ -115,7 +115,7 @@ namespace WellaTor.Services
             }
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {
@@ -148,19 +148,19 @@ namespace WellaTor.Services
 
                 content = JObject.Parse(response);
 
-                if (content.GetValue("result").ToString() != "OK")
+                if (content.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (JToken answer in content["data"].Children().ToList())
+                foreach (JToken answer in content[AppConstants.DATA].Children().ToList())
                 {
                     complaintDetails.Add(answer.ToObject<AnswerComplaint>());
                 }
             }
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {
