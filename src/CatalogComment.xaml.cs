@@ -36,7 +36,7 @@ namespace WellaTor
             BindingContext = this;
             // This value is the reasons category requested in GetSuggestion and is also shown in
             // the header.
-            suggestionType = "COMEDOR";
+            suggestionType = AppConstants.COMPLAINT_COMEDOR;
             this.date = date;
             this.dinner = dinner;
             lblHeader.Text = "SUGERENCIAS/" + suggestionType;
@@ -49,7 +49,7 @@ namespace WellaTor
             IsNotBusy = true;
             BindingContext = this;
             // This value selects the transport reasons list and is also shown in the header.
-            suggestionType = "TRANSPORTE";
+            suggestionType = AppConstants.COMPLAINT_TRANSPORTE;
             this.rvConfig = rvConfig;
             this.date = date;
             lblHeader.Text = "SUGERENCIAS/" + suggestionType;
@@ -84,7 +84,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -140,7 +140,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -92,7 +92,7 @@ namespace WellaTor
             try
             {
                 var lService = new CommonService();
-                var lParams = await lService.GetParamsModule("QUESTIONARIES");
+                var lParams = await lService.GetParamsModule(AppConstants.QUESTIONARIES);
 
                 foreach (var item in lParams)
                 {
@@ -105,7 +105,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -132,7 +132,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -190,7 +190,7 @@ namespace WellaTor
 
 
                     DateEn = true;
-                    PillActivate("Histórico");
+                    PillActivate(AppConstants.HISTORICO);
 
                 }
                 else
@@ -202,13 +202,13 @@ namespace WellaTor
                         item.isCheckedEnabled = true;
                     }
                     DateEn = false;
-                    PillActivate("Responde el cuestionario");
+                    PillActivate(AppConstants.RESPONSE_Q);
                 }
             }
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -280,41 +280,41 @@ namespace WellaTor
                     // ST01 is shown as a normal row of the collection view, so it is copied into
                     // the standard list. Single throws if ST01 is missing or appears more than
                     // once, and the general catch then shows the exception message.
-                    acsQuestionVwLst.Add(acsQuestionVwLstVacation.Where(x => x.questionCode == "ST01").Single());
+                    acsQuestionVwLst.Add(acsQuestionVwLstVacation.Where(x => x.questionCode == AppConstants.ST1).Single());
                     // ST02 to ST06 are drawn with fixed header controls, not collection rows. Here
                     // they are filled from the server's questionResp, where 0 means No and any
                     // other value means Yes.
                     foreach (var item in tResultSet)
                     {
-                        if (item.questionCode == "ST02")
+                        if (item.questionCode == AppConstants.ST2)
                         {
                             LblSt2.Text = item.question;
                             if (item.questionResp == 0)
                             {
-                                LblRes2.Text = "No";
+                                LblRes2.Text = AppConstants.NO;
                                 ChkRes2.IsChecked = false;
                             }
                             else
                             {
-                                LblRes2.Text = "Si";
+                                LblRes2.Text = AppConstants.SI;
                                 ChkRes2.IsChecked = true;
                             }
                         }
-                        else if (item.questionCode == "ST03")
+                        else if (item.questionCode == AppConstants.ST3)
                         {
                             LblSt3.Text = item.question;
                             if (item.questionResp == 0)
                             {
-                                LblRes3.Text = "No";
+                                LblRes3.Text = AppConstants.NO;
                                 ChkRes3.IsChecked = false;
                             }
                             else
                             {
-                                LblRes3.Text = "Si";
+                                LblRes3.Text = AppConstants.SI;
                                 ChkRes3.IsChecked = true;
                             }
                         }
-                        else if (item.questionCode == "ST04")
+                        else if (item.questionCode == AppConstants.ST4)
                         {
                             LblSt4.Text = item.question;
                             if (item.questionResp == 0)
@@ -326,7 +326,7 @@ namespace WellaTor
                                 ChkRes4.IsChecked = true;
                             }
                         }
-                        else if (item.questionCode == "ST05")
+                        else if (item.questionCode == AppConstants.ST5)
                         {
                             LblSt5.Text = item.question;
                             if (item.questionResp == 0)
@@ -338,7 +338,7 @@ namespace WellaTor
                                 ChkRes5.IsChecked = true;
                             }
                         }
-                        else if (item.questionCode == "ST06")
+                        else if (item.questionCode == AppConstants.ST6)
                         {
                             LblSt6.Text = item.question;
                             if (item.questionResp == 0)
@@ -357,7 +357,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -417,7 +417,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -499,7 +499,7 @@ namespace WellaTor
                 {
                     // ST01 sits in the standard list only for display. Its answer is copied to the
                     // vacation list and is left out of the standard details.
-                    if (item.questionCode == "ST01")
+                    if (item.questionCode == AppConstants.ST1)
                     {
                         SetValueQ(item.questionCode, item.hasValue);
                     }
@@ -550,7 +550,7 @@ namespace WellaTor
                 tAcsQuestionary.questionHdr.questionaryCal = totalPoints;
 
                 tAcsQuestionary.questionDtl = tAcsQuestDtlLst;
-                tAcsQuestionary.typeQuestionary = "STANDARD";
+                tAcsQuestionary.typeQuestionary = AppConstants.STANDARD;
 
 
 
@@ -591,7 +591,7 @@ namespace WellaTor
                     tAcsQuestionaryST.questionHdr.questionaryCal = totalPointsST;
 
                     tAcsQuestionaryST.questionDtl = tAcsQuestDtlLstST;
-                    tAcsQuestionaryST.typeQuestionary = "SHUTDOWN_TRAVEL";
+                    tAcsQuestionaryST.typeQuestionary = AppConstants.SHUTDOWN_TRAVEL;
 
                     List<AcsQuestionary> lstQuestion = new List<AcsQuestionary>();
 
@@ -621,7 +621,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -644,11 +644,11 @@ namespace WellaTor
                 // state taken from the vacation questionnaire.
                 foreach (var item in acsQuestionVwLst)
                 {
-                    if (item.questionCode != "ST01")
+                    if (item.questionCode != AppConstants.ST1)
                     {
                         item.headerId = 0;
                         item.hasValue = false;
-                        item.legend = item.hasValue ? "Si" : "No";
+                        item.legend = item.hasValue ? AppConstants.SI : AppConstants.NO;
                     }
 
                 }
@@ -658,7 +658,7 @@ namespace WellaTor
                     SlVacationQ.IsEnabled = true;
                     foreach (var item in acsQuestionVwLstVacation)
                     {
-                        if (item.questionCode != "ST01")
+                        if (item.questionCode != AppConstants.ST1)
                         {
                             item.isCheckedEnabled = true;
                         }
@@ -683,12 +683,12 @@ namespace WellaTor
                     item.isCheckedEnabled = true;
                 }
 
-                PillActivate("Responde el cuestionario");
+                PillActivate(AppConstants.RESPONSE_Q);
             }
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -716,7 +716,7 @@ namespace WellaTor
                         if (item.questionId == oModel.questionId)
                         {
                             item.hasValue = checkbox.IsChecked;
-                            item.legend = item.hasValue ? "Si" : "No";
+                            item.legend = item.hasValue ? AppConstants.SI : AppConstants.NO;
                             return;
                         }
                     }
@@ -725,7 +725,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -752,12 +752,12 @@ namespace WellaTor
                 BtnSave.IsVisible = false;
                 IsControlEnabled = false;
 
-                PillActivate("Histórico");
+                PillActivate(AppConstants.HISTORICO);
             }
             catch (System.Net.Http.HttpRequestException ex)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -772,13 +772,13 @@ namespace WellaTor
 
             if (tChk.IsChecked)
             {
-                LblRes2.Text = "Si";
+                LblRes2.Text = AppConstants.SI;
             }
             else
             {
-                LblRes2.Text = "No";
+                LblRes2.Text = AppConstants.NO;
             }
-            SetValueQ("ST02", tChk.IsChecked);
+            SetValueQ(AppConstants.ST2, tChk.IsChecked);
         }
 
         /// <summary>
@@ -791,7 +791,7 @@ namespace WellaTor
 
             if (tChk.IsChecked)
             {
-                LblRes3.Text = "Si";
+                LblRes3.Text = AppConstants.SI;
                 Slreturningdays.IsVisible = true;
                 ChkRes4.IsChecked = false;
                 ChkRes6.IsChecked = false;
@@ -799,13 +799,13 @@ namespace WellaTor
             }
             else
             {
-                LblRes3.Text = "No";
+                LblRes3.Text = AppConstants.NO;
                 Slreturningdays.IsVisible = false;
-                SetValueQ("ST04", false);
-                SetValueQ("ST05", false);
-                SetValueQ("ST06", false);
+                SetValueQ(AppConstants.ST4, false);
+                SetValueQ(AppConstants.ST5, false);
+                SetValueQ(AppConstants.ST6, false);
             }
-            SetValueQ("ST03", tChk.IsChecked);
+            SetValueQ(AppConstants.ST3, tChk.IsChecked);
         }
 
         /// <summary>
@@ -821,9 +821,9 @@ namespace WellaTor
             {
                 ChkRes5.IsChecked = false;
                 ChkRes6.IsChecked = false;
-                SetValueQ("ST04", tChk.IsChecked);
-                SetValueQ("ST05", false);
-                SetValueQ("ST06", false);
+                SetValueQ(AppConstants.ST4, tChk.IsChecked);
+                SetValueQ(AppConstants.ST5, false);
+                SetValueQ(AppConstants.ST6, false);
             }
 
         }
@@ -836,9 +836,9 @@ namespace WellaTor
             {
                 ChkRes4.IsChecked = false;
                 ChkRes6.IsChecked = false;
-                SetValueQ("ST04", false);
-                SetValueQ("ST05", tChk.IsChecked);
-                SetValueQ("ST06", false);
+                SetValueQ(AppConstants.ST4, false);
+                SetValueQ(AppConstants.ST5, tChk.IsChecked);
+                SetValueQ(AppConstants.ST6, false);
             }
         }
 
@@ -851,9 +851,9 @@ namespace WellaTor
                 ChkRes4.IsChecked = false;
                 ChkRes5.IsChecked = false;
 
-                SetValueQ("ST04", false);
-                SetValueQ("ST05", false);
-                SetValueQ("ST06", tChk.IsChecked);
+                SetValueQ(AppConstants.ST4, false);
+                SetValueQ(AppConstants.ST5, false);
+                SetValueQ(AppConstants.ST6, tChk.IsChecked);
 
             }
         }

@@ -64,7 +64,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace WellaTor
                 // Hides the indicator before the alert, because the caller's TurnOnOff(false) runs
                 // only after this alert is closed.
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -178,7 +178,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
