@@ -78,7 +78,7 @@ namespace WellaTor
             // FilteredMenu resolve against this page's properties.
             BindingContext = this;
             // A default image is shown until a dish is selected.
-            ImgDish.Source = $"https://dinnerapi.example:8443/api/ImageServe/GetImageDinner?fileName=defaultimage.jpg";
+            ImgDish.Source = "https://dinnerapi.example:8443/api/ImageServe/GetImageDinner?fileName=defaultimage.jpg";
         }
 
         protected async override void OnAppearing()
@@ -104,8 +104,7 @@ namespace WellaTor
 
 
                 dinnerOptionsList = new ObservableCollection<DinnerMenuOptions>(dinnerMenuOptions.GetMenuOptions());
-                var menu = await weeklyMenuService.GetMenuOfDay();
-                WeeklyMenuObj = menu;
+                WeeklyMenuObj = await weeklyMenuService.GetMenuOfDay();
                 // The cafeteria picker is filled here, before the order panel is ever shown.
                 pckDinners.ItemsSource = await dinnerService.GetDinner();
 
@@ -129,8 +128,7 @@ namespace WellaTor
                     CvMenu.ScrollTo(option, null, position: ScrollToPosition.Center, true);
                     CvMenu.SelectedItem = option;
 
-                    var menuList = FilteredMenu;
-                    foreach (WeeklyMenuList ml in menuList)
+                    foreach (WeeklyMenuList ml in FilteredMenu)
                     {
                         // dayNo is compared with the DayOfWeek number (Sunday = 0 … Saturday = 6).
                         // Only the first dish of today's group is preselected.
@@ -147,8 +145,7 @@ namespace WellaTor
                 // constructor is used.
                 if (ImgDish.Source == null)
                 {
-                    ImageService imgService = new ImageService();
-                    ImgDish.Source = $"https://dinnerapi.example:8443/api/ImageServe/GetImageDinner?fileName=defaultimage.jpg";
+                    ImgDish.Source = "https://dinnerapi.example:8443/api/ImageServe/GetImageDinner?fileName=defaultimage.jpg";
 
                 }
                 #endregion
@@ -188,7 +185,6 @@ namespace WellaTor
                     // Items of a grouped list are WeeklyMenu rows. The WeeklyMenuList groups only
                     // act as headers.
                     var selectedDish = LstMenu.SelectedItem as WeeklyMenu;
-                    var imgService = new ImageService();
                     ImgDish.Source = $"https://dinnerapi.example:8443/api/ImageServe/GetImageDinner?fileName={selectedDish.src}";
                     // The cart button is enabled only for a non-breakfast dish, on today's day
                     // number, within the ordering window. In every other case it is disabled
@@ -218,7 +214,7 @@ namespace WellaTor
         {
             try
             {
-                var selectedItem = (e.CurrentSelection.Cast<object>() as IReadOnlyList<object>)?.FirstOrDefault() as DinnerMenuOptions;
+                var selectedItem = e.CurrentSelection.FirstOrDefault() as DinnerMenuOptions;
                 TurnOnOff(true);
                 await Filter(selectedItem.dinnerMenuOptionCaption.ToUpper());
                 TurnOnOff(false);
@@ -376,12 +372,12 @@ namespace WellaTor
                 // SetOrder returns a string. If it parses as an integer, it is the new order
                 // number; any other text is treated as the server's message and shown as is.
                 var orderId = await dinnerOrderService.SetOrder(dinnerOrder);
-                int myInt = 0;
-                if (int.TryParse(orderId, out myInt))
+                int orderNumber = 0;
+                if (int.TryParse(orderId, out orderNumber))
                 {
-                    var message = $"- Se ha registrado la orden #{myInt}.\n - Se ha consumido tu checada. \n - La cantidad de {selectedDish.exceededPrice.ToString("C")} sera descontada vía nómina";
-                    var message2 = $"Deberás pasar por ella en el horario({dinnerOrder.horario})";
-                    await Navigation.PushModalAsync(new MessagePage("Orden creada", message, message2));
+                    var message = $"- Se ha registrado la orden #{orderNumber}.\n - Se ha consumido tu checada. \n - La cantidad de {selectedDish.exceededPrice.ToString("C")} sera descontada vía nómina";
+                    var highlight = $"Deberás pasar por ella en el horario({dinnerOrder.horario})";
+                    await Navigation.PushModalAsync(new MessagePage("Orden creada", message, highlight));
                 }
                 else
                 {
@@ -450,26 +446,26 @@ namespace WellaTor
             // One representative item is taken per weekDay, ordered by dayNo, to produce the group
             // headers. For example, items for Monday(1), Monday(1) and Tuesday(2) yield two groups
             // in that order.
-            IOrderedEnumerable<WeeklyMenu> q = WeeklyMenuObj.GroupBy(x => x.weekDay)
+            IOrderedEnumerable<WeeklyMenu> days = WeeklyMenuObj.GroupBy(x => x.weekDay)
                                                 .Select(x => x.First())
                                                 .OrderBy(x => x.dayNo);
             FilteredMenu = new ObservableCollection<WeeklyMenuList>();
-            foreach (var dayName in q)
+            foreach (var day in days)
             {
                 List<WeeklyMenu> wmList;
                 // An empty or null foodType means no meal-type filter, so every dish of the day is
                 // included.
                 if (String.IsNullOrEmpty(foodType))
-                    wmList = WeeklyMenuObj.Where(w => w.weekDay == dayName.weekDay).OrderBy(w => w.dayNo).ToList();
+                    wmList = WeeklyMenuObj.Where(w => w.weekDay == day.weekDay).OrderBy(w => w.dayNo).ToList();
                 else
-                    wmList = WeeklyMenuObj.Where(w => w.weekDay == dayName.weekDay && w.comida == foodType).OrderBy(w => w.dayNo).ToList();
+                    wmList = WeeklyMenuObj.Where(w => w.weekDay == day.weekDay && w.comida == foodType).OrderBy(w => w.dayNo).ToList();
 
                 // Days with no dish of the requested type get no group header at all.
                 if (wmList.Count != 0)
                 {
                     var item = new WeeklyMenuList();
-                    item.header = dayName.weekDay.ToString();
-                    item.dayNo = dayName.dayNo;
+                    item.header = day.weekDay.ToString();
+                    item.dayNo = day.dayNo;
                     item.AddRange(wmList);
                     FilteredMenu.Add(item);
                 }
