@@ -112,14 +112,14 @@ namespace WellaTor
                 #region Preferencia del usuario
                 // Filter writes the chosen meal type back to "favoriteFood". After the first
                 // visit, this branch is taken only if an empty type was ever stored.
-                if (String.IsNullOrEmpty(Xamarin.Essentials.Preferences.Get("favoriteFood", "")))
+                if (String.IsNullOrEmpty(Xamarin.Essentials.Preferences.Get(AppConstants.FAVORITE_FOOD, "")))
                 {
-                    await Filter("DESAYUNO");
+                    await Filter(AppConstants.DESAYUNO);
                 }
                 else
                 {
-                    string favoriteFoodPref = Xamarin.Essentials.Preferences.Get("favoriteFood", "");
-                    await Filter(Xamarin.Essentials.Preferences.Get("favoriteFood", ""));
+                    string favoriteFoodPref = Xamarin.Essentials.Preferences.Get(AppConstants.FAVORITE_FOOD, "");
+                    await Filter(Xamarin.Essentials.Preferences.Get(AppConstants.FAVORITE_FOOD, ""));
 
                     // Stored preferences are already uppercase because they come from ToUpper() in
                     // CvMenu_SelectionChanged, so the caption is uppercased to match. If no
@@ -189,7 +189,7 @@ namespace WellaTor
                     // The cart button is enabled only for a non-breakfast dish, on today's day
                     // number, within the ordering window. In every other case it is disabled
                     // again, so a previous selection cannot leave it on.
-                    if (selectedDish.comida != "DESAYUNO" &&
+                    if (selectedDish.comida != AppConstants.DESAYUNO &&
                         (selectedDish.dayNo == ActualNumberDay()) && AllowedTime())
                         DishSelected = true;
                     else
@@ -437,7 +437,7 @@ namespace WellaTor
         public async Task Filter(string foodType)
         {
             // The selected meal type is persisted so the next visit opens on the same type.
-            Preferences.Set("favoriteFood", foodType);
+            Preferences.Set(AppConstants.FAVORITE_FOOD, foodType);
 
             // The list is detached before FilteredMenu is replaced. The final assignment then
             // makes the ListView pick up the new collection.

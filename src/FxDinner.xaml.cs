@@ -83,7 +83,7 @@ namespace WellaTor
 
         public async Task SetNavigation()
         {
-            await servApp.SetNavigation(User.employeeNumber, "COMEDOR");
+            await servApp.SetNavigation(User.employeeNumber, AppConstants.MODULE_COMEDOR);
         }
 
         /// <summary>

@@ -39,8 +39,8 @@ namespace WellaTor
                 // after both: the page's own PropertyChanged event hides the one SetValue raises.
                 BindingContext = this;
                 this.dinnerOrder = dinnerOrder;
-                step = 1;
-                LblCalif.Text = "¿Como estuvo tu platillo?";
+                step = AppConstants.STEP_ONE_FOOD;
+                LblCalif.Text = AppConstants.CALIF_PLATILLO_POS;
                 // A start of 5 stars matches the hidden CvOptions, because complaints only show at
                 // 3 or less.
                 RattingCustomBar.SelectedStarValue = 5;
@@ -104,18 +104,18 @@ namespace WellaTor
                 if (int.Parse(obj.ToString()) <= 3)
                 {
                     CvOptions.IsVisible = true;
-                    if (step == 1)
-                        LblCalif.Text = "¿Que estuvo tu mal?";
+                    if (step == AppConstants.STEP_ONE_FOOD)
+                        LblCalif.Text = AppConstants.CALIF_PLATILLO_NEG;
                     else
-                        LblCalif.Text = "¿Que estuvo tu mal?";
+                        LblCalif.Text = AppConstants.CALIF_SERVICE_NEG;
                 }
                 else
                 {
                     CvOptions.IsVisible = false;
-                    if (step == 1)
-                        LblCalif.Text = "¿Como estuvo tu platillo?";
+                    if (step == AppConstants.STEP_ONE_FOOD)
+                        LblCalif.Text = AppConstants.CALIF_PLATILLO_POS;
                     else
-                        LblCalif.Text = "¿Como estuvo el servicio?";
+                        LblCalif.Text = AppConstants.CALIF_SERVICE_POS;
                 }
             }
             catch (Exception ex)
@@ -154,10 +154,10 @@ namespace WellaTor
                 rating.rating = RattingCustomBar.SelectedStarValue;
                 rating.createdBy = User.employeeNumber;
                 // These kind names must match the ones GetOptions requests for the same step.
-                if (step == 1)
-                    rating.serviceType = "FOOD";
+                if (step == AppConstants.STEP_ONE_FOOD)
+                    rating.serviceType = AppConstants.FOOD_SERVICE;
                 else
-                    rating.serviceType = "SERVICE";
+                    rating.serviceType = AppConstants.SERVICE;
                 rating.comment = commentaries;
                 rating.reqHdrId = dinnerOrder.dinnerHdrID;
                 rating.ratingDtl = new List<RatingDtl>();
@@ -173,13 +173,13 @@ namespace WellaTor
                 // If the post throws, step is unchanged, so the same rating can be retried after
                 // the catch re-enables the button.
                 await server.PostRating(rating);
-                if (step == 1)
+                if (step == AppConstants.STEP_ONE_FOOD)
                 {
                     // Step must become 2 before GetOptions, because GetOptions picks SERVICE or
                     // FOOD from it.
-                    step = 2;
-                    BtnFeedBack.Text = "Finalizar";
-                    LblCalif.Text = "¿Como estuvo el servicio?";
+                    step = AppConstants.STEP_TWO_SERVICE;
+                    BtnFeedBack.Text = AppConstants.BTN_FEEDBACK_LEGEND;
+                    LblCalif.Text = AppConstants.CALIF_SERVICE_POS;
                     RattingCustomBar.SelectedStarValue = 5;
                     CvOptions.IsVisible = false;
                     commentaries = "";
@@ -209,14 +209,14 @@ namespace WellaTor
             try
             {
                 var server = new RatingService();
-                if (step == 1)
+                if (step == AppConstants.STEP_ONE_FOOD)
                 {
-                    var options = await server.GetServiceOptions("FOOD");
+                    var options = await server.GetServiceOptions(AppConstants.FOOD_SERVICE);
                     OratingOptions = new ObservableCollection<RatingOptions>(options);
                 }
                 else
                 {
-                    var options = await server.GetServiceOptions("SERVICE");
+                    var options = await server.GetServiceOptions(AppConstants.SERVICE);
                     OratingOptions = new ObservableCollection<RatingOptions>(options);
                 }
 
