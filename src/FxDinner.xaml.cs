@@ -90,7 +90,7 @@ namespace WellaTor
         /// Runs as async void and is not awaited by callers. Any failure must be handled here,
         /// because callers' try blocks never see it.
         /// </summary>
-        public async void GetDinnerByDate(string myDate)
+        public async void GetDinnerByDate(string date)
         {
             DinnerService serviceDinner = new DinnerService();
             try
@@ -99,11 +99,11 @@ namespace WellaTor
                 // Clears the previous day's dishes before the request, so a failed load leaves an
                 // empty menu rather than stale dishes.
                 stackMenu.Children.Clear();
-                var listDinner = await serviceDinner.GetDinnerByDate(User.employeeNumber, myDate);
+                var listDinner = await serviceDinner.GetDinnerByDate(User.employeeNumber, date);
                 FormattedString formatString;
                 // Keeps one entry per dishType, in the order each type first appears, so each type
                 // becomes one heading label. An empty result adds no labels.
-                foreach (var dnr in listDinner.GroupBy(d => d.dishType).Select(g => g.First()).ToList())
+                foreach (var firstOfType in listDinner.GroupBy(d => d.dishType).Select(g => g.First()).ToList())
                 {
                     formatString = new FormattedString();
                     Label lblDinnerName = new Label();
@@ -113,16 +113,16 @@ namespace WellaTor
                         FontSize = 14,
                         FontAttributes = FontAttributes.Bold,
                         TextColor = Color.White,
-                        Text = dnr.dishType + "\n"
+                        Text = firstOfType.dishType + "\n"
                     });
                     // Collects every dish of this type under its heading, in the order the service
                     // returned them.
-                    foreach (var dshTpe in listDinner.Where(d => d.dishType == dnr.dishType).ToList())
+                    foreach (var dish in listDinner.Where(d => d.dishType == firstOfType.dishType).ToList())
                     {
                         formatString.Spans.Add(new Span
                         {
                             TextColor = Color.White,
-                            Text = dshTpe.dinnerDescription + "\n"
+                            Text = dish.dinnerDescription + "\n"
                         });
                     }
                     lblDinnerName.FormattedText = formatString;

@@ -22,7 +22,7 @@ namespace WellaTor
 
         public bool hasLoaded;
 
-        private ObservableCollection<RatingOptions> OratingOptions = new ObservableCollection<RatingOptions>();
+        private ObservableCollection<RatingOptions> ratingOptions = new ObservableCollection<RatingOptions>();
         public int step { get; set; }
         public DinnerOrder dinnerOrder { get; set; }
         public string commentaries = "";
@@ -94,14 +94,14 @@ namespace WellaTor
             }
         }
 
-        private async void onClicked(object obj)
+        private async void onClicked(object starValue)
         {
             try
             {
-                // obj is the star value sent by RattingBar as a command parameter. A score of 3 or
+                // starValue is sent by RattingBar as a command parameter. A score of 3 or
                 // less shows the complaint options and 4 or 5 hides them. A value that does not
                 // parse goes to the alert below.
-                if (int.Parse(obj.ToString()) <= 3)
+                if (int.Parse(starValue.ToString()) <= 3)
                 {
                     CvOptions.IsVisible = true;
                     if (step == AppConstants.STEP_ONE_FOOD)
@@ -162,12 +162,12 @@ namespace WellaTor
                 rating.reqHdrId = dinnerOrder.dinnerHdrID;
                 rating.ratingDtl = new List<RatingDtl>();
                 // Only ticked options become detail rows.
-                foreach (var x in OratingOptions)
-                    if (x.hasValue)
+                foreach (var option in ratingOptions)
+                    if (option.hasValue)
                     {
-                        var rg = new RatingDtl();
-                        rg.rOptionId = x.ratingOptionId;
-                        rating.ratingDtl.Add(rg);
+                        var detail = new RatingDtl();
+                        detail.rOptionId = option.ratingOptionId;
+                        rating.ratingDtl.Add(detail);
                     }
 
                 // If the post throws, step is unchanged, so the same rating can be retried after
@@ -183,7 +183,7 @@ namespace WellaTor
                     RattingCustomBar.SelectedStarValue = 5;
                     CvOptions.IsVisible = false;
                     commentaries = "";
-                    OratingOptions.Clear();
+                    ratingOptions.Clear();
 
                     // GetOptions shows its own errors and does not rethrow, so execution continues
                     // here after a failed fetch.
@@ -212,17 +212,17 @@ namespace WellaTor
                 if (step == AppConstants.STEP_ONE_FOOD)
                 {
                     var options = await server.GetServiceOptions(AppConstants.FOOD_SERVICE);
-                    OratingOptions = new ObservableCollection<RatingOptions>(options);
+                    ratingOptions = new ObservableCollection<RatingOptions>(options);
                 }
                 else
                 {
                     var options = await server.GetServiceOptions(AppConstants.SERVICE);
-                    OratingOptions = new ObservableCollection<RatingOptions>(options);
+                    ratingOptions = new ObservableCollection<RatingOptions>(options);
                 }
 
                 // ItemsSource is reassigned because GetOptions builds a new collection instance
                 // each time.
-                CvOptions.ItemsSource = OratingOptions;
+                CvOptions.ItemsSource = ratingOptions;
             }
             catch (HttpRequestException)
             {
