@@ -15,7 +15,7 @@ namespace WellaTor
         /// Both stay null until their loads succeed.
         /// </summary>
         ObservableCollection<Dinner> dinners = null;
-        ObservableCollection<Dinner> dishType = null;
+        ObservableCollection<Dinner> dishTypes = null;
         public DinnerIni()
         {
             InitializeComponent();
@@ -75,10 +75,9 @@ namespace WellaTor
             try
             {
                 
-                var temp = await service.GetDinner();
                 // A new collection replaces the list source on every load instead of adding to the
                 // old items.
-                dinners = new ObservableCollection<Dinner>(temp);
+                dinners = new ObservableCollection<Dinner>(await service.GetDinner());
                 lstDinner.ItemsSource = dinners;
                
                 
@@ -102,9 +101,8 @@ namespace WellaTor
             try
             {
 
-                var temp = await service.GetDishType();
-                dishType = new ObservableCollection<Dinner>(temp);
-                lstDishType.ItemsSource = dishType;
+                dishTypes = new ObservableCollection<Dinner>(await service.GetDishType());
+                lstDishType.ItemsSource = dishTypes;
 
 
             }

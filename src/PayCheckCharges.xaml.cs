@@ -27,20 +27,20 @@ namespace WellaTor
         {
             try
             {
-                PayRollService data = new PayRollService();
+                PayRollService service = new PayRollService();
                 // GroupBy keeps weeks in the order each week first appears in the service result,
                 // so headers follow that order, not a date sort.
-                var query = (await data.GetPayRollDeductions()).GroupBy(x => x.week);
+                var query = (await service.GetPayRollDeductions()).GroupBy(x => x.week);
                 payRollDeductionGroup = new List<PayRollDeductionGroup>();
 
-                foreach (var item in query)
+                foreach (var week in query)
                 {
                     PayRollDeductionGroup deductionGrp;
                     List<PayRollDeduction> payRollDeductions = new List<PayRollDeduction>();
 
-                    foreach (var x in item)
+                    foreach (var deduction in week)
                     {
-                        payRollDeductions.Add(x);
+                        payRollDeductions.Add(deduction);
                     }
 
                     if (payRollDeductions.Count > 0)

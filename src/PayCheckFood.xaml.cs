@@ -34,8 +34,7 @@ namespace WellaTor
             {
                 var service = new PayRollService();
 
-                var paycheckFoods = await service.GetPayRollFoodDeductions(payRollFoodDeduction.payRollDeductionId);
-                LstCharges.ItemsSource = paycheckFoods;
+                LstCharges.ItemsSource = await service.GetPayRollFoodDeductions(payRollFoodDeduction.payRollDeductionId);
             }
             catch (HttpRequestException)
             {
