@@ -17,7 +17,7 @@ namespace WellaTor.Services
         public async Task<string> SetOrder(Models.DinnerOrder dinnerOrder)
         {
             using HttpClient HttpClient = new HttpClient();
-            JObject o = null;
+            JObject json = null;
             string result = "";
 
             try
@@ -27,14 +27,14 @@ namespace WellaTor.Services
                 using HttpResponseMessage response = await HttpClient.PostAsync("https://ws.employee-portal.example:8443/api/DinnerOrder/SetDinner", content);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    o = JObject.Parse(await response.Content.ReadAsStringAsync());
+                    json = JObject.Parse(await response.Content.ReadAsStringAsync());
                     // On HTTP 200, the server's own "result" text becomes the exception message,
                     // so the user sees the server's reason.
-                    if (o["result"].ToString() != "OK")
+                    if (json["result"].ToString() != "OK")
                     {
-                        throw new Exception(o["result"].ToString());
+                        throw new Exception(json["result"].ToString());
                     }
-                    result = o["data"].ToString();
+                    result = json["data"].ToString();
                 }
                 else
                 {
@@ -62,22 +62,22 @@ namespace WellaTor.Services
             using HttpClient HttpClient = new HttpClient();
             int result = 0;
 
-            string _url = "https://ws.employee-portal.example:8443/api/DinnerOrder/GetUserCheck?employeeId={employeeId}";
-            _url = _url.Replace("{employeeId}", employeeId.ToString());
+            string url = "https://ws.employee-portal.example:8443/api/DinnerOrder/GetUserCheck?employeeId={employeeId}";
+            url = url.Replace("{employeeId}", employeeId.ToString());
 
             try
             {
                 HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                var o = JObject.Parse(await HttpClient.GetStringAsync(_url));
+                var json = JObject.Parse(await HttpClient.GetStringAsync(url));
 
-                if ((o.GetValue("result")).ToString() != "OK")
+                if (json.GetValue("result").ToString() != "OK")
                 {
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
 
                 // "data" must hold an integer; int.Parse throws on null, on non-numeric text, or
                 // on a value outside the int range.
-                result = int.Parse(o["data"].ToString());
+                result = int.Parse(json["data"].ToString());
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {

@@ -19,20 +19,20 @@ namespace WellaTor.Services
         public async Task<List<MenuWeekly>> GetWeeklyMenu()
         {
             using HttpClient client = new HttpClient();
-            JObject o = null;
+            JObject json = null;
             List<MenuWeekly> lista = new List<MenuWeekly>();
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
 
                 var response = await client.GetStringAsync("https://api.employee-portal.example:8443/api/MenuWeekly/GetWeekMenu/");
-                o = JObject.Parse(response);
-                if (o.GetValue("result").ToString() != "OK")
+                json = JObject.Parse(response);
+                if (json.GetValue("result").ToString() != "OK")
                 {
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
 
-                lista = o["data"].ToObject<List<MenuWeekly>>();
+                lista = json["data"].ToObject<List<MenuWeekly>>();
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {

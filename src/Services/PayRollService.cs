@@ -43,7 +43,7 @@ namespace WellaTor.Services
                     deductions = deductions.OrderByDescending(x => DateTime.Parse(x.fromDate)).ToList();
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.".ToString());
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
@@ -84,7 +84,7 @@ namespace WellaTor.Services
                     }
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.".ToString());
+                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {

@@ -35,9 +35,9 @@ namespace WellaTor.Services
                 jsonResult = JObject.Parse(result);
                 if (jsonResult.GetValue("result").ToString() == "OK")
                 {
-                    foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                    foreach (var option in ((JArray)jsonResult["data"]).Children().ToList())
                     {
-                        options.Add(emp.ToObject<RatingOptions>());
+                        options.Add(option.ToObject<RatingOptions>());
                     }
                 }
                 else throw new Exception("Hubo un incoveniente en el acceso a la información.");
