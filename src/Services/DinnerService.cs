@@ -132,7 +132,7 @@ namespace WellaTor.Services
         public async Task<List<Dinner>> GetDishType()
         {
             using HttpClient client = new HttpClient();
-            List<Dinner> listStr = new List<Dinner>();
+            List<Dinner> dishTypes = new List<Dinner>();
 
             try
             {
@@ -148,7 +148,7 @@ namespace WellaTor.Services
                 {
                     // Dish types arrive as plain strings; each is wrapped in a Dinner carrying
                     // only dishType so callers can bind it like the other Dinner lists.
-                    listStr.Add(new Dinner { dishType = token.ToString() });
+                    dishTypes.Add(new Dinner { dishType = token.ToString() });
                 }
 
             }
@@ -160,7 +160,7 @@ namespace WellaTor.Services
             {
                 throw ex;
             }
-            return listStr;
+            return dishTypes;
         }
 
     }
