@@ -1,24 +1,23 @@
 namespace WellaTor
 {
     using System;
-    using System.CodeDom.Compiler;
+    using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Xml.Serialization;
+    using System.Threading.Tasks;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using WellaTor;
     using WellaTor.MarkupExtensions;
     using WellaTor.Models;
     using WellaTor.Services;
     
     
-    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class TranspIni : global::Xamarin.Forms.ContentPage
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TranspIni : ContentPage
     {
         
-        private global::System.Collections.ObjectModel.ObservableCollection<WellaTor.Models.RouteVehicleConfig> oRvConfig;
+        private ObservableCollection<RouteVehicleConfig> oRvConfig;
 
-        private global::System.Collections.ObjectModel.ObservableCollection<WellaTor.Models.Shift> oShift;
+        private ObservableCollection<Shift> oShift;
 
         public bool firstTime { get; set; }
 
@@ -39,14 +38,14 @@ namespace WellaTor
                 this.firstTime = false;
             }
         }
-        public async System.Threading.Tasks.Task GetListOfShift()
+        public async Task GetListOfShift()
         {
-            ShiftService shiftServie = new ShiftService();
+            ShiftService shiftService = new ShiftService();
             try
             {
                 TurnOnOff(true);
-                var cshifts = await shiftServie.GetListOfShift();
-                oShift = new System.Collections.ObjectModel.ObservableCollection<Shift>(cshifts);
+                var shifts = await shiftService.GetListOfShift();
+                oShift = new ObservableCollection<Shift>(shifts);
                 this.pckTurno.ItemsSource = oShift; 
                 TurnOnOff(false);
             }
@@ -61,7 +60,7 @@ namespace WellaTor
                 await DisplayAlert("Error", ex.Message, "OK");
             }
         }
-        public async System.Threading.Tasks.Task GetRoutesConfig()
+        public async Task GetRoutesConfig()
         {
             try
             {
@@ -71,8 +70,8 @@ namespace WellaTor
                 // The date goes to the service as "dd-MM-yyyy", so the ninth day of the third
                 // month is sent as "09-03-" plus the four-digit year. Each call rebuilds oRvConfig
                 // for this date and shift.
-                var oCRvConfig = await rvService.GetRoutesOfDay(this.dpDate.Date.ToString("dd-MM-yyyy"),selectedShift.shiftId);
-                this.oRvConfig = new System.Collections.ObjectModel.ObservableCollection<RouteVehicleConfig>(oCRvConfig);
+                var routesOfDay = await rvService.GetRoutesOfDay(this.dpDate.Date.ToString("dd-MM-yyyy"),selectedShift.shiftId);
+                this.oRvConfig = new ObservableCollection<RouteVehicleConfig>(routesOfDay);
                 // Both views are cleared before the refill, so when the result is empty no routes
                 // or vehicle from an earlier date or shift stay on screen.
                 this.lstRutas.ItemsSource = null;
@@ -150,11 +149,11 @@ namespace WellaTor
         {
             try
             {
-                RouteVehicleConfig tempSelectedRequest = this.lstRutas.SelectedItem as RouteVehicleConfig;
+                RouteVehicleConfig selectedRouteConfig = this.lstRutas.SelectedItem as RouteVehicleConfig;
 
                 // The vehicle picker gets just the selected config as its only entry; with no
                 // selection the list is empty.
-                this.pckVehicle.ItemsSource = oRvConfig.Where(o => o == tempSelectedRequest).ToList();
+                this.pckVehicle.ItemsSource = oRvConfig.Where(o => o == selectedRouteConfig).ToList();
                 if(pckVehicle.ItemsSource.Count > 0)
                 { 
                     // The single entry is preselected so BtnNext_Clicked can read
