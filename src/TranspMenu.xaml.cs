@@ -16,7 +16,7 @@ namespace WellaTor
         /// Set only after the first load, so the route is fetched once per page instance and coming
         /// back to the page does not refresh the labels.
         /// </summary>
-        bool hasAppered;
+        bool hasAppeared;
 
         public static readonly BindableProperty isNotBusyProperty = BindableProperty.Create("isNotBusy", typeof(bool), typeof(TranspMenu), null, BindingMode.TwoWay);
         public bool isNotBusy
@@ -34,15 +34,15 @@ namespace WellaTor
         {
             try
             {
-                if (!hasAppered)
+                if (!hasAppeared)
                 {
                     base.OnAppearing();
 
-                    // GetMyFavoriteRoute catches its own errors, so hasAppered becomes true even
+                    // GetMyFavoriteRoute catches its own errors, so hasAppeared becomes true even
                     // when the load fails.
                     await GetMyFavoriteRoute();
 
-                    hasAppered = true;
+                    hasAppeared = true;
                 }
             }
             catch (System.Net.Http.HttpRequestException)

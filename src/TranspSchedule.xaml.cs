@@ -24,7 +24,7 @@ namespace WellaTor
         /// Set only after the shift list has been requested, so the shifts load on the first
         /// appearance only and later returns to the page keep the existing picker contents.
         /// </summary>
-        private bool hasAppered = false;
+        private bool hasAppeared = false;
         public TranspSchedule()
         {
             InitializeComponent();
@@ -33,13 +33,13 @@ namespace WellaTor
         {
             try
             {
-                if (hasAppered == false)
+                if (hasAppeared == false)
                 {
                     base.OnAppearing();
                     await GetListOfShift();
                     // GetListOfShift handles its own errors, so this flag is set even when the
                     // load failed, and the shifts are not requested again on later appearances.
-                    hasAppered = true;
+                    hasAppeared = true;
                 }
             }
             catch (System.Net.Http.HttpRequestException)
