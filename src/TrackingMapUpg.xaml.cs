@@ -123,8 +123,6 @@ namespace WellaTor
         async void PckTruck_SelectedIndexChanged(object sender, EventArgs e)
         {
             var vehicleService = new VehicleService();
-            var routeService = new RouteService();
-            var tPrefrence = new TPrefrence();
 
             try
             {
@@ -223,7 +221,6 @@ namespace WellaTor
         public async Task DrawRoute()
         {
             var routePointService = new RoutePointService();
-            List<Xamarin.Forms.Maps.Position> geoPath = new List<Xamarin.Forms.Maps.Position>();
 
             List<RoutePoint> list = await routePointService.GetRoutePoints(Convert.ToInt64(Preferences.Get("routeID", "")), Preferences.Get("shiftID", ""));
 

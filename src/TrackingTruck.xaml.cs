@@ -168,8 +168,6 @@ namespace WellaTor
         /// <param name="routePoints">List of object with the cordinates</param>
         public void DrawRoute(List<RoutePoint> routePoints)
         {
-            RoutePointService rps = new RoutePointService();
-
             Polyline polyline = new Polyline
             {
                 StrokeColor = Color.Blue,

@@ -103,8 +103,7 @@ namespace WellaTor
         /// </summary>
         public async Task GetMyFavoriteRoute()
         {
-            var _service = new Services.RouteService();
-            var _serviceShift = new Services.ShiftService();
+            var routeService = new Services.RouteService();
 
             try
             {
@@ -112,7 +111,7 @@ namespace WellaTor
                 //Valida información preferences
                 if (!string.IsNullOrEmpty(Preferences.Get("HORARIOS_SHIFT", "")) && !string.IsNullOrEmpty(Preferences.Get("HORARIOS_LABEL", "")))
                 {
-                    List<Models.RouteSchedule> route = new List<Models.RouteSchedule>(await _service.GetRoutePointBegin(Preferences.Get("HORARIOS_SHIFT", "")));
+                    List<Models.RouteSchedule> route = new List<Models.RouteSchedule>(await routeService.GetRoutePointBegin(Preferences.Get("HORARIOS_SHIFT", "")));
                     // The first stop whose label matches the saved one is used; with no match the
                     // labels stay unchanged.
                     Models.RouteSchedule ourStop = route.Where(o => o.routeLabel == Preferences.Get("HORARIOS_LABEL", "")).FirstOrDefault();

@@ -54,12 +54,10 @@ namespace WellaTor
         }
         private async void LstSchedule_Refreshing(object sender, EventArgs e)
         {
-            var platformService = new PlatFormService();
             var routeService = new RouteService();
             try
             {
                 var selectedItem = this.pckShift.SelectedItem as Shift;
-                var selectedRow = this.lstSchedule.SelectedItem as RouteSchedule;
                 if (selectedItem == null)
                 {
                     // IsRefreshing has to be set back to false, or the pull-to-refresh spinner

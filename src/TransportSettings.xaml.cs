@@ -160,9 +160,6 @@ namespace WellaTor
 
 		private async void LstRoutes_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 		{
-			VehicleService vehicleService = new VehicleService();
-			RouteService routeService = new RouteService();
-
 			try
 			{
 				if (lstRoutes.SelectedItem == null)
@@ -176,7 +173,6 @@ namespace WellaTor
 					await DisplayAlert("Aviso", "Seleccionar turno", "OK");
 					return;
 				}
-				Route route = lstRoutes.SelectedItem as Route;
 				SetPreferences();
 				// The "data" query value decides the exit: "true" opens the map route, and any
 				// other value, including none, pops back.
