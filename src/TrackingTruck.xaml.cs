@@ -59,25 +59,25 @@ namespace WellaTor
             // the if statement prevents the loading from occur on every appearing of the page
             if (!hasBeenLoaded)
             {
-                NavigationAppService servApp = new NavigationAppService();
-                TckService serv = new TckService();
+                NavigationAppService appNavigationService = new NavigationAppService();
+                TckService tckService = new TckService();
 
                 try
                 {
                     TurnOnOff(true);
 
-                    List<RoutePoint> ls = await serv.GetRouteTck(tckId);
-                    List<Tck> lst = await serv.GetCoordsTck(tckId);
+                    List<RoutePoint> routePoints = await tckService.GetRouteTck(tckId);
+                    List<Tck> tckList = await tckService.GetCoordsTck(tckId);
 
                     // The labels and map centering need at least one position. With an empty list
                     // the labels keep their XAML text and the map is not moved.
-                    if (lst.Count > 0)
+                    if (tckList.Count > 0)
                     {
                         try
                         {
                             // The first entry of the list is used as the centre. Any failure while
                             // moving falls back to the same fixed region with a 1-mile radius.
-                            myMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(lst[0].lat, lst[0].lng), Distance.FromMiles(1)));
+                            myMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(tckList[0].lat, tckList[0].lng), Distance.FromMiles(1)));
                         }
                         catch (FeatureNotSupportedException)
                         {
@@ -92,20 +92,20 @@ namespace WellaTor
                             myMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(32.499639, -116.923270), Distance.FromMiles(1)));
                         }
 
-                        LblDriver.Text = $"Chofer: {lst[0].driveName}";
-                        LblShift.Text = $"Turno: {lst[0].shift}";
-                        LblRuta.Text = $"Ruta: {lst[0].routeCode}";
-                        LblStreet.Text = lst[0].address;
-                        LblTitle.Text = lst[0].msg;
+                        LblDriver.Text = $"Chofer: {tckList[0].driveName}";
+                        LblShift.Text = $"Turno: {tckList[0].shift}";
+                        LblRuta.Text = $"Ruta: {tckList[0].routeCode}";
+                        LblStreet.Text = tckList[0].address;
+                        LblTitle.Text = tckList[0].msg;
                     }
 
                     // The navigation log is awaited before drawing. If it throws, neither the
                     // route nor the marker is drawn, and the error alert is shown.
-                    await servApp.SetNavigation(User.employeeNumber, "BUS_NOTIFICACIONES");
+                    await appNavigationService.SetNavigation(User.employeeNumber, "BUS_NOTIFICACIONES");
 
-                    DrawRoute(ls);
+                    DrawRoute(routePoints);
 
-                    SetMarker(lst);
+                    SetMarker(tckList);
 
                     // This is set only after every step above succeeds. Any exception leaves it
                     // false, so the next appearing retries the whole load.
