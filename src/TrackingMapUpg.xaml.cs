@@ -71,8 +71,8 @@ namespace WellaTor
                 else
                 {
                     lblRuta.Text = $"Ruta: {Preferences.Get("routeDesc", "")}";
-                    lblChofer.Text = $"Nombre del chofer:";
-                    lblCamion.Text = $"Número de camión:";
+                    lblChofer.Text = "Nombre del chofer:";
+                    lblCamion.Text = "Número de camión:";
                     // With no trucks for this route and shift, the labels are reset and the truck
                     // marker is cleared.
                     myMap.vehiclePosition = null;
@@ -101,7 +101,7 @@ namespace WellaTor
         {
             try
             {
-                await Shell.Current.GoToAsync($"transportsettings?data=false");
+                await Shell.Current.GoToAsync("transportsettings?data=false");
             }
             catch (HttpRequestException)
             {

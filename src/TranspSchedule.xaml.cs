@@ -80,10 +80,10 @@ namespace WellaTor
                 }
                 // The previous selection no longer applies after a reload, so the detail labels go
                 // back to their bare captions.
-                lblInicio.Text = string.Format("Punto de inicio:");
-                lblTime.Text = string.Format("Hora de inicio:");
-                lblTruckNo.Text = string.Format("Número de camión:");
-                lblDriver.Text = string.Format("Chofer:");
+                lblInicio.Text = "Punto de inicio:";
+                lblTime.Text = "Hora de inicio:";
+                lblTruckNo.Text = "Número de camión:";
+                lblDriver.Text = "Chofer:";
                 this.lstSchedule.IsRefreshing = false;
 
             }
