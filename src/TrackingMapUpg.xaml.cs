@@ -384,9 +384,7 @@ namespace WellaTor
         /// </summary>
         public async Task<PermissionStatus> CheckAndRequestLocationPermission()
         {
-            var status = await Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>();
-
-            return status;
+            return await Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>();
         }
 
         /// <summary>
