@@ -28,9 +28,9 @@ namespace WellaTor.Services
             {
                 // Values are spliced into the query unescaped, so a shift containing '&', '#' or
                 // spaces changes the request rather than being sent as one value.
-                string myKey = "https://api.example:8443/api/RoutePoint/GetRoutePoints?id={id}&shift={shift}".Replace("{id}", routeId.ToString()).Replace("{shift}", shift);
+                string url = "https://api.example:8443/api/RoutePoint/GetRoutePoints?id={id}&shift={shift}".Replace("{id}", routeId.ToString()).Replace("{shift}", shift);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var response = await client.GetStringAsync(myKey);
+                var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
                 if (jObject.GetValue("result").ToString() == "OK")

@@ -30,12 +30,12 @@ namespace WellaTor.Services
             List<RouteSchedule> lstRouteScheduleBegin = new List<RouteSchedule>();
             // The URL is built before the try block, so a null shift throws from Replace without
             // reaching either catch.
-            string myKey = "https://api.example:8443/api/Route/GetRoutePointBegin?shift={shift}".Replace("{shift}", shift);
+            string url = "https://api.example:8443/api/Route/GetRoutePointBegin?shift={shift}".Replace("{shift}", shift);
 
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var response = await client.GetStringAsync(myKey);
+                var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
                 // A body without a "result" field makes GetValue return null, so ToString throws
@@ -69,12 +69,12 @@ namespace WellaTor.Services
             using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<Route> lstRoute = new List<Route>();
-            string myKey = "https://api.example:8443/api/Route/GetRouteByShift?shift={shift}".Replace("{shift}", shift);
+            string url = "https://api.example:8443/api/Route/GetRouteByShift?shift={shift}".Replace("{shift}", shift);
 
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var response = await client.GetStringAsync(myKey);
+                var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
                 if (jObject.GetValue("result").ToString() == "OK")
@@ -104,12 +104,12 @@ namespace WellaTor.Services
             using HttpClient client = new HttpClient();
             JObject jObject = null;
             List<Route> lstRoute = new List<Route>();
-            string myKey = "https://api.example:8443/api/Route/GetRouteData?shift={shift}&routeId={routeId}".Replace("{shift}", shift).Replace("{routeId}", routeId.ToString());
+            string url = "https://api.example:8443/api/Route/GetRouteData?shift={shift}&routeId={routeId}".Replace("{shift}", shift).Replace("{routeId}", routeId.ToString());
 
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var response = await client.GetStringAsync(myKey);
+                var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
                 if (jObject.GetValue("result").ToString() == "OK")

@@ -23,12 +23,12 @@ namespace WellaTor.Services
             List<RouteVehicleConfig> lstRouteVehicleConfig = new List<RouteVehicleConfig>();
             // The date is inserted verbatim, so its format must be the one the API expects;
             // nothing here converts it.
-            string myKey = "https://api.example:8443/api/RvConfig/GetRoutesOfDay?date={date}&shift={shift}".Replace("{date}", date).Replace("{shift}", shift);
+            string url = "https://api.example:8443/api/RvConfig/GetRoutesOfDay?date={date}&shift={shift}".Replace("{date}", date).Replace("{shift}", shift);
 
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                var response = await client.GetStringAsync(myKey);
+                var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
                 // Each child of "data" becomes one RouteVehicleConfig in response order; a missing
