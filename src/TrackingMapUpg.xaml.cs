@@ -57,7 +57,7 @@ namespace WellaTor
                 // Preferences.Get returns "" when "routeID" was never saved, so Int64.Parse throws
                 // FormatException; that lands in the general catch below and its message is shown
                 // in an alert.
-                routesTruckList = await routeService.GetRouteData(Preferences.Get("shiftID", ""), Int64.Parse(Preferences.Get("routeID", "")));
+                routesTruckList = await routeService.GetRouteData(Preferences.Get(AppConstants.SHIFT_ID, ""), Int64.Parse(Preferences.Get(AppConstants.ROUTE_ID, "")));
                 pckTruck.ItemsSource = routesTruckList;
 
                 await DrawRoute();
@@ -70,7 +70,7 @@ namespace WellaTor
                 }
                 else
                 {
-                    lblRuta.Text = $"Ruta: {Preferences.Get("routeDesc", "")}";
+                    lblRuta.Text = $"Ruta: {Preferences.Get(AppConstants.ROUTE_DESC, "")}";
                     lblChofer.Text = "Nombre del chofer:";
                     lblCamion.Text = "Número de camión:";
                     // With no trucks for this route and shift, the labels are reset and the truck
@@ -222,7 +222,7 @@ namespace WellaTor
         {
             var routePointService = new RoutePointService();
 
-            List<RoutePoint> list = await routePointService.GetRoutePoints(Convert.ToInt64(Preferences.Get("routeID", "")), Preferences.Get("shiftID", ""));
+            List<RoutePoint> list = await routePointService.GetRoutePoints(Convert.ToInt64(Preferences.Get(AppConstants.ROUTE_ID, "")), Preferences.Get(AppConstants.SHIFT_ID, ""));
 
 
             Polyline polyline = new Polyline
@@ -261,7 +261,7 @@ namespace WellaTor
             {
                 if (DateTime.Now.TimeOfDay <= new TimeSpan(6, 30, 0))
                 {
-                    if (Preferences.Get("shiftID", "") == "MAT_IN")
+                    if (Preferences.Get(AppConstants.SHIFT_ID, "") == "MAT_IN")
                     {
                         return true;
                     }
@@ -272,7 +272,7 @@ namespace WellaTor
             {
                 if (DateTime.Now.TimeOfDay <= new TimeSpan(15, 50, 0))
                 {
-                    if (Preferences.Get("shiftID", "") == "VES_IN")
+                    if (Preferences.Get(AppConstants.SHIFT_ID, "") == "VES_IN")
                     {
                         return true;
                     }
@@ -283,7 +283,7 @@ namespace WellaTor
             {
                 if (DateTime.Now.TimeOfDay <= new TimeSpan(17, 30, 0))
                 {
-                    if (Preferences.Get("shiftID", "") == "MAT_OUT")
+                    if (Preferences.Get(AppConstants.SHIFT_ID, "") == "MAT_OUT")
                     {
                         return true;
                     }
@@ -295,7 +295,7 @@ namespace WellaTor
             {
                 if (DateTime.Now.TimeOfDay <= new TimeSpan(24, 0, 0))
                 {
-                    if (Preferences.Get("shiftID", "") == "VES_OUT")
+                    if (Preferences.Get(AppConstants.SHIFT_ID, "") == "VES_OUT")
                     {
                         return true;
                     }
@@ -307,7 +307,7 @@ namespace WellaTor
             {
                 if (DateTime.Now.TimeOfDay <= new TimeSpan(3, 0, 0))
                 {
-                    if (Preferences.Get("shiftID", "") == "VES_OUT")
+                    if (Preferences.Get(AppConstants.SHIFT_ID, "") == "VES_OUT")
                     {
                         return true;
                     }
@@ -328,7 +328,7 @@ namespace WellaTor
 
         public void SetPrefrences(TPrefrence tPrefrence)
         {
-            Preferences.Set("vehicleID", tPrefrence.vehicleId);
+            Preferences.Set(AppConstants.VEHICLE_ID, tPrefrence.vehicleId);
  
         }
 

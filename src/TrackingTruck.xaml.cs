@@ -101,7 +101,7 @@ namespace WellaTor
 
                     // The navigation log is awaited before drawing. If it throws, neither the
                     // route nor the marker is drawn, and the error alert is shown.
-                    await appNavigationService.SetNavigation(User.employeeNumber, "BUS_NOTIFICACIONES");
+                    await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_BUS_NOTIFICATIONS);
 
                     DrawRoute(routePoints);
 

@@ -63,10 +63,10 @@ namespace WellaTor
             {
                 string routeID = "";
                 //Valida información preferences
-                routeID = Preferences.Get("routeID", "");
+                routeID = Preferences.Get(AppConstants.ROUTE_ID, "");
                 // A missing or empty routeID sends the rider to route settings first, with
                 // data=true.
-                if (Preferences.ContainsKey("routeID") && !string.IsNullOrEmpty(routeID))
+                if (Preferences.ContainsKey(AppConstants.ROUTE_ID) && !string.IsNullOrEmpty(routeID))
                     await Shell.Current.GoToAsync("mapupg");
                 else
                     await Shell.Current.GoToAsync("transportsettings?data=true");
@@ -109,12 +109,12 @@ namespace WellaTor
             {
                 TurnOnOff(true);
                 //Valida información preferences
-                if (!string.IsNullOrEmpty(Preferences.Get("HORARIOS_SHIFT", "")) && !string.IsNullOrEmpty(Preferences.Get("HORARIOS_LABEL", "")))
+                if (!string.IsNullOrEmpty(Preferences.Get(AppConstants.HORARIOS_SHIFT, "")) && !string.IsNullOrEmpty(Preferences.Get(AppConstants.HORARIOS_ROUTE, "")))
                 {
-                    List<Models.RouteSchedule> route = new List<Models.RouteSchedule>(await routeService.GetRoutePointBegin(Preferences.Get("HORARIOS_SHIFT", "")));
+                    List<Models.RouteSchedule> route = new List<Models.RouteSchedule>(await routeService.GetRoutePointBegin(Preferences.Get(AppConstants.HORARIOS_SHIFT, "")));
                     // The first stop whose label matches the saved one is used; with no match the
                     // labels stay unchanged.
-                    Models.RouteSchedule ourStop = route.Where(o => o.routeLabel == Preferences.Get("HORARIOS_LABEL", "")).FirstOrDefault();
+                    Models.RouteSchedule ourStop = route.Where(o => o.routeLabel == Preferences.Get(AppConstants.HORARIOS_ROUTE, "")).FirstOrDefault();
                     if (ourStop != null)
                     {
                         LblDriver.Text = string.Format("Chofer: {0}", ourStop.driverName);

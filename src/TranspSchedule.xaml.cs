@@ -195,7 +195,7 @@ namespace WellaTor
                 lblDriver.Text = string.Format("Chofer: {0}", selectedRow.driverName);
                 // The label is stored on the device before the post, so it stays saved even if
                 // PostPreference throws.
-                Preferences.Set("HORARIOS_LABEL", selectedRow.routeLabel);
+                Preferences.Set(AppConstants.HORARIOS_ROUTE, selectedRow.routeLabel);
                 this.TurnOnOff(true);
                 preference.empId = User.employeeNumber;
                 preference.preferenceGroup = "TRANSPORT";
@@ -231,7 +231,7 @@ namespace WellaTor
                 // loading its routes failed.
                 await GetSchedule();
                 Shift selectedItem = this.pckShift.SelectedItem as Shift;
-                Preferences.Set("HORARIOS_SHIFT", selectedItem.shiftId);
+                Preferences.Set(AppConstants.HORARIOS_SHIFT, selectedItem.shiftId);
             }
             catch (System.Net.Http.HttpRequestException)
             {

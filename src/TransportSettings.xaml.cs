@@ -214,9 +214,9 @@ namespace WellaTor
 			Route route = lstRoutes.SelectedItem as Route;
 			// These three keys are saved together so the stored route and shift stay consistent.
 			// Ids are saved as strings.
-			Preferences.Set("routeDesc", route.routeLabel);
-			Preferences.Set("routeID", route.routeId.ToString());
-			Preferences.Set("shiftID", shift.shiftId.ToString());
+			Preferences.Set(AppConstants.ROUTE_DESC, route.routeLabel);
+			Preferences.Set(AppConstants.ROUTE_ID, route.routeId.ToString());
+			Preferences.Set(AppConstants.SHIFT_ID, shift.shiftId.ToString());
 		}
 	}
 }
