@@ -45,7 +45,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 this.TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception)
             {
@@ -91,7 +91,7 @@ namespace WellaTor
             {
                 this.TurnOnOff(false);
                 this.lstSchedule.IsRefreshing = false;
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -114,7 +114,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 this.TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -162,7 +162,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 this.TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -235,7 +235,7 @@ namespace WellaTor
             }
             catch (System.Net.Http.HttpRequestException)
             {
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -84,7 +84,7 @@ namespace WellaTor
 			catch (HttpRequestException)
 			{
 				TurnOnOff(false);
-				await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+				await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
 			}
 			catch (Exception)
 			{
@@ -107,7 +107,7 @@ namespace WellaTor
 			catch (HttpRequestException)
 			{
 				TurnOnOff(false);
-				await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+				await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
 			}
 			catch (Exception)
 			{
@@ -148,7 +148,7 @@ namespace WellaTor
 			{
 				SearchAv = false;
 				TurnOnOff(false);
-				await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+				await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
 			}
 			catch (Exception _e)
 			{
@@ -189,7 +189,7 @@ namespace WellaTor
 			{
 				SearchAv = false;
 				TurnOnOff(false);
-				await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+				await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
 			}
 			catch (Exception _e)
 			{

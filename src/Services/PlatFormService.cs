@@ -41,7 +41,7 @@ namespace WellaTor.Services
                     routePoint.lng = double.Parse(lastPoint["lng"].ToString());
                 }
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return routePoint;
         }

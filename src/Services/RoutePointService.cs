@@ -37,14 +37,14 @@ namespace WellaTor.Services
                     foreach (var jp in jObject["data"].Children().ToList())
                         lstRoutePoints.Add(jp.ToObject<RoutePoint>());
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 // GetStringAsync reports transport failures as HttpRequestException over a socket
                 // failure; those and a WebException take this branch, other failures fall to the
                 // general catch.
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

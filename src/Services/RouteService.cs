@@ -44,11 +44,11 @@ namespace WellaTor.Services
                     foreach (var jp in jObject["data"].Children().ToList())
                         lstRouteScheduleBegin.Add(jp.ToObject<RouteSchedule>());
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -81,11 +81,11 @@ namespace WellaTor.Services
                     foreach (var jp in jObject["data"].Children().ToList())
                         lstRoute.Add(jp.ToObject<Route>());
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -116,11 +116,11 @@ namespace WellaTor.Services
                     foreach (var jp in jObject["data"].Children().ToList())
                         lstRoute.Add(jp.ToObject<Route>());
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace WellaTor.Services
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     if (jObject["result"].ToString() != "OK")
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
 
                     // When "data" is an object or array, ToString yields its JSON text, so callers
                     // may receive serialized JSON rather than a plain value.
@@ -162,7 +162,7 @@ namespace WellaTor.Services
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -37,11 +37,11 @@ namespace WellaTor.Services
                     foreach (var jp in jObject["data"].Children().ToList())
                         lstRouteVehicleConfig.Add(jp.ToObject<RouteVehicleConfig>());
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception wex) when (wex is WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -35,7 +35,7 @@ namespace WellaTor.Services
                 // NullReferenceException instead of the message below.
                 if (content.GetValue("result").ToString() != "OK")
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // A null or absent "data" property throws here, so a reply of "OK" must always
@@ -48,7 +48,7 @@ namespace WellaTor.Services
 
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {

@@ -38,7 +38,7 @@ namespace WellaTor.Services
 
                 if (content.GetValue("result").ToString() != "OK")
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // Each element is mapped to a RoutePoint independently; fields absent from JSON
@@ -51,7 +51,7 @@ namespace WellaTor.Services
 
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {
@@ -84,7 +84,7 @@ namespace WellaTor.Services
 
                 if (content.GetValue("result").ToString() != "OK")
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 foreach (var data in content["data"].Children().ToList())
@@ -95,7 +95,7 @@ namespace WellaTor.Services
 
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {

@@ -42,7 +42,7 @@ namespace WellaTor.Services
                     content = JObject.Parse(await response.Content.ReadAsStringAsync());
                     if (content["result"].ToString() != "OK")
                     {
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
                     RegId = content["data"].ToString();
@@ -55,7 +55,7 @@ namespace WellaTor.Services
             }
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception e)
             {
