@@ -70,7 +70,7 @@ namespace WellaTor.Services
             using HttpClient client = new HttpClient();
 
             JObject content = null;
-            List<Tck> routes = new List<Tck>();
+            List<Tck> coords = new List<Tck>();
             string URL = "https://ws.example:8443/api/Tck/GetCoordsTck?tckId={tckId}".Replace("{tckId}", tckId.ToString());
 
             try
@@ -89,7 +89,7 @@ namespace WellaTor.Services
 
                 foreach (var data in content["data"].Children().ToList())
                 {
-                    routes.Add(data.ToObject<Tck>());
+                    coords.Add(data.ToObject<Tck>());
                 }
             }
 
@@ -102,7 +102,7 @@ namespace WellaTor.Services
                 throw e;
             }
 
-            return routes;
+            return coords;
         }
     }
 
