@@ -17,7 +17,7 @@ namespace WellaTor.Services
     {
         public async Task<List<Models.AppointmentHours>> GetHours(Models.AppointmentDay appointmentDay)
         {
-            using HttpClient HttpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<Models.AppointmentHours> result = new List<Models.AppointmentHours>();
 
             string _url = "https://ws.employee-portal.example:8443/api/AppointmentHour/Hours?year={year}" +
@@ -32,21 +32,21 @@ namespace WellaTor.Services
                 _url = _url.Replace("{week}", appointmentDay.week.ToString());
                 _url = _url.Replace("{numDay}", appointmentDay.numDay.ToString());
 
-                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                string _result = await HttpClient.GetStringAsync(_url);
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                string _result = await httpClient.GetStringAsync(_url);
 
-                var o = JObject.Parse(_result);
+                var jresult = JObject.Parse(_result);
 
                 // The envelope's "result" field must be exactly "OK"; if the field is absent,
                 // GetValue returns null and the ToString call throws instead.
-                if ((o.GetValue("result")).ToString() != "OK")
+                if ((jresult.GetValue("result")).ToString() != "OK")
                 {
                     throw new Exception("Hubo un incoveniente en el acceso a la información.");
                 }
 
                 // Each element of "data" becomes one hours entry; an empty array yields an empty
                 // list, not an error.
-                foreach (var item in o["data"].Children().ToList())
+                foreach (var item in jresult["data"].Children().ToList())
                     result.Add(item.ToObject<Models.AppointmentHours>());
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)

@@ -22,7 +22,7 @@ namespace WellaTor.Services
         {
 
             using HttpClient client = new HttpClient();
-            JObject o = null;
+            JObject jresult = null;
             List<MyRequestServ> myServices = new List<MyRequestServ>();
             string requestUri = "https://api.employee-portal.example:8443/api/MyRequest/GetUserServicesRequest?user={user}";
 
@@ -31,10 +31,10 @@ namespace WellaTor.Services
                 requestUri = requestUri.Replace("{user}", User.employeeNumber);
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
-                o = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (o.GetValue("result").ToString() == "OK")
+                jresult = JObject.Parse(await client.GetStringAsync(requestUri));
+                if (jresult.GetValue("result").ToString() == "OK")
                 {
-                    foreach (var item in o["data"].Children().ToList())
+                    foreach (var item in jresult["data"].Children().ToList())
                     {
                         myServices.Add(item.ToObject<MyRequestServ>());
                     }
