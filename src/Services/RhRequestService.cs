@@ -98,7 +98,6 @@ namespace WellaTor.Services
         {
             string data = "";
             using HttpClient httpClient = new HttpClient();
-            List<RhRequests> rhRequests = new List<RhRequests>();
             string apiUrl = "https://ws.employee-portal.example:8443/api/RhRequest/GetInstructions?inType={inType}";
             try
             {
