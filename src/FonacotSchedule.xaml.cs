@@ -77,13 +77,13 @@ namespace WellaTor
                 }
                 // Same text match as on load. A date inside the range but not offered by the
                 // service gives null.
-                var ap = availableDays.Where(r => r.date == dtpAppointment.Date.ToString()).FirstOrDefault();
-                if (ap == null) {
+                var day = availableDays.Where(r => r.date == dtpAppointment.Date.ToString()).FirstOrDefault();
+                if (day == null) {
                     await DisplayAlert("Aviso", "Seleccionar una fecha que se encuentre en la lista.", "OK");
                     return;
                 }
-                lstDays.SelectedItem = ap;
-                lstDays.ScrollTo(ap, ScrollToPosition.Center, false);
+                lstDays.SelectedItem = day;
+                lstDays.ScrollTo(day, ScrollToPosition.Center, false);
             }
             catch (Exception ex)
             {
@@ -124,8 +124,8 @@ namespace WellaTor
                 // first, or the button stays disabled.
                 TurnOnOff(true);
                 string message;
-                int success;
-                ApptDayService apptDay = new ApptDayService();
+                int requestNumber;
+                ApptDayService apptDayService = new ApptDayService();
                 RequestService serviceRequest = new RequestService();
 
                 if (lstDays.SelectedItem == null)
@@ -160,18 +160,18 @@ namespace WellaTor
                 // The invariant culture keeps the month abbreviation in English whatever the
                 // device language is.
                 serviceRequest.dateStr = DateTime.Parse(day.date).ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                string response = await apptDay.PostRequestSerview(serviceRequest);
+                string response = await apptDayService.PostRequestService(serviceRequest);
                 // Hours are refetched so the slot just requested shows its new state when the user
                 // returns.
                 await GetHours();
                 // A numeric reply is the request number. Any other text is shown to the user as
                 // the server's message.
-                if (int.TryParse(response, out success))
+                if (int.TryParse(response, out requestNumber))
                 {
                     message = $"Tu petición de cita a FONACOT ha sido solicitada a recursos humanos con el número {response}, debe estar al pendiente de la confimación de su cita por este medio en la opción de mis requerimientos. No olvide checar el estatus de tu petición el dia Jueves en la tarde.";
                 } else
                 {
-                    message = $"{response}";
+                    message = response;
                 }
                 TurnOnOff(false);
                 await Navigation.PushModalAsync(new ConfirmationFon(message));

@@ -64,7 +64,7 @@ namespace WellaTor.Services
         /// Returns the "data" value as text only when the HTTP status is exactly 200 and "result"
         /// is "OK". Other success codes such as 201 are treated as failures.
         /// </summary>
-        public async Task<string> PostRequestSerview(RequestService requestService)
+        public async Task<string> PostRequestService(RequestService requestService)
         {
             using HttpClient httpClient = new HttpClient();
             JObject jresult = null;
