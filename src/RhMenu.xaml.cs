@@ -41,7 +41,7 @@ namespace WellaTor
                 // The spinner covers only the menu fetch; the catch blocks switch it off again so
                 // a failed fetch does not leave the page looking busy.
                 TurnOnOff(true);
-                await GetInstructions();
+                await GetMenu();
                 TurnOnOff(false);
             }
             catch (HttpRequestException)
@@ -57,7 +57,7 @@ namespace WellaTor
 
         }
 
-        public async Task GetInstructions()
+        public async Task GetMenu()
         {
             Services.MenuAppService menusService = new Services.MenuAppService();
             // Reloaded each time the page appears, so returning from a pushed page picks up any
