@@ -62,13 +62,13 @@ namespace WellaTor
 
         public async void GetMyRequest()
         {
-            MyRequestService _MyRequestService = new MyRequestService();
+            MyRequestService myRequestService = new MyRequestService();
             try
             {
                 // Setting this to true also disables the search bar through the isNotBusy binding.
                 // Every path below turns it off before showing an alert.
                 TurnOnOff(true);
-                myServices = await _MyRequestService.GetMyServices();
+                myServices = await myRequestService.GetMyServices();
                 // myServices keeps the unfiltered list for the search filter.
                 lstMyRequest.ItemsSource = myServices;
                 TurnOnOff(false);

@@ -43,8 +43,8 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                var request = await requestService.GetUserRhRequest(User.employeeNumber);
-                oRhRequests = new ObservableCollection<RhRequests>(request);
+                var requests = await requestService.GetUserRhRequest(User.employeeNumber);
+                oRhRequests = new ObservableCollection<RhRequests>(requests);
                 lstRhUserRequest.ItemsSource = oRhRequests;
                
                 TurnOnOff(false);
@@ -72,8 +72,8 @@ namespace WellaTor
 
         private async void BtnRequireToHr_Clicked(object sender, EventArgs e)
         {
-            var rhRequest = new WellaTor.Models.RhRequests();
-            var oService = new WellaTor.Services.RhRequestService();
+            var rhRequest = new RhRequests();
+            var oService = new RhRequestService();
 
             try
             {
@@ -83,7 +83,7 @@ namespace WellaTor
                     return;
                 }
 
-                var selectedItem = lstRhUserRequest.SelectedItem as WellaTor.Models.RhRequests;
+                var selectedItem = lstRhUserRequest.SelectedItem as RhRequests;
 
                 // These two statuses mean a request for this item is still open, so a second one
                 // is refused before anything is sent.
@@ -97,7 +97,7 @@ namespace WellaTor
 
                 rhRequest.requestType = selectedItem.requestType;
                 rhRequest.rhItemId = selectedItem.rhItemId;
-                rhRequest.createdBy = WellaTor.Models.User.employeeNumber;
+                rhRequest.createdBy = User.employeeNumber;
 
                 await oService.PostRhRequest(rhRequest);
                  
