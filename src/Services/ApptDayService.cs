@@ -34,19 +34,19 @@ namespace WellaTor.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await httpClient.GetStringAsync(request));
 
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach(var item in jresult["data"].Children().ToList())
+                    foreach(var item in jresult[AppConstants.DATA].Children().ToList())
                         listAppt.Add(item.ToObject<AppointmentDay>());
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
 
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -85,10 +85,10 @@ namespace WellaTor.Services
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    if (jresult["result"].ToString() == "OK")
-                        return jresult["data"].ToString();
+                    if (jresult[AppConstants.RESULT].ToString() == AppConstants.OK)
+                        return jresult[AppConstants.DATA].ToString();
                     else
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
                 else
                     throw new HttpRequestException("No se pudo conectar");
@@ -96,7 +96,7 @@ namespace WellaTor.Services
 
             } catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

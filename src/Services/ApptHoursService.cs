@@ -39,19 +39,19 @@ namespace WellaTor.Services
 
                 // The envelope's "result" field must be exactly "OK"; if the field is absent,
                 // GetValue returns null and the ToString call throws instead.
-                if ((jresult.GetValue("result")).ToString() != "OK")
+                if ((jresult.GetValue(AppConstants.RESULT)).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // Each element of "data" becomes one hours entry; an empty array yields an empty
                 // list, not an error.
-                foreach (var item in jresult["data"].Children().ToList())
+                foreach (var item in jresult[AppConstants.DATA].Children().ToList())
                     result.Add(item.ToObject<Models.AppointmentHours>());
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

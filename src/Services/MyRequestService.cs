@@ -32,21 +32,21 @@ namespace WellaTor.Services
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 jresult = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (jresult.GetValue("result").ToString() == "OK")
+                if (jresult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in jresult["data"].Children().ToList())
+                    foreach (var item in jresult[AppConstants.DATA].Children().ToList())
                     {
                         myServices.Add(item.ToObject<MyRequestServ>());
                     }
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

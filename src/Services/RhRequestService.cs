@@ -32,11 +32,11 @@ namespace WellaTor.Services
                 var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/RhRequest/GetRhRequestType");
                 jsonResult = JObject.Parse(result);
 
-                if (jsonResult.GetValue("result").ToString() == "OK")
-                    options = jsonResult["data"].ToObject<List<string>>();
-                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    options = jsonResult[AppConstants.DATA].ToObject<List<string>>();
+                else throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return options;
@@ -56,11 +56,11 @@ namespace WellaTor.Services
 
                 var result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/RhRequest/GetUserRhRequest?employeeNum=" + employeeNum);
                 JObject jsonResult = JObject.Parse(result);
-                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                 else
-                    rhRequests = jsonResult["data"].ToObject<List<RhRequests>>();
+                    rhRequests = jsonResult[AppConstants.DATA].ToObject<List<RhRequests>>();
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return rhRequests;
         }
@@ -86,11 +86,11 @@ namespace WellaTor.Services
                 {
                     var data = await response.Content.ReadAsStringAsync();
                     JObject jsonResult = JObject.Parse(data);
-                    if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
-                else throw new Exception("Error http status code");
+                else throw new Exception(AppConstants.ERR_CON_LAYER);
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
         }
 
@@ -109,11 +109,11 @@ namespace WellaTor.Services
                 data = await httpClient.GetStringAsync(apiUrl);
                 JObject jsonResult = JObject.Parse(data);
                 // A JSON null "data" becomes an empty string, not null.
-                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                 else
-                    data = jsonResult["data"].ToString();
+                    data = jsonResult[AppConstants.DATA].ToString();
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return data;
         }
