@@ -22,13 +22,13 @@ namespace WellaTor
                 lblFolio.Text = parameter;
                 imgDisplay.Source = "verification.png";
             }
-            else if (parameter.Contains("reservada"))
+            else if (parameter.Contains(AppConstants.RESERVADA))
             {
                 lblFolio.Text = parameter;
                 imgDisplay.Source = "cancellation.png";
                 stk.IsVisible = false;
             }
-            else if (parameter.Contains("No Procede"))
+            else if (parameter.Contains(AppConstants.NO_PROCEDE))
             {
                 lblFolio.Text = parameter;
                 imgDisplay.Source = "cancellation.png";

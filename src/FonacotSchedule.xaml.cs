@@ -56,7 +56,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
                 return;
             }
             catch (Exception ex)
@@ -106,7 +106,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
                 return;
             }
             catch (Exception ex)
@@ -149,7 +149,7 @@ namespace WellaTor
                     await DisplayAlert("Aviso", "El horario seleccionado ya no esta disponible.", "OK");
                     return;
                 }
-                serviceRequest.serviceType = "FONACOT";
+                serviceRequest.serviceType = AppConstants.TIPO_SRV_FON;
                 // Int32.Parse throws FormatException on a non-numeric employee number. The general
                 // catch below shows that message.
                 serviceRequest.employeeNum = Int32.Parse(User.employeeNumber);
@@ -179,7 +179,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
                 return;
             }
             catch (Exception ex)

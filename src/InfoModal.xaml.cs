@@ -16,7 +16,7 @@ namespace WellaTor
             InitializeComponent();
             // Any value other than "CARD_CALIMAX", including null or a different casing, maps to
             // "CARD_SANTANDER", so the service only ever receives one of these two keys.
-            this.typeOfMessage = typeOfMessage == "CARD_CALIMAX" ? "CARD_CALIMAX" : "CARD_SANTANDER";
+            this.typeOfMessage = typeOfMessage == AppConstants.CARD_CAL ? AppConstants.CARD_CAL : AppConstants.CARD_SAN;
         }
         /// <summary>
         /// This is async void, so every exception has to be caught here. HttpRequestException must
@@ -34,7 +34,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

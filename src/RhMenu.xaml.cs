@@ -47,7 +47,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -62,7 +62,7 @@ namespace WellaTor
             Services.MenuAppService menusService = new Services.MenuAppService();
             // Reloaded each time the page appears, so returning from a pushed page picks up any
             // server change to which options are enabled.
-            menuAppRh = await menusService.GetMenuToShow("RH_MENU");
+            menuAppRh = await menusService.GetMenuToShow(AppConstants.RH_MENU);
         }
 
         public void TurnOnOff(bool onOff)
@@ -80,12 +80,12 @@ namespace WellaTor
             try
             {
                 // The key passed to InfoModal selects which card's information it shows.
-                await Navigation.PushAsync(new InfoModal("CARD_CALIMAX"));
+                await Navigation.PushAsync(new InfoModal(AppConstants.CARD_CAL));
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -97,12 +97,12 @@ namespace WellaTor
         {
             try
             {
-                await Navigation.PushAsync(new InfoModal("CARD_SANTANDER"));
+                await Navigation.PushAsync(new InfoModal(AppConstants.CARD_SAN));
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -120,7 +120,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace WellaTor
                 // The FONACOT button opens only when the menu fetched in OnAppearing holds a
                 // "FONACOT" entry whose isEnabled is the string "1"; a failed or empty fetch
                 // leaves the list empty, so the notice is shown instead.
-                var findFonacot = menuAppRh.Find(x => x.menuOption == "FONACOT");
+                var findFonacot = menuAppRh.Find(x => x.menuOption == AppConstants.RH_MENU_FONACOT);
                 if (findFonacot != null && findFonacot.isEnabled == "1")
                 {
                     // PushAsync finishes once the page is pushed, so the spinner stays on only for
@@ -152,7 +152,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -173,7 +173,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await this.DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await this.DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

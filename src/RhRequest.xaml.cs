@@ -52,7 +52,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception e)
             {
@@ -87,7 +87,7 @@ namespace WellaTor
 
                 // These two statuses mean a request for this item is still open, so a second one
                 // is refused before anything is sent.
-                if (selectedItem.status ==  "PASAR A RH" ||  selectedItem.status == "PETICIÓN REALIZADA")
+                if (selectedItem.status ==  AppConstants.STATUS_RH_REQUEST_EN_PROGRESO ||  selectedItem.status == AppConstants.STATUS_RH_REQUEST_ENVIADO)
                 {
                     await DisplayAlert("Aviso", "Existe una peticion activa para la opción seleccionada.", "OK");
                     return;
