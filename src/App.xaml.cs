@@ -18,7 +18,7 @@ namespace WellaTor
 
             // A device that is not registered yet starts at the terms; TermsCond, Instructions,
             // RegisterUser and MainPage each remove the page below them from this stack.
-            if (Preferences.ContainsKey("deviceID"))
+            if (Preferences.ContainsKey(AppConstants.DEVICE_ID))
                 MainPage = new NavigationPage(new MainPage());
             else
                 MainPage = new NavigationPage(new TermsCond());

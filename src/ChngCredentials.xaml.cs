@@ -147,7 +147,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

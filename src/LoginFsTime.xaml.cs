@@ -100,7 +100,7 @@ namespace WellaTor
                 loginRequest.userName = userName;
                 var response = await loginService.ChangePasswordFirstTime(loginRequest);
                 // Only the exact reply "OK" counts as success.
-                if (response == "OK")
+                if (response == AppConstants.OK)
                 {
                     TurnOnOff(false);
                     await DisplayAlert("Confirmación", "Cambio de password exitoso", "OK");
@@ -112,7 +112,7 @@ namespace WellaTor
 			{
 				// Busy state is cleared before the alert so the button can be pressed again.
 				TurnOnOff(false);
-				await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+				await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
 			}
 			catch (Exception exception)
 			{

@@ -27,7 +27,7 @@ namespace WellaTor
                 InitializeComponent();
                 IsNotBusy = true;
                 BindingContext = this;
-                lblVersion.Text = "V:2.5.6";
+                lblVersion.Text = "V:" + AppConstants.MODULE_VERSION;
             }
             catch (Exception ex)
             {
@@ -62,14 +62,14 @@ namespace WellaTor
             {
                 userName = txtUsuario.Text,
                 userPassword = txtPassword.Text,
-                deviceId = Preferences.Get("deviceID", ""),
+                deviceId = Preferences.Get(AppConstants.DEVICE_ID, ""),
             };
 
 
             if (string.IsNullOrEmpty(login.userName) || string.IsNullOrEmpty(login.userPassword))
             {
                 TurnOnOff(false);
-                await DisplayAlert("Aviso", "Usuario o password incorrectos", "OK");
+                await DisplayAlert("Aviso", AppConstants.WRONG_CREDENTIALS, "OK");
                 return;
             }
 
@@ -90,7 +90,7 @@ namespace WellaTor
 
                 if (response.userPassword == response.imss)
                 {
-                    await DisplayAlert("Aviso", "Es necesario actualizar password", "OK");
+                    await DisplayAlert("Aviso", AppConstants.CHANGE_PASSWORD, "OK");
                     await Navigation.PushAsync(new LoginFsTime(txtUsuario.Text, txtPassword.Text));
 
                 }
@@ -109,7 +109,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -64,14 +64,14 @@ namespace WellaTor
                 string tokenFirebase = string.Empty;
                 Fire element = new Fire();
 
-                var lstMenuApp = await appMenuService.GetMenuToShow("MENUGRAL");
+                var lstMenuApp = await appMenuService.GetMenuToShow(AppConstants.MENUGRAL);
 
                 // Only the "CUESTIONARIO" entry is read, and only on iOS; on other platforms the
                 // tile keeps the visibility set in the constructor. Any isEnabled value other than
                 // "0", including null, shows the tile.
                 foreach (var itemMenu in lstMenuApp)
                 {
-                    if (itemMenu.menuOption == "CUESTIONARIO")
+                    if (itemMenu.menuOption == AppConstants.MODULE_QUESTIONARY)
                     {
                         if (Device.RuntimePlatform == "iOS")
                         {
@@ -125,7 +125,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception e)
             {
@@ -146,14 +146,14 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "MI_INFORMACION");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_MIINFORMACION);
                 await Shell.Current.GoToAsync("miinformacion");
                 TurnOnOff(false);
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -176,7 +176,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -192,14 +192,14 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "COMEDOR");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_COMEDOR);
                 await Shell.Current.GoToAsync("comedor");
                 TurnOnOff(false);
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -215,14 +215,14 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "TRANSPORTE");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_TRANSPORTE);
                 await Shell.Current.GoToAsync("transportemenu");
                 TurnOnOff(false);
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -238,14 +238,14 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "RH_SERVICIOS");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_SERVICIOS);
                 await Shell.Current.GoToAsync("rhmenu");
                 TurnOnOff(false);
             }
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -270,7 +270,7 @@ namespace WellaTor
                 else if (User.isPlayer == "1")
                 {
                     TurnOnOff(true);
-                    await appNavigationService.SetNavigation(User.employeeNumber, "TRIBU");
+                    await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.TRIBU_MOD);
                     await Shell.Current.GoToAsync("tribu");
                     TurnOnOff(false);
                 }
@@ -278,7 +278,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace WellaTor
             {
                 NavigationAppService appNavigationService = new NavigationAppService();
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "CUESTIONARIO");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_QUESTIONARY);
                 // The "///" prefix makes this an absolute Shell route, replacing the navigation
                 // stack rather than pushing onto it.
                 await Shell.Current.GoToAsync("///questionary");
@@ -302,7 +302,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -318,7 +318,7 @@ namespace WellaTor
             {
                 NavigationAppService appNavigationService = new NavigationAppService();
                 TurnOnOff(true);
-                await appNavigationService.SetNavigation(User.employeeNumber, "NOTICIAS");
+                await appNavigationService.SetNavigation(User.employeeNumber, AppConstants.MODULE_NEWS);
                 // data=0 is passed as a query parameter to the news page.
                 await Shell.Current.GoToAsync("noticias?data=0");
                 TurnOnOff(false);
@@ -326,7 +326,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -393,7 +393,7 @@ namespace WellaTor
             catch (HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

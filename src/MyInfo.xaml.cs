@@ -59,7 +59,7 @@ namespace WellaTor
                 // Every path turns the spinner off. Network failures get a fixed message, and
                 // other errors show their own text.
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -63,14 +63,14 @@ namespace WellaTor
                 TurnOnOff(true);
                 // The fields are filled before the view is recorded, so the item still shows if
                 // the request fails and only the alert appears.
-                await SetNewsInformation("VIEW");
+                await SetNewsInformation(AppConstants.VIEW);
                 TurnOnOff(false);
                 
             }
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception)
             {
@@ -107,7 +107,7 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await SetNewsInformation("LIKEIT");
+                await SetNewsInformation(AppConstants.THUMBS_UP);
                 BtnLikeIt.IsVisible = false;
                 BtnLikeUnlike.IsVisible = true;
                 // Keeps the passed-in News in step with the buttons, so reopening the page shows
@@ -118,7 +118,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -138,7 +138,7 @@ namespace WellaTor
             try
             {
                 TurnOnOff(true);
-                await SetNewsInformation("UNLIKEIT");
+                await SetNewsInformation(AppConstants.THUMBS_DOWN);
                 news.hasLikeIt = 0;
                 BtnLikeIt.IsVisible = true;
                 BtnLikeUnlike.IsVisible = false;
@@ -147,7 +147,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -100,7 +100,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -123,7 +123,7 @@ namespace WellaTor
                 Clasification selectedClasification =
                            e.CurrentSelection.FirstOrDefault() as Clasification;
 
-                if (selectedClasification != null && selectedClasification.clasificationDesc != "TODOS")
+                if (selectedClasification != null && selectedClasification.clasificationDesc != AppConstants.TODOS)
                 {
                     // Filters the cached collection in memory, so picking a category makes no new
                     // service call.
@@ -140,7 +140,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -162,7 +162,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

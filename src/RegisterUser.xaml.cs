@@ -106,7 +106,7 @@ namespace WellaTor
                     deviceId = deviceId
                 });
 
-                Preferences.Set("deviceID", deviceId);
+                Preferences.Set(AppConstants.DEVICE_ID, deviceId);
 
                 TurnOnOff(false);
                 await DisplayAlert("Aviso", "Usuario registrado exitosamente", "OK");
@@ -115,7 +115,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -152,7 +152,7 @@ namespace WellaTor
                 }
                 else
                 {
-                    Preferences.Set("deviceID", deviceId);
+                    Preferences.Set(AppConstants.DEVICE_ID, deviceId);
                     TurnOnOff(false);
                     await Navigation.PushAsync(new MainPage());
                 }
@@ -163,7 +163,7 @@ namespace WellaTor
                 TurnOnOff(false);
                 IsNotBusy = false;
                 TextNotBusy = true;
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace WellaTor
 
         public bool DeviceIsRegistered(string[] deviceIdValues)
         {
-            if (deviceIdValues[0] == "RH" && deviceIdValues[1] == "ACTIVATION" && deviceIdValues[2] == txtEmp.Text)
+            if (deviceIdValues[0] == AppConstants.DEPARTMENT_RH && deviceIdValues[1] == AppConstants.ACTIVATION && deviceIdValues[2] == txtEmp.Text)
             {
                 return true;
             }

@@ -32,7 +32,7 @@ namespace WellaTor {
                 // Clear the busy state before the alert so the button is usable again after a
                 // failed load.
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (System.Exception exc) {
                 TurnOnOff(false);
@@ -45,7 +45,7 @@ namespace WellaTor {
             }
             catch (System.Net.Http.HttpRequestException) {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (System.Exception exc) {
                 TurnOnOff(false);
