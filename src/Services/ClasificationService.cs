@@ -28,12 +28,12 @@ namespace WellaTor.Services
 
                 // A response whose "result" is anything but "OK" is turned into a generic access
                 // error, so callers never see partial data.
-                if ((o.GetValue("result")).ToString() != "OK")
+                if ((o.GetValue(AppConstants.RESULT)).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (var item in o["data"].Children().ToList())
+                foreach (var item in o[AppConstants.DATA].Children().ToList())
                 {
                     var _clasification = item.ToObject<Models.Clasification>();
                     // Only non-empty icon names are mapped; a null or empty icon is kept as is, so
@@ -45,7 +45,7 @@ namespace WellaTor.Services
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

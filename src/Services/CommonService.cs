@@ -27,17 +27,17 @@ namespace WellaTor.Services
                 result = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Common/GetPlatformTk");
                 o = JObject.Parse(result);
 
-                if ((o.GetValue("result")).ToString() != "OK")
+                if ((o.GetValue(AppConstants.RESULT)).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
                 // JToken.ToString on a string value gives the text without JSON quotes, so the
                 // token can be used directly.
-                result = o["data"].ToString();
+                result = o[AppConstants.DATA].ToString();
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -67,19 +67,19 @@ namespace WellaTor.Services
 
                 // Here the success branch comes first, unlike the other methods, but the outcome
                 // is the same: any value other than "OK" throws.
-                if ((o.GetValue("result")).ToString() == "OK")
+                if ((o.GetValue(AppConstants.RESULT)).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in o["data"].Children().ToList())
+                    foreach (var item in o[AppConstants.DATA].Children().ToList())
                         result.Add(item.ToObject<Models.Parameter>());
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -106,18 +106,18 @@ namespace WellaTor.Services
                 HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
                 o = JObject.Parse(await HttpClient.GetStringAsync(_url));
 
-                if ((o.GetValue("result")).ToString() == "OK")
+                if ((o.GetValue(AppConstants.RESULT)).ToString() == AppConstants.OK)
                 {
-                    result = o["data"].ToObject<Models.Parameter>();
+                    result = o[AppConstants.DATA].ToObject<Models.Parameter>();
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -25,22 +25,22 @@ namespace WellaTor.Services
 
                 objectGlobal = JObject.Parse(await client.GetStringAsync(url));
 
-                if (objectGlobal.GetValue("result").ToString() == "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
                     // "data" is a single object here, not an array, and maps directly onto
                     // Employee.
-                    employee = objectGlobal["data"].ToObject<Employee>();
+                    employee = objectGlobal[AppConstants.DATA].ToObject<Employee>();
 
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

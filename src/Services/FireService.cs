@@ -36,13 +36,13 @@ namespace WellaTor.Services
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
                 {
                 
-                    if (objectGlobal["result"].ToString() != "OK")
+                    if (objectGlobal[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
                     // Returns "data" as text, whatever its JSON type.
-                    response = objectGlobal["data"].ToString();
+                    response = objectGlobal[AppConstants.DATA].ToString();
             
                 }
                 else
@@ -52,7 +52,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -88,12 +88,12 @@ namespace WellaTor.Services
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
                 {
 
-                    if (objectGlobal["result"].ToString() != "OK")
+                    if (objectGlobal[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
-                    response = objectGlobal["data"].ToString();
+                    response = objectGlobal[AppConstants.DATA].ToString();
 
                 }
                 else
@@ -103,7 +103,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -30,16 +30,16 @@ namespace WellaTor.Services
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 var response = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/Authenticate", content);
                 o = JObject.Parse(await response.Content.ReadAsStringAsync());
-                if (o.GetValue("result").ToString() != "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception(o.GetValue("data").ToString());
+                    throw new Exception(o.GetValue(AppConstants.DATA).ToString());
                 }
 
-                usuario = o.GetValue("data").ToObject<LoginRequest>();
+                usuario = o.GetValue(AppConstants.DATA).ToObject<LoginRequest>();
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -65,18 +65,18 @@ namespace WellaTor.Services
                 var responsePost = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/ChangeFirstPassword", content);
                 var o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
 
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = o.GetValue("result").ToString();
+                    response = o.GetValue(AppConstants.RESULT).ToString();
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -104,20 +104,20 @@ namespace WellaTor.Services
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 var response = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/ChangePws", content);
                 o = JObject.Parse(await response.Content.ReadAsStringAsync());
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    usuario = o.GetValue("data").ToObject<LoginRequest>();
+                    usuario = o.GetValue(AppConstants.DATA).ToObject<LoginRequest>();
                 }
                 else
                 {
-                    throw new Exception(o.GetValue("data").ToString());
+                    throw new Exception(o.GetValue(AppConstants.DATA).ToString());
                 }
 
               
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -144,18 +144,18 @@ namespace WellaTor.Services
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 var responsePost = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/ValidateEmpData", content);
                 o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = o.GetValue("result").ToString();
+                    response = o.GetValue(AppConstants.RESULT).ToString();
                 }
                 else 
                 {
-                    throw new Exception(o.GetValue("data").ToString());
+                    throw new Exception(o.GetValue(AppConstants.DATA).ToString());
                 }    
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -183,18 +183,18 @@ namespace WellaTor.Services
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 var responsePost = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/RegisterUser", content);
                 o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
-                if (o.GetValue("result").ToString() == "OK")//usuario registrado
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)//usuario registrado
                 {
-                    response = o.GetValue("result").ToString();
+                    response = o.GetValue(AppConstants.RESULT).ToString();
                 }
                 else
                 {
-                    throw new Exception(o.GetValue("data").ToString());
+                    throw new Exception(o.GetValue(AppConstants.DATA).ToString());
                 }
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -214,21 +214,21 @@ namespace WellaTor.Services
             using HttpClient client = new HttpClient();
             string requestUri = "https://api.employee-portal.example:8443/api/Login/TermAndConditions?type={type}";
 
-            requestUri = requestUri.Replace("{type}", "TERMS_CONDITIONS");
+            requestUri = requestUri.Replace("{type}", AppConstants.TERMS_CONDITIONS);
             try
             {
                 jsonResponse = await client.GetStringAsync(requestUri);
                 var jsonDeserialized = JObject.Parse(jsonResponse);
-                if (jsonDeserialized.GetValue("result").ToString() != "OK")
+                if (jsonDeserialized.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
-                jsonResponse = jsonDeserialized.GetValue("data").ToString();
+                jsonResponse = jsonDeserialized.GetValue(AppConstants.DATA).ToString();
 
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -256,18 +256,18 @@ namespace WellaTor.Services
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 var responsePost = await client.PostAsync("https://api.employee-portal.example:8443/api/Login/DeviceActivation", content);
                 o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    response = o.GetValue("data").ToString();
+                    response = o.GetValue(AppConstants.DATA).ToString();
                 }
                 else
                 {
-                    throw new Exception(o.GetValue("data").ToString());
+                    throw new Exception(o.GetValue(AppConstants.DATA).ToString());
                 }
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -31,21 +31,21 @@ namespace WellaTor.Services
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 o = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in o["data"].Children().ToList())
+                    foreach (var item in o[AppConstants.DATA].Children().ToList())
                     {
                         menuAppList.Add(item.ToObject<MenuApp>());
                     }
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

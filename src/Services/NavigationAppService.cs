@@ -28,18 +28,18 @@ namespace WellaTor.Services
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 o = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (o.GetValue("result").ToString() == "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    navigationResponse = "OK";
+                    navigationResponse = AppConstants.OK;
                 }
                 else
                 {
-                    throw new Exception("Error al registrar navigacion");
+                    throw new Exception(AppConstants.ERR_LOG_NAVIGATION);
                 }
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

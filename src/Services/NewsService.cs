@@ -29,12 +29,12 @@ namespace WellaTor.Services
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 o = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (o.GetValue("result").ToString() != "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (var item in o["data"].Children().ToList())
+                foreach (var item in o[AppConstants.DATA].Children().ToList())
                 {
                     var newsInformation = item.ToObject<News>();
                     newsInformation.imagenSrc = "https://api.employee-portal.example:8443/api/ImageServe/GetImageNews?fileName=" + newsInformation.imagenSrc;
@@ -48,7 +48,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -80,12 +80,12 @@ namespace WellaTor.Services
                 if (responsePost.StatusCode == HttpStatusCode.OK)
                 {
                     o = JObject.Parse(await responsePost.Content.ReadAsStringAsync());
-                    if (o["result"].ToString() != "OK")
+                    if (o[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
-                        throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                        throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
-                    response = o["result"].ToString();
+                    response = o[AppConstants.RESULT].ToString();
                 }
                 else {
                     throw new HttpRequestException("No se pudo conectar");
@@ -93,7 +93,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -119,16 +119,16 @@ namespace WellaTor.Services
                 //Asignar cabecera de autorización
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 o = JObject.Parse(await client.GetStringAsync(requestUri));
-                if (o.GetValue("result").ToString() != "OK")
+                if (o.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                newsAction = o.GetValue("data").ToObject<NewsAction>();
+                newsAction = o.GetValue(AppConstants.DATA).ToObject<NewsAction>();
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -31,9 +31,9 @@ namespace WellaTor.Services
                 var result = await httpClient.GetStringAsync(apiUrl);
                 JObject jsonResult = JObject.Parse(result);
 
-                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
 
-                foreach (var emp in ((JArray)jsonResult["data"]).Children().ToList())
+                foreach (var emp in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
                 {
                     NotificationVw notificationVw = emp.ToObject<NotificationVw>();
                     // isReaded of 1 means read; any other value, including 0, shows the unread
@@ -58,7 +58,7 @@ namespace WellaTor.Services
                     notificationVws = notificationVws.OrderByDescending(x => x.notificationTrnId).ToList();
                 }
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return notificationVws;
         }
@@ -88,9 +88,9 @@ namespace WellaTor.Services
 
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    if (jsonResult["result"].ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    if (jsonResult[AppConstants.RESULT].ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                     else
-                        data = jsonResult["data"].ToString();
+                        data = jsonResult[AppConstants.DATA].ToString();
                 }
                 else
                     throw new HttpRequestException("No se pudo conectar");
@@ -99,7 +99,7 @@ namespace WellaTor.Services
 
 
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return data;
@@ -120,12 +120,12 @@ namespace WellaTor.Services
                 var result = await httpClient.GetStringAsync(apiUrl);
                 JObject jsonResult = JObject.Parse(result);
 
-                if (jsonResult.GetValue("result").ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                 else
-                    data = int.Parse(jsonResult["data"].ToString());
+                    data = int.Parse(jsonResult[AppConstants.DATA].ToString());
 
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
             return data;
         }
