@@ -16,15 +16,15 @@ namespace WellaTor.Services
     {
         public async Task<List<Models.Clasification>> GetClasification()
         {
-            using HttpClient HttpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             List<Models.Clasification> result = new List<Models.Clasification>();
 
             try
             {
-                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                string _result = await HttpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Clasification/GetClasifications/");
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                string json = await httpClient.GetStringAsync("https://ws.employee-portal.example:8443/api/Clasification/GetClasifications/");
 
-                var o = JObject.Parse(_result);
+                var o = JObject.Parse(json);
 
                 // A response whose "result" is anything but "OK" is turned into a generic access
                 // error, so callers never see partial data.
@@ -35,12 +35,12 @@ namespace WellaTor.Services
 
                 foreach (var item in o[AppConstants.DATA].Children().ToList())
                 {
-                    var _clasification = item.ToObject<Models.Clasification>();
+                    var clasification = item.ToObject<Models.Clasification>();
                     // Only non-empty icon names are mapped; a null or empty icon is kept as is, so
                     // the lookup never receives one.
-                    if (!string.IsNullOrEmpty(_clasification.icon))
-                        _clasification.icon = Models.Constants.FontAwesome.ReturnCodeIcon(_clasification.icon);
-                    result.Add(_clasification);
+                    if (!string.IsNullOrEmpty(clasification.icon))
+                        clasification.icon = Models.Constants.FontAwesome.ReturnCodeIcon(clasification.icon);
+                    result.Add(clasification);
                 }
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)

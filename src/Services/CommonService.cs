@@ -51,19 +51,19 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<List<Models.Parameter>> GetParamsModule(string module)
         {
-            using HttpClient HttpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject o = null;
             List<Models.Parameter> result = new List<Models.Parameter>();
 
-            string _url = "https://ws.employee-portal.example:8443/api/Common/GetParametersConf?inConf={inConf}";
+            string url = "https://ws.employee-portal.example:8443/api/Common/GetParametersConf?inConf={inConf}";
             // The module name is inserted unencoded, so characters such as & or spaces in it would
             // change the query.
-            _url = _url.Replace("{inConf}", module);
+            url = url.Replace("{inConf}", module);
 
             try
             {
-                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                o = JObject.Parse(await HttpClient.GetStringAsync(_url));
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                o = JObject.Parse(await httpClient.GetStringAsync(url));
 
                 // Here the success branch comes first, unlike the other methods, but the outcome
                 // is the same: any value other than "OK" throws.
@@ -93,18 +93,18 @@ namespace WellaTor.Services
         /// </summary>
         public async Task<Models.Parameter> GetParamsRhsys()
         {
-            using HttpClient HttpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             JObject o = null;
 
-            string _url = "https://ws.employee-portal.example:8443/api/Common/GetStringFlagRhsys";
+            string url = "https://ws.employee-portal.example:8443/api/Common/GetStringFlagRhsys";
             // This default instance is returned only if nothing below replaces it; on the success
             // path it is always replaced by the deserialized "data".
             Models.Parameter result = new Models.Parameter();
 
             try
             {
-                HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
-                o = JObject.Parse(await HttpClient.GetStringAsync(_url));
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
+                o = JObject.Parse(await httpClient.GetStringAsync(url));
 
                 if ((o.GetValue(AppConstants.RESULT)).ToString() == AppConstants.OK)
                 {

@@ -22,11 +22,11 @@ namespace WellaTor.Services
             {
                 // The complaint is sent as a UTF-8 JSON body built from the object's public
                 // properties.
-                StringContent cadena = new StringContent(JsonConvert.SerializeObject(serviceComplaint), Encoding.UTF8, "application/json");
+                StringContent content = new StringContent(JsonConvert.SerializeObject(serviceComplaint), Encoding.UTF8, "application/json");
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
 
-                HttpResponseMessage httpResponse = await client.PostAsync("https://employee-api.example:8443/api/ServiceComplaint/PostComplaint/", cadena);
+                HttpResponseMessage httpResponse = await client.PostAsync("https://employee-api.example:8443/api/ServiceComplaint/PostComplaint/", content);
 
                 // The body is parsed before the status is checked, so a non-JSON error page throws
                 // a parse exception instead of the "No se pudo conectar" error.
@@ -76,11 +76,11 @@ namespace WellaTor.Services
 
             try
             {
-                StringContent cadena = new StringContent(JsonConvert.SerializeObject(fireUser), Encoding.UTF8, "application/json");
+                StringContent content = new StringContent(JsonConvert.SerializeObject(fireUser), Encoding.UTF8, "application/json");
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
 
-                HttpResponseMessage httpResponse = await client.PostAsync("https://employee-api.example:8443/api/Fire/SetTokenFireBase/", cadena);
+                HttpResponseMessage httpResponse = await client.PostAsync("https://employee-api.example:8443/api/Fire/SetTokenFireBase/", content);
 
                 // A non-JSON body fails here before the status check.
                 objectGlobal = JObject.Parse(await httpResponse.Content.ReadAsStringAsync());

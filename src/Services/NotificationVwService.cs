@@ -33,9 +33,9 @@ namespace WellaTor.Services
 
                 if (jsonResult.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
 
-                foreach (var emp in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
+                foreach (var item in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
                 {
-                    NotificationVw notificationVw = emp.ToObject<NotificationVw>();
+                    NotificationVw notificationVw = item.ToObject<NotificationVw>();
                     // isReaded of 1 means read; any other value, including 0, shows the unread
                     // marker and the highlight colour below.
                     notificationVw.showBall = notificationVw.isReaded == 1 ? false : true;
@@ -110,7 +110,6 @@ namespace WellaTor.Services
         {
             int data = 0;
             using HttpClient httpClient = new HttpClient();
-            List<NotificationVw> notificationVws = new List<NotificationVw>();
             string apiUrl = "https://ws.employee-portal.example:8443/api/NotificationVw/GetCountUnRead?employeeNum={employeeNum}";
             apiUrl = apiUrl.Replace("{employeeNum}", User.employeeNumber);
             try
