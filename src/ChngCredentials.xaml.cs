@@ -98,8 +98,7 @@ namespace WellaTor
                 // A rejection surfaces as an exception and lands in one of the catch blocks.
                 await loginService.ValidateEmployeeData(loginData);
 
-                MediaFile photo;
-                photo = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions()
+                MediaFile photo = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions()
                 {
                     SaveToAlbum = true,
                     CompressionQuality = 75,
@@ -119,19 +118,17 @@ namespace WellaTor
                     return;
                 }
 
-                using (var memoryStream = new FileStream(photo.Path, FileMode.Open, FileAccess.Read))
+                using (var fileStream = new FileStream(photo.Path, FileMode.Open, FileAccess.Read))
                 {
-                    bytePicture = new byte[memoryStream.Length];
+                    bytePicture = new byte[fileStream.Length];
                     // The cast to int assumes the photo stays under 2 GB. With MaxWidthHeight =
                     // 2000 and quality 75 it is far below that.
-                    memoryStream.Read(bytePicture, 0, (int)memoryStream.Length);
+                    fileStream.Read(bytePicture, 0, (int)fileStream.Length);
                 }
-
-                LoginRequest dataResponse;
 
                 // Only the user name, the password and the picture are sent here; the IDs were
                 // already checked by ValidateEmployeeData.
-                dataResponse = await loginService.ChangePassword(new LoginRequest() { empPicture = bytePicture, userName = userName, userPassword = txtPassword.Text });
+                LoginRequest dataResponse = await loginService.ChangePassword(new LoginRequest() { empPicture = bytePicture, userName = userName, userPassword = txtPassword.Text });
 
                 User.employeeNumber = userName;
                 User.password = txtPassword.Text;

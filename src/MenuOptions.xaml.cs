@@ -62,7 +62,7 @@ namespace WellaTor
                 
                 var fire = DependencyService.Get<IFire>();
                 string tokenFirebase = string.Empty;
-                Fire element = new Fire();
+                Fire fireUser = new Fire();
 
                 var lstMenuApp = await appMenuService.GetMenuToShow(AppConstants.MENUGRAL);
 
@@ -92,13 +92,13 @@ namespace WellaTor
                     tokenFirebase = fire.GetTokenFromProperties();
                 }
 
-                element.token = tokenFirebase;
-                element.user = User.employeeNumber;
+                fireUser.token = tokenFirebase;
+                fireUser.user = User.employeeNumber;
 
                 // The busy state is turned on only around the two service calls, so the menu fetch
                 // and token lookup above run with the tiles still enabled.
                 TurnOnOff(true);
-                await fireService.SetTokenFireBase(element);
+                await fireService.SetTokenFireBase(fireUser);
                 int isUserHasQuestionary = await questService.GetUsrHasQuestionary();
                 TurnOnOff(false);
 

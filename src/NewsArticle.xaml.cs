@@ -41,8 +41,6 @@ namespace WellaTor
             base.OnAppearing();
             try
             {
-                NewsService service = new NewsService();
-
                 ImgBanner.Source = news.imagenSrc;
                 lblTextNews.Text = news.texto;
                 LblTitle.Text = news.title;
@@ -88,14 +86,14 @@ namespace WellaTor
 
         public async Task SetNewsInformation(string action)
         {
-            NewsAction newsaction = new NewsAction();
+            NewsAction newsAction = new NewsAction();
             NewsService service = new NewsService();
 
-            newsaction.newsId = news.newsId;
-            newsaction.action = action;
-            newsaction.user = User.employeeNumber;
+            newsAction.newsId = news.newsId;
+            newsAction.action = action;
+            newsAction.user = User.employeeNumber;
 
-           await service.SetViewCounter(newsaction);
+           await service.SetViewCounter(newsAction);
         }
 
         /// <summary>

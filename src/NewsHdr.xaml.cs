@@ -64,16 +64,16 @@ namespace WellaTor
             {
                 base.OnAppearing();
 
-                NewsService ns_service = new NewsService();
-                ClasificationService cs_service = new ClasificationService();
+                NewsService newsService = new NewsService();
+                ClasificationService clasificationService = new ClasificationService();
 
                 // Set before the awaits, so it is already true even when loading fails.
                 this.hasLoaded = true;
                 TurnOnOff(true);
-                var newsCol = await ns_service.GetNews();
+                var newsCol = await newsService.GetNews();
                 newsCollection = new ObservableCollection<News>(newsCol);
 
-                var clasiCol = await cs_service.GetClasification();
+                var clasiCol = await clasificationService.GetClasification();
                 clasificationCollection = new ObservableCollection<Clasification>(clasiCol);
 
                 this.CvClasification.ItemsSource = this.clasificationCollection;

@@ -71,7 +71,7 @@ namespace WellaTor
 
                 string deviceId = "";
                 var loginService = new LoginService();
-                byte[] btes = null;
+                byte[] picture = null;
                 var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     SaveToAlbum = true,
@@ -92,8 +92,8 @@ namespace WellaTor
                 {
                     using (FileStream fs = new FileStream(file.Path, FileMode.Open, FileAccess.Read))
                     {
-                        btes = new byte[fs.Length];
-                        fs.Read(btes, 0, (int)fs.Length);
+                        picture = new byte[fs.Length];
+                        fs.Read(picture, 0, (int)fs.Length);
                     }
                 }
 
@@ -101,7 +101,7 @@ namespace WellaTor
 
                 await loginService.SetUserFirstTime(new LoginRequest
                 {
-                    empPicture = btes,
+                    empPicture = picture,
                     userName = txtEmp.Text,
                     deviceId = deviceId
                 });

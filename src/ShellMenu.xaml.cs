@@ -54,14 +54,14 @@ namespace WellaTor
         {
             try
             {
-                var data = "";
+                var currentTitle = "";
                 if (Shell.Current != null)
                 {
-                    data = Shell.Current.CurrentItem.Title;
+                    currentTitle = Shell.Current.CurrentItem.Title;
                     // Back pops are cancelled only while the current flyout item's title is
                     // "Salud". The match is on display text, so renaming that title lifts the
                     // block.
-                    if (e.Source == ShellNavigationSource.Pop && data == "Salud")
+                    if (e.Source == ShellNavigationSource.Pop && currentTitle == "Salud")
                     {
                         e.Cancel();
                     }
