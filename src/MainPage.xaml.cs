@@ -75,7 +75,7 @@ namespace WellaTor
 
             try
             {
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     login.ipAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault()?.ToString();
 

@@ -36,7 +36,7 @@ namespace WellaTor
             isNotBusy = true;
             // iOS starts with the questionnaire tile hidden until the server menu in OnAppearing
             // enables it; other platforms always show it.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 isQuestionaryVisible = false;
             }
@@ -73,7 +73,7 @@ namespace WellaTor
                 {
                     if (itemMenu.menuOption == AppConstants.MODULE_QUESTIONARY)
                     {
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                         {
                             isQuestionaryVisible = itemMenu.isEnabled == "0" ? false : true;
                         }
@@ -83,7 +83,7 @@ namespace WellaTor
                 // Android awaits a token lookup, while other platforms read a stored value
                 // synchronously; either may yield an empty or null token, which is still sent to
                 // SetTokenFireBase as is.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     tokenFirebase = await fire.GetTokenFireBaseToken();
                 }
