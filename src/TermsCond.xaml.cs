@@ -1,7 +1,11 @@
+using WellaTor.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
 namespace WellaTor {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class TermsCond : global::Xamarin.Forms.ContentPage {
-        public static readonly global::Xamarin.Forms.BindableProperty IsNotBusyProperty = global::Xamarin.Forms.BindableProperty.Create("IsNotBusy", typeof(bool), typeof(global::WellaTor.TermsCond), null, global::Xamarin.Forms.BindingMode.TwoWay);
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TermsCond : ContentPage {
+        public static readonly BindableProperty IsNotBusyProperty = BindableProperty.Create("IsNotBusy", typeof(bool), typeof(TermsCond), null, BindingMode.TwoWay);
         public bool IsNotBusy {
             get {
                 return (bool)GetValue(IsNotBusyProperty);
@@ -11,7 +15,7 @@ namespace WellaTor {
             }
         }
         public TermsCond() {
-            this.InitializeComponent();
+            InitializeComponent();
             // The XAML binds the accept button's IsEnabled to IsNotBusy, so the page must be its
             // own binding context.
             BindingContext = this;
@@ -21,7 +25,7 @@ namespace WellaTor {
         /// void, so every exception must be caught here.
         /// </summary>
         protected override async void OnAppearing() {
-            WellaTor.Services.LoginService loginServ = new WellaTor.Services.LoginService();
+            LoginService loginServ = new LoginService();
             try {
                 // While the request is pending, the accept button stays disabled.
                 TurnOnOff(true);
@@ -41,7 +45,7 @@ namespace WellaTor {
         }
         private async void BtnAccept_Clicked(object sender, System.EventArgs e) {
             try {
-                await Navigation.PushAsync(new WellaTor.Instructions());
+                await Navigation.PushAsync(new Instructions());
             }
             catch (System.Net.Http.HttpRequestException) {
                 TurnOnOff(false);
