@@ -159,7 +159,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -199,7 +199,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -222,7 +222,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -263,7 +263,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -283,7 +283,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -303,7 +303,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -393,7 +393,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

@@ -59,7 +59,7 @@ namespace WellaTor
             {
                 // Hides the indicator so a failure does not leave it spinning behind the alert.
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (System.Exception ex)
             {
@@ -85,7 +85,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (System.Exception ex)
             {
@@ -109,7 +109,7 @@ namespace WellaTor
             catch (System.Net.Http.HttpRequestException)
             {
                 TurnOnOff(false);
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (System.Exception ex)
             {

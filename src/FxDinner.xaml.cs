@@ -73,7 +73,7 @@ namespace WellaTor
             {
                 TurnOnOff(false);
                 //Brief alert popup
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -136,7 +136,7 @@ namespace WellaTor
             {
                 TurnOnOff(false);
                 //Brief alert popup
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

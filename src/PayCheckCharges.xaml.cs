@@ -60,7 +60,7 @@ namespace WellaTor
             }
             catch (HttpRequestException)
             {
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {
@@ -83,7 +83,7 @@ namespace WellaTor
             }
             catch (HttpRequestException)
             {
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

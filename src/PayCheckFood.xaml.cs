@@ -40,7 +40,7 @@ namespace WellaTor
             {
                 // Network failures get a fixed message; this catch must stay above the general
                 // one.
-                await DisplayAlert("Error", "Hubo un incoveniente accesando a la información.", "OK");
+                await DisplayAlert("Error", AppConstants.ERR_API_CALL, "OK");
             }
             catch (Exception ex)
             {

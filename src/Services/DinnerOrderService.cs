@@ -30,11 +30,11 @@ namespace WellaTor.Services
                     json = JObject.Parse(await response.Content.ReadAsStringAsync());
                     // On HTTP 200, the server's own "result" text becomes the exception message,
                     // so the user sees the server's reason.
-                    if (json["result"].ToString() != "OK")
+                    if (json[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
-                        throw new Exception(json["result"].ToString());
+                        throw new Exception(json[AppConstants.RESULT].ToString());
                     }
-                    result = json["data"].ToString();
+                    result = json[AppConstants.DATA].ToString();
                 }
                 else
                 {
@@ -45,7 +45,7 @@ namespace WellaTor.Services
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -70,18 +70,18 @@ namespace WellaTor.Services
                 HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Models.User.securityToken);
                 var json = JObject.Parse(await HttpClient.GetStringAsync(url));
 
-                if (json.GetValue("result").ToString() != "OK")
+                if (json.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // "data" must hold an integer; int.Parse throws on null, on non-numeric text, or
                 // on a value outside the int range.
-                result = int.Parse(json["data"].ToString());
+                result = int.Parse(json[AppConstants.DATA].ToString());
             }
             catch (Exception wex) when (wex is System.Net.WebException || wex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -31,14 +31,14 @@ namespace WellaTor.Services
                 // The API wraps every payload as { result, data }; any result other than "OK"
                 // becomes a generic error even when HTTP succeeded. A missing "result" key makes
                 // GetValue return null and this line throw.
-                if (objectGlobal.GetValue("result").ToString() != "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // Each element of "data" is deserialized into a Dinner; an empty array yields an
                 // empty list rather than an error.
-                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                foreach (JToken token in objectGlobal[AppConstants.DATA].Children().ToList())
                 {
                     listDinner.Add(token.ToObject<Dinner>());
                 }
@@ -48,7 +48,7 @@ namespace WellaTor.Services
             {
                 // HttpClient reports a lost connection as HttpRequestException over a socket failure;
                 // both that and a WebException get this message.
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -68,12 +68,12 @@ namespace WellaTor.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 JObject objectGlobal = JObject.Parse(await client.GetStringAsync(url));
 
-                if (objectGlobal.GetValue("result").ToString() != "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                foreach (JToken token in objectGlobal[AppConstants.DATA].Children().ToList())
                 {
                     // Each "data" element must be a string value; objects or arrays here cause
                     // ToObject<string> to throw.
@@ -83,7 +83,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -107,12 +107,12 @@ namespace WellaTor.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 JObject objectGlobal = JObject.Parse(await client.GetStringAsync(url));
 
-                if (objectGlobal.GetValue("result").ToString() != "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                foreach (JToken token in objectGlobal[AppConstants.DATA].Children().ToList())
                 {
                     listDinner.Add(token.ToObject<Dinner>());
                 }
@@ -120,7 +120,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -139,12 +139,12 @@ namespace WellaTor.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", User.securityToken);
                 JObject objectGlobal = JObject.Parse(await client.GetStringAsync("https://employee-api.example:8443/api/Dinner/GetDishType/"));
 
-                if (objectGlobal.GetValue("result").ToString() != "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
                 
-                foreach (JToken token in objectGlobal["data"].Children().ToList())
+                foreach (JToken token in objectGlobal[AppConstants.DATA].Children().ToList())
                 {
                     // Dish types arrive as plain strings; each is wrapped in a Dinner carrying
                     // only dishType so callers can bind it like the other Dinner lists.
@@ -154,7 +154,7 @@ namespace WellaTor.Services
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

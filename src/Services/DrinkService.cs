@@ -33,9 +33,9 @@ namespace WellaTor.Services
 
                 // A null or missing "result" throws before the else branch, and that exception
                 // propagates through the general catch.
-                if (objectGlobal.GetValue("result").ToString() == "OK")
+                if (objectGlobal.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (JToken drink in objectGlobal["data"].Children().ToList())
+                    foreach (JToken drink in objectGlobal[AppConstants.DATA].Children().ToList())
                     {
                         listDrinks.Add(drink.ToObject<Drink>());
                     }
@@ -44,12 +44,12 @@ namespace WellaTor.Services
                 {
                     // The message matches the other services so the UI shows one wording for
                     // server-side refusals.
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

@@ -27,16 +27,16 @@ namespace WellaTor.Services
 
                 var response = await client.GetStringAsync("https://api.employee-portal.example:8443/api/MenuWeekly/GetWeekMenu/");
                 json = JObject.Parse(response);
-                if (json.GetValue("result").ToString() != "OK")
+                if (json.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                lista = json["data"].ToObject<List<MenuWeekly>>();
+                lista = json[AppConstants.DATA].ToObject<List<MenuWeekly>>();
             }
             catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

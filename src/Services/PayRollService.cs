@@ -31,9 +31,9 @@ namespace WellaTor.Services
                 // Only a "result" of exactly "OK" counts as success. Any other value ends in the
                 // fixed Spanish message, so the server's own text never reaches the caller. A body
                 // without "result" fails at GetValue instead.
-                if (jsonData.GetValue("result").ToString() == "OK")
+                if (jsonData.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var child in jsonData["data"].Children().ToList())
+                    foreach (var child in jsonData[AppConstants.DATA].Children().ToList())
                     {
                         deductions.Add(child.ToObject<PayRollDeduction>());
                     }
@@ -43,13 +43,13 @@ namespace WellaTor.Services
                     deductions = deductions.OrderByDescending(x => DateTime.Parse(x.fromDate)).ToList();
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
                 // Maps a lost connection to a user-facing Spanish message. Other failures leave
                 // through the general handler below.
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
@@ -76,19 +76,19 @@ namespace WellaTor.Services
                 string response = await client.GetStringAsync(url);
                 jsonData = JObject.Parse(response);
                 // Unlike the deductions call, this result keeps the order the server sent.
-                if (jsonData.GetValue("result").ToString() == "OK")
+                if (jsonData.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var child in jsonData["data"].Children().ToList())
+                    foreach (var child in jsonData[AppConstants.DATA].Children().ToList())
                     {
                         deductions.Add(child.ToObject<PayRollFoodDeduction>());
                     }
                 }
                 else
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
             catch (Exception ex) when (ex is System.Net.WebException || ex.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {

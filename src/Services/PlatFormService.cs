@@ -32,7 +32,7 @@ namespace WellaTor.Services
                 // The success flag is compared as text and may be written "True" or "true". On any
                 // other value the returned point keeps its default coordinates and no error is
                 // raised.
-                if (jsonResult.GetValue("success").ToString() == "True" || jsonResult.GetValue("success").ToString() == "true")
+                if (jsonResult.GetValue(AppConstants.SUCCESS).ToString() == "True" || jsonResult.GetValue(AppConstants.SUCCESS).ToString() == "true")
                 {
                     var lastPoint = jsonResult["value"];
                     // double.Parse uses the device culture, so a decimal comma locale may misread

@@ -33,16 +33,16 @@ namespace WellaTor.Services
 
                 var result = await httpClient.GetStringAsync(apiUrl);
                 jsonResult = JObject.Parse(result);
-                if (jsonResult.GetValue("result").ToString() == "OK")
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var option in ((JArray)jsonResult["data"]).Children().ToList())
+                    foreach (var option in ((JArray)jsonResult[AppConstants.DATA]).Children().ToList())
                     {
                         options.Add(option.ToObject<RatingOptions>());
                     }
                 }
-                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                else throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return options;
@@ -73,9 +73,9 @@ namespace WellaTor.Services
                 
                 if(response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    if (jsonResult["result"].ToString() != "OK") throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    if (jsonResult[AppConstants.RESULT].ToString() != AppConstants.OK) throw new Exception(AppConstants.ERR_DATA_LAYER);
                     else
-                        data = jsonResult["data"].ToString();
+                        data = jsonResult[AppConstants.DATA].ToString();
                 }
                 else
                     throw new HttpRequestException("No se pudo conectar al webservice");
@@ -83,7 +83,7 @@ namespace WellaTor.Services
                
 
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return data;
@@ -106,10 +106,10 @@ namespace WellaTor.Services
 
                 var result = await httpClient.GetStringAsync(apiUrl);
                 jsonResult = JObject.Parse(result);
-                if (jsonResult.GetValue("result").ToString() == "OK") dinnerOrder = JsonConvert.DeserializeObject<DinnerOrder>(jsonResult["data"].ToString());
-                else throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                if (jsonResult.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK) dinnerOrder = JsonConvert.DeserializeObject<DinnerOrder>(jsonResult[AppConstants.DATA].ToString());
+                else throw new Exception(AppConstants.ERR_DATA_LAYER);
             }
-            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo."); }
+            catch (Exception ex) when (ex is WebException || ex.GetBaseException() is System.Net.Sockets.SocketException) { throw new Exception(AppConstants.ERR_WEB); }
             catch (Exception ex) { throw ex; }
 
             return dinnerOrder;

@@ -33,8 +33,8 @@ namespace WellaTor.Services
                 var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
-                if (jObject.GetValue("result").ToString() == "OK")
-                    foreach (var jp in jObject["data"].Children().ToList())
+                if (jObject.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    foreach (var jp in jObject[AppConstants.DATA].Children().ToList())
                         lstRoutePoints.Add(jp.ToObject<RoutePoint>());
                 else
                     throw new Exception(AppConstants.ERR_DATA_LAYER);

@@ -40,8 +40,8 @@ namespace WellaTor.Services
                 jObject = JObject.Parse(response);
                 // A body without a "result" field makes GetValue return null, so ToString throws
                 // NullReferenceException and the caller sees that instead of the Spanish message.
-                if (jObject.GetValue("result").ToString() == "OK")
-                    foreach (var jp in jObject["data"].Children().ToList())
+                if (jObject.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    foreach (var jp in jObject[AppConstants.DATA].Children().ToList())
                         lstRouteScheduleBegin.Add(jp.ToObject<RouteSchedule>());
                 else
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
@@ -77,8 +77,8 @@ namespace WellaTor.Services
                 var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
-                if (jObject.GetValue("result").ToString() == "OK")
-                    foreach (var jp in jObject["data"].Children().ToList())
+                if (jObject.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    foreach (var jp in jObject[AppConstants.DATA].Children().ToList())
                         lstRoute.Add(jp.ToObject<Route>());
                 else
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
@@ -112,8 +112,8 @@ namespace WellaTor.Services
                 var response = await client.GetStringAsync(url);
 
                 jObject = JObject.Parse(response);
-                if (jObject.GetValue("result").ToString() == "OK")
-                    foreach (var jp in jObject["data"].Children().ToList())
+                if (jObject.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    foreach (var jp in jObject[AppConstants.DATA].Children().ToList())
                         lstRoute.Add(jp.ToObject<Route>());
                 else
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
@@ -150,12 +150,12 @@ namespace WellaTor.Services
 
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    if (jObject["result"].ToString() != "OK")
+                    if (jObject[AppConstants.RESULT].ToString() != AppConstants.OK)
                         throw new Exception(AppConstants.ERR_DATA_LAYER);
 
                     // When "data" is an object or array, ToString yields its JSON text, so callers
                     // may receive serialized JSON rather than a plain value.
-                    result = jObject["data"].ToString();
+                    result = jObject[AppConstants.DATA].ToString();
                 }
                 else
                     throw new HttpRequestException("No se pudo conectar");

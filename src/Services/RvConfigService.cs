@@ -33,8 +33,8 @@ namespace WellaTor.Services
                 jObject = JObject.Parse(response);
                 // Each child of "data" becomes one RouteVehicleConfig in response order; a missing
                 // "data" with result "OK" throws a null reference.
-                if (jObject.GetValue("result").ToString() == "OK")
-                    foreach (var jp in jObject["data"].Children().ToList())
+                if (jObject.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
+                    foreach (var jp in jObject[AppConstants.DATA].Children().ToList())
                         lstRouteVehicleConfig.Add(jp.ToObject<RouteVehicleConfig>());
                 else
                     throw new Exception(AppConstants.ERR_DATA_LAYER);

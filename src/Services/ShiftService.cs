@@ -33,14 +33,14 @@ namespace WellaTor.Services
 
                 // A missing "result" key makes GetValue return null, so the ToString call throws a
                 // NullReferenceException instead of the message below.
-                if (content.GetValue("result").ToString() != "OK")
+                if (content.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // A null or absent "data" property throws here, so a reply of "OK" must always
                 // carry an array, even an empty one.
-                foreach (var data in content["data"].Children().ToList())
+                foreach (var data in content[AppConstants.DATA].Children().ToList())
                 {
                     shifts.Add(data.ToObject<Shift>());
                 }

@@ -36,14 +36,14 @@ namespace WellaTor.Services
 
                 content = JObject.Parse(response);
 
-                if (content.GetValue("result").ToString() != "OK")
+                if (content.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
                 // Each element is mapped to a RoutePoint independently; fields absent from JSON
                 // keep their defaults.
-                foreach (var data in content["data"].Children().ToList())
+                foreach (var data in content[AppConstants.DATA].Children().ToList())
                 {
                     routes.Add(data.ToObject<RoutePoint>());
                 }
@@ -82,12 +82,12 @@ namespace WellaTor.Services
 
                 content = JObject.Parse(response);
 
-                if (content.GetValue("result").ToString() != "OK")
+                if (content.GetValue(AppConstants.RESULT).ToString() != AppConstants.OK)
                 {
                     throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
 
-                foreach (var data in content["data"].Children().ToList())
+                foreach (var data in content[AppConstants.DATA].Children().ToList())
                 {
                     coords.Add(data.ToObject<Tck>());
                 }

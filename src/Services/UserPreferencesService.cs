@@ -40,12 +40,12 @@ namespace WellaTor.Services
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     content = JObject.Parse(await response.Content.ReadAsStringAsync());
-                    if (content["result"].ToString() != "OK")
+                    if (content[AppConstants.RESULT].ToString() != AppConstants.OK)
                     {
                         throw new Exception(AppConstants.ERR_DATA_LAYER);
                     }
 
-                    RegId = content["data"].ToString();
+                    RegId = content[AppConstants.DATA].ToString();
                 }
                 else
                 {

@@ -41,11 +41,11 @@ namespace WellaTor.Services
 
                 // The body must be an object with a "result" member; if it is missing, GetValue
                 // returns null and the ToString call throws, which the general catch rethrows.
-                if (jsonObj.GetValue("result").ToString() == "OK")
+                if (jsonObj.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
                     // Each element of "data" becomes one Vehicle; an empty array yields an empty
                     // list, not an error.
-                    foreach (var item in jsonObj["data"].Children().ToList())
+                    foreach (var item in jsonObj[AppConstants.DATA].Children().ToList())
                     {
                         vehicles.Add(item.ToObject<Vehicle>());
                     }
@@ -91,9 +91,9 @@ namespace WellaTor.Services
 
                 // This follows the same envelope rule as the route overload: a missing "result"
                 // throws, and any value other than "OK" becomes the generic message.
-                if (jsonObj.GetValue("result").ToString() == "OK")
+                if (jsonObj.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in jsonObj["data"].Children().ToList())
+                    foreach (var item in jsonObj[AppConstants.DATA].Children().ToList())
                     {
                         vehicles.Add(item.ToObject<Vehicle>());
                     }
@@ -133,12 +133,12 @@ namespace WellaTor.Services
 
                 jsonObj = JObject.Parse(resultService);
 
-                if (jsonObj.GetValue("result").ToString() == "OK")
+                if (jsonObj.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    var resultado = jsonObj["data"].Children().ToList();
+                    var resultado = jsonObj[AppConstants.DATA].Children().ToList();
                     // Here "data" is read as a single object, not an array. The list built on the
                     // line above is never used.
-                    vehicle = jsonObj["data"].ToObject<Vehicle>();
+                    vehicle = jsonObj[AppConstants.DATA].ToObject<Vehicle>();
                 }
                 else
                 {

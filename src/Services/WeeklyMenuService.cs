@@ -39,21 +39,21 @@ namespace WellaTor.Services
 
                 // A missing "result" member throws before this comparison completes, and any value
                 // other than "OK" becomes the generic message.
-                if (jsonObj.GetValue("result").ToString() == "OK")
+                if (jsonObj.GetValue(AppConstants.RESULT).ToString() == AppConstants.OK)
                 {
-                    foreach (var item in jsonObj["data"].Children().ToList())
+                    foreach (var item in jsonObj[AppConstants.DATA].Children().ToList())
                     {
                         menuDay.Add(item.ToObject<WeeklyMenu>());
                     }
                 }
                 else
                 {
-                    throw new Exception("Hubo un incoveniente en el acceso a la información.");
+                    throw new Exception(AppConstants.ERR_DATA_LAYER);
                 }
             }
             catch (Exception e) when (e is WebException || e.GetBaseException() is System.Net.Sockets.SocketException)
             {
-                throw new Exception("Se ha perdido la conexión a internet, verifique e intente de nuevo.");
+                throw new Exception(AppConstants.ERR_WEB);
             }
             catch (Exception ex)
             {
