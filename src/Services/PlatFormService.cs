@@ -23,7 +23,7 @@ namespace WellaTor.Services
 
             try
             {
-                string apiUrl = AppConstants.VEHICLE_GPS_LOCATION_WS;
+                string apiUrl = "https://api.navixy.com/v2/tracker/get_last_gps_point?hash={hash}&tracker_id={tracker_id}";
                 apiUrl = apiUrl.Replace("{hash}", User.gpsToken).Replace("{tracker_id}", trackerId.ToString());
 
                 var result = await httpClient.GetStringAsync(apiUrl);
