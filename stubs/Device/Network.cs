@@ -1,7 +1,7 @@
 // Stand-in for the phone's network: every HttpClient of the process goes through the stub server's
 // proxy, the stub server's self-signed certificate is trusted, and requests in flight are counted
 // (so the device knows when the app is idle).
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 
@@ -10,7 +10,7 @@ namespace StubDevice
     static class Network
     {
         static int inFlight;
-        static IDisposable subscription;
+        static HttpEvents subscription;
 
         /// <summary>HTTP requests sent by any HttpClient and not answered yet.</summary>
         public static int InFlight => Volatile.Read(ref inFlight);
@@ -24,11 +24,7 @@ namespace StubDevice
             else
                 try { Trust(certificatePath); }
                 catch (Exception e) { log($"WARNING could not trust {certificatePath}: {e.Message}"); }
-            subscription ??= DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(OnHttpEvent));
-            }));
+            subscription ??= new HttpEvents();
         }
 
         /// <summary>
@@ -44,21 +40,24 @@ namespace StubDevice
                 store.Add(certificate);
         }
 
-        static void OnHttpEvent(KeyValuePair<string, object> e)
+        /// <summary>
+        /// HttpClient's own telemetry: RequestStop comes once the reply body has been read (or the
+        /// request failed), so a request counts until the app's await can go on.
+        /// </summary>
+        sealed class HttpEvents : EventListener
         {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
-            else return;
-            Activity?.Invoke();
-        }
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
+            }
 
-        sealed class Observer<T> : IObserver<T>
-        {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnNext(T value) => next(value);
-            public void OnError(Exception error) { }
-            public void OnCompleted() { }
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+                else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
+                else return;
+                Activity?.Invoke();
+            }
         }
     }
 }
